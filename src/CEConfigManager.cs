@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class CEConfigManager : Singleton<CEConfigManager>
+{
+	public CEConfigManager()
+	{
+	}
+
+	public override void InitializeComponent()
+	{
+	}
+}

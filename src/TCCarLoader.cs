@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Vehicle loader for the TC variant: the player always takes the last grid slot.
+/// </summary>
+public class TCCarLoader : CEIVehicleLoader
+{
+	public override void InitializeComponent()
+	{
+	}
+
+	public TCCarLoader()
+		: base()
+	{
+	}
+	/// <summary>
+	/// levelInfo.opponents is indexed by grid slot, so it needs at least vehicles.Length-1 entries.
+	/// </summary>
+	public override void LoadVehicles(TGTrackContainer loadedTrack, CEVehicle[] vehicles, ref CEVehicle player, CEGameManager.LevelInfo levelInfo)
+	{
+		CEGameManager.VehicleInfo vehicleInfo = null;
+		CEGameManager instance = Singleton<CEGameManager>.Instance;
+		CETrackManager instance2 = Singleton<CETrackManager>.Instance;
+		CEStartingPosition[] startingPositions = loadedTrack.m_startingPositions.GetStartingPositions();
+		List<int> list = new List<int>();
+		int speedIdx = Singleton<CEICharacsCalculator>.Instance.GetSpeedIdx();
+		int accIdx = Singleton<CEICharacsCalculator>.Instance.GetAccIdx();
+		string str = Singleton<CEGameManager>.Instance.m_vehicleMaterialsPath + CEQualityManager.GetQualitySettings() + "/";
+		for (int i = 0; i < vehicles.Length; i++)
+		{
+			// The last starting position is always the player's.
+			if (i == vehicles.Length - 1)
+			{
+				vehicleInfo = instance.GetPlayerCarInfo(0);
+				vehicles[i] = instance2.SpawnVehicle(instance2.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, true, i);
+				player = vehicles[i];
+				int selectedVehicle = CEOptionsManager.GetSelectedVehicle();
+				CEGameManager.BuyableVehicle buyableVehicle = instance.GetBuyableVehicle(selectedVehicle);
+				// Player stats come from the selected bought car rather than from the prefab.
+				player.SetTopSpeed(buyableVehicle.characteristics[speedIdx], buyableVehicle.characteristics[accIdx]);
+				// The needle's maximum is 1.2 times the top speed, scaled to display units.
+				Singleton<CESpeedNeedle>.Instance.SetMaxDisplayedSpeed(buyableVehicle.characteristics[speedIdx] * 1.2f * instance2.m_showedSpeedMultiplicator);
+				player.GetBehaviour().SetIsPlayer(true);
+				CECollectible.InitVehicle(player.GetMainCollider());
+				player.LoadMaterial(str + buyableVehicle.materialsName[0]);
+			}
+			else
+			{
+				if (levelInfo.opponents[i].opponentCarInfoIndex != -1)
+				{
+					vehicleInfo = instance.GetAICarInfo(levelInfo.opponents[i].opponentCarInfoIndex);
+					vehicles[i] = instance2.SpawnVehicle(instance2.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, false, i);
+					list.Add(levelInfo.opponents[i].opponentCarInfoIndex);
+				}
+				else
+				{
+					// The int upper bound is exclusive, so the last AI car is never drawn. This
+					// spins forever if no unused car remains in that range.
+					int num = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount() - 1);
+					while (list.Contains(num))
+					{
+						num = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount() - 1);
+					}
+					vehicleInfo = instance.GetAICarInfo(num);
+					vehicles[i] = instance2.SpawnVehicle(instance2.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, false, i);
+					list.Add(num);
+				}
+				// Unlike TB, the top speed has no difficulty factor here, and acceleration uses
+				// only the base AI coefficient.
+				if (levelInfo.opponents[i].useMaxSpeed)
+				{
+					vehicles[i].SetTopSpeed(levelInfo.AICharacs[speedIdx], levelInfo.AICharacs[accIdx] * instance2.m_AIAccelerationCoef);
+				}
+				vehicles[i].LoadMaterial(str + vehicleInfo.materialsName[0]);
+			}
+			vehicles[i].SetDrivingState(CEIVehicleBehaviour.DrivingState.RACE_BEGIN, false);
+		}
+	}
+	/// <summary>
+	/// Same as the TB preview but without rescaling, so the prefab keeps its own scale.
+	/// </summary>
+	public override void LoadVehiclePreview(CEGameManager.BuyableVehicle vehicle, float height, ref Transform vehiclePreview, float beginningAngle, int vehicleId)
+	{
+		GameObject gameObject = Resources.Load(Singleton<CEGameManager>.Instance.m_pathToVehiclesPreviewPrefab + "/" + vehicle.previewPrefabName) as GameObject;
+		vehiclePreview = Object.Instantiate<GameObject>(gameObject).transform;
+		vehiclePreview.parent = base.transform;
+		vehiclePreview.localPosition = Vector3.up * height;
+		vehiclePreview.localRotation = Quaternion.Euler(0f, beginningAngle, 0f);
+		if (!string.IsNullOrEmpty(vehicle.materialsName[0]))
+		{
+			vehiclePreview.GetComponent<CEMaterialLoader>().ApplyMaterialFromResources(Singleton<CEGameManager>.Instance.m_vehicleMaterialsPath + CEQualityManager.GetQualitySettings() + "/" + vehicle.materialsName[0]);
+		}
+	}
+}
