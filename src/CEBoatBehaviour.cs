@@ -152,7 +152,7 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
 
     void Update()
     {
-        if (m_drivingState == CEIVehicleBehaviour.DrivingState.NONE)
+        if (m_drivingState == CEIVehicleBehaviour.DrivingState.RACE_BEGIN)
         {
             return;
         }
@@ -211,7 +211,7 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
         }
 
         // Stop here when not driving; the raycast above has already applied the floating forces.
-        if (m_drivingState == CEIVehicleBehaviour.DrivingState.NONE)
+        if (m_drivingState == CEIVehicleBehaviour.DrivingState.RACE_BEGIN)
         {
             return;
         }
@@ -299,7 +299,7 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
                 // boat.
                 float relativeTilt = Vector3.Dot(m_transform.forward, tilt);
 
-                if (m_drivingState != CEIVehicleBehaviour.DrivingState.NONE)
+                if (m_drivingState != CEIVehicleBehaviour.DrivingState.RACE_BEGIN)
                 {
                     // The spring acts only while the ratio is above -m_influenceLengthPct. With
                     // the default 0.3 and height 0.1, there is no force once the hull is more than

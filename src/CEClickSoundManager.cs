@@ -19,7 +19,7 @@ public class CEClickSoundManager : Singleton<CEClickSoundManager>
 	/// <summary>
 	/// Either source must be assigned in the inspector before a click plays it.
 	/// </summary>
-	public void PlaySound(bool clickOk)
+	public void PlaySound(bool clickOk = true)
 	{
 		if (clickOk)
 			m_clickOkSound.Play();

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using GameDifficulty = CEOptionsManager.Difficulty;
 
 /**
 * Hold the settings of the game mode (levels, vehicles, items) and the player's saved progress

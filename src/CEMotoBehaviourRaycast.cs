@@ -345,7 +345,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
 
     private void Update()
     {
-        if (m_drivingState == DrivingState.NO_LEAGUE)
+        if (m_drivingState == DrivingState.RACE_BEGIN)
             return;
 
         m_vehicleCurrentVelocity = m_rigidBody.velocity;
@@ -397,7 +397,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
             RaycastAgainstGround();
         }
 
-        if (m_drivingState == DrivingState.NO_LEAGUE)
+        if (m_drivingState == DrivingState.RACE_BEGIN)
             return;
 
         m_vehicleCurrentVelocity = m_rigidBody.velocity;
@@ -497,7 +497,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
                 // facing the slope is pushed harder and the bike stays level with the road.
                 fAngle = Vector3.Dot(m_transform.forward, v3Perpendicular);
 
-                if (m_drivingState != DrivingState.NO_LEAGUE)
+                if (m_drivingState != DrivingState.RACE_BEGIN)
                 {
                     // The hover force is only applied while the bike is below the target or at
                     // most m_influenceLengthPct of the target above it. Higher than that, it is

@@ -5,6 +5,7 @@ using UnityEngine;
 /// </summary>
 public class CESoundManager : Singleton<CESoundManager>
 {
+    public enum SoundType { OBJECTIVE_MONEY = 0, MONEY_EARNED = 1 }
     [SerializeField]
     private AudioClip[] m_sounds;
 

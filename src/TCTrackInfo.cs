@@ -104,7 +104,7 @@ public class TCTrackInfo : CEIGameSpecificInfo
 			yield return new WaitForSeconds(m_resultPanel.m_timeBetweenLines);
 		}
 		// DIRECT mode only displays the sum of the tiers plus the coins. No money is added here.
-		if (Singleton<CEGameManager>.Instance.m_awardGainType == CEGameManager.AwardGainType.DIRECT)
+		if (Singleton<CEGameManager>.Instance.m_awardGainType == CEGameManager.AwardGainType.ADDING)
 		{
 			float objectiveMoney = 0f;
 			if (objective1Done)

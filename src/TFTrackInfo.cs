@@ -102,7 +102,7 @@ public class TFTrackInfo : CEIGameSpecificInfo
 			yield return new WaitForSeconds(m_resultPanel.m_timeBetweenLines);
 		}
 		// DIRECT mode displays the tier sum and coins without crediting anything here.
-		if (Singleton<CEGameManager>.Instance.m_awardGainType == CEGameManager.AwardGainType.DIRECT)
+		if (Singleton<CEGameManager>.Instance.m_awardGainType == CEGameManager.AwardGainType.ADDING)
 		{
 			float objectiveMoney = 0f;
 			if (objective1Done)

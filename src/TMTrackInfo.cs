@@ -108,7 +108,7 @@ public class TMTrackInfo : CEIGameSpecificInfo
 			yield return new WaitForSeconds(m_resultPanel.m_timeBetweenLines);
 		}
 
-		if (Singleton<CEGameManager>.Instance.m_awardGainType == CEGameManager.AwardGainType.PER_TRACK_COMPLETION)
+		if (Singleton<CEGameManager>.Instance.m_awardGainType == CEGameManager.AwardGainType.ADDING)
 		{
 			// Per-completion rewards add up every objective reached, e.g. first place earns
 			// award1+award2+award3.
@@ -152,7 +152,7 @@ public class TMTrackInfo : CEIGameSpecificInfo
 			
 			m_resultPanel.InitResultLine(5, new CEResultLineText.InitParams("+" + objectiveMoney, string.Empty));
 			if(objectiveMoney != 0)
-				Singleton<CESoundManager>.Instance.PlaySound(CESoundManager.SoundType.OBJECTIVE_MONEY);
+				Singleton<CESoundManager>.Instance.PlaySound((int)CESoundManager.SoundType.OBJECTIVE_MONEY);
 
 			yield return new WaitForSeconds(m_resultPanel.m_timeBetweenLines);
 			
@@ -163,7 +163,7 @@ public class TMTrackInfo : CEIGameSpecificInfo
 				coinValue = Singleton<CEGameManager>.Instance.GetCurrentLevelInfoPlus().collectibleValue;
 			
 			if(Singleton<CETrackManager>.Instance.GetCollectedCollectibles() != 0)
-				Singleton<CESoundManager>.Instance.PlaySound(CESoundManager.SoundType.OBJECTIVE_MONEY);
+				Singleton<CESoundManager>.Instance.PlaySound((int)CESoundManager.SoundType.OBJECTIVE_MONEY);
 			
 			m_resultPanel.InitResultLine(6, new CEResultLineText.InitParams("+" + Singleton<CETrackManager>.Instance.GetCollectedCollectibles(), "x" + coinValue));
 
@@ -173,7 +173,7 @@ public class TMTrackInfo : CEIGameSpecificInfo
 			float totalGain = objectiveMoney + Singleton<CETrackManager>.Instance.GetCollectedCollectibles() * coinValue;
 
 			if(totalGain != 0)
-				Singleton<CESoundManager>.Instance.PlaySound(CESoundManager.SoundType.MONEY_EARNED);
+				Singleton<CESoundManager>.Instance.PlaySound((int)CESoundManager.SoundType.MONEY_EARNED);
 			
 			m_resultPanel.InitResultLine(7, new CEResultLineText.InitParams("+" + totalGain, string.Empty));
 

@@ -26,6 +26,7 @@ namespace UnityEngine
 		static int s_pendingLevel = -1;
 		static AsyncOperation s_pendingOp;
 		static double s_fixedAccumulator;
+		const float c_timeSlack = 1e-4f; // float rounding of the summed frame times
 
 		/// <summary>Forgets every object, resource, time, prefs cache and input (the hooks above are kept).</summary>
 		public static void Reset()
@@ -113,8 +114,9 @@ namespace UnityEngine
 
 		static void EndOfFrame()
 		{
-			List<KeyValuePair<Object, float>> due = s_toDestroy.FindAll(p => p.Value <= Time.time);
-			s_toDestroy.RemoveAll(p => p.Value <= Time.time);
+			float now = Time.time + c_timeSlack;
+			List<KeyValuePair<Object, float>> due = s_toDestroy.FindAll(p => p.Value <= now);
+			s_toDestroy.RemoveAll(p => p.Value <= now);
 			foreach (KeyValuePair<Object, float> p in due)
 				DestroyNow(p.Key);
 			if (s_pendingLevel >= 0)
@@ -341,7 +343,7 @@ namespace UnityEngine
 				return null;
 			if (!owner.m_gameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+				Debug.LogError("Coroutine not started: the game object '" + owner.name + "' is inactive");
 				return null;
 			}
 			Coroutine c = new Coroutine { m_owner = owner, m_routine = routine };
@@ -386,7 +388,7 @@ namespace UnityEngine
 		{
 			object w = c.m_wait;
 			if (w is WaitForSeconds)
-				return Time.time >= c.m_resumeAt;
+				return Time.time + c_timeSlack >= c.m_resumeAt;
 			if (w is Coroutine inner)
 				return inner.m_done;
 			if (w is AsyncOperation op)

@@ -79,11 +79,8 @@ namespace UnityEngine
 					return t;
 			return default(T);
 		}
-		public Component GetComponentInChildren(Type type) { List<Component> l = Collect<Component>(type, true, false); return l.Count > 0 ? l[0] : null; }
 		public T GetComponentInChildren<T>() { List<T> l = Collect<T>(typeof(T), true, false); return l.Count > 0 ? l[0] : default(T); }
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Collect<T>(typeof(T), true, includeInactive).ToArray(); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Collect<Component>(type, true, includeInactive).ToArray(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Collect<T>(typeof(T), true, includeInactive).ToArray(); }
 
 		List<T> Collect<T>(Type type, bool children, bool includeInactive, List<T> into = null)
 		{
@@ -99,10 +96,8 @@ namespace UnityEngine
 			return into;
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		/// <summary>Calls methodName (any access level) on every enabled MonoBehaviour of this active object.</summary>
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			if (!activeInHierarchy)
 				return;

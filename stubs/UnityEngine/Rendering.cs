@@ -70,7 +70,6 @@ namespace UnityEngine
 				}
 				return sharedMaterial;
 			}
-			set { sharedMaterial = value; m_instanced = true; }
 		}
 	}
 
@@ -175,20 +174,6 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh sharedMesh;
-		[NonSerialized] bool m_instanced;
-
-		/// <summary>The filter's own copy of its mesh, made on first use.</summary>
-		public Mesh mesh
-		{
-			get
-			{
-				if (!m_instanced && sharedMesh != null)
-					sharedMesh = (Mesh)Instantiate(sharedMesh);
-				m_instanced = true;
-				return sharedMesh;
-			}
-			set { sharedMesh = value; m_instanced = true; }
-		}
 	}
 
 	public static class QualitySettings
