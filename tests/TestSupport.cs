@@ -34,3 +34,28 @@ public abstract class EngineTest
 		f.SetValue(target, value);
 	}
 }
+
+/// <summary>
+/// The game started as the example starts it, with its printed lines kept.
+/// </summary>
+public abstract class GameTest : EngineTest
+{
+	protected readonly System.Collections.Generic.List<string> m_lines = new System.Collections.Generic.List<string>();
+
+	/// <summary>Saved prefs first (lines "type key value", type i/f/s), then the start and the commands.</summary>
+	protected void Start(string game, params string[] prefs)
+	{
+		File.WriteAllLines(Path.Combine(m_dataFolder, "PlayerPrefs.txt"), Array.ConvertAll(prefs, p => p.Replace(' ', '\t')));
+		EngineHost.Output = m_lines.Add;
+		Example.Game.Start(new[] { "--game", game, "--data", m_dataFolder });
+	}
+
+	/// <summary>Runs the commands and gives what they printed.</summary>
+	protected string Run(params string[] commands)
+	{
+		int from = m_lines.Count;
+		foreach (string c in commands)
+			Example.Game.Command(c);
+		return string.Join("\n", m_lines.GetRange(from, m_lines.Count - from));
+	}
+}

@@ -1,6 +1,7 @@
 // Stand-in for the EZ GUI library's UIPanelBase and UIPanel (not the library's code).
-// Transitions are instant: BringIn shows the panel, Dismiss deactivates it, and the temporary
-// transition delegates run right then, once.
+// Transitions are instant: BringIn shows the panel, Dismiss takes it off the screen (it stays
+// active, as a panel moved out of view does), and the temporary transition delegates run right
+// then, once.
 using UnityEngine;
 
 public abstract class UIPanelBase : MonoBehaviour
@@ -10,6 +11,13 @@ public abstract class UIPanelBase : MonoBehaviour
 	/// <summary>The number the panel manager brings it in by.</summary>
 	public int index;
 	private TransitionCompleteDelegate m_tempTransitionDelegates;
+	private bool m_isShown;
+
+	/// <summary>Brought in and not dismissed since: on the screen.</summary>
+	public bool IsShown
+	{
+		get { return m_isShown; }
+	}
 
 	public bool IsTransitioning
 	{
@@ -25,12 +33,13 @@ public abstract class UIPanelBase : MonoBehaviour
 	public void BringIn()
 	{
 		gameObject.SetActive(true);
+		m_isShown = true;
 		EndTransition("Bring In");
 	}
 
 	public void Dismiss()
 	{
-		gameObject.SetActive(false);
+		m_isShown = false;
 		EndTransition("Dismiss");
 	}
 

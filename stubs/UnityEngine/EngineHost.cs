@@ -143,10 +143,12 @@ namespace UnityEngine
 			foreach (GameObject go in s_live.ToArray())
 				if (!go.m_destroyed && go.transform.m_parent == null && !go.m_persistent)
 					DestroyNow(go);
+			bool firstScene = Application.s_loadedLevel < 0;
 			Application.s_loadedLevel = level;
 			SceneBuilder?.Invoke(level);
+			// As the engine, the scene the player starts with gets no OnLevelWasLoaded.
 			foreach (MonoBehaviour mb in s_behaviours.ToArray())
-				if (!mb.m_destroyed && mb.m_gameObject.activeInHierarchy)
+				if (!firstScene && !mb.m_destroyed && mb.m_gameObject.activeInHierarchy)
 					Call(mb, "OnLevelWasLoaded", level, true);
 			if (s_pendingOp != null)
 				s_pendingOp.m_done = true;
