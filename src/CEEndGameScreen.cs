@@ -10,7 +10,7 @@ public class CEEndGameScreen : Singleton<CEEndGameScreen>
 	public SpriteText		m_endText;
 	public SpriteText		m_text;
 	[SerializeField]
-	private string			m_realEndText			= "CONGRATULATIONS ! YOU FINSHED THE GAME ! BUT ONLY BECAUSE CHUCK WALKER WANTED YOU TO...";
+	private string			m_realEndText			= "CONGRATULATIONS ! YOU FINISHED THE GAME ! BUT ONLY BECAUSE CHUCK WALKER WANTED YOU TO...";
 	public string			m_androidMoreGamesLink	= "https://moregames.example/android";
 	public string			m_iosMoreGamesLink		= "https://moregames.example/ios";
 

@@ -136,9 +136,7 @@ public class CELevelSelectionPanel : Singleton<CELevelSelectionPanel>
             Transform newButtonTransform = newButton.transform;
 
             newButtonTransform.parent = parentTransform;
-            // The x index uses levelID modulo the row's count; this matches the slot in the row
-            // because every earlier row is full.
-            newButtonTransform.localPosition = new Vector3(-m_levelButtonsSettings.buttonsGridWidth * 0.5f + ((levelID % lastRowLevelsNumber) + alignOffset) * spaceBetweenButtons,
+            newButtonTransform.localPosition = new Vector3(-m_levelButtonsSettings.buttonsGridWidth * 0.5f + ((levelID % m_levelButtonsSettings.numberPerRow) + alignOffset) * spaceBetweenButtons,
                                                            m_levelButtonsSettings.firstRowHeight - (levelID / m_levelButtonsSettings.numberPerRow) * m_levelButtonsSettings.heightBetweenRows,
                                                            m_levelButtonsSettings.zOffset);
 

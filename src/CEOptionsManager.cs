@@ -95,7 +95,7 @@ public class CEOptionsManager : Singleton<CEOptionsManager>
 		// If no setting, store the three buttons input
 		PlayerPrefs.SetInt("Input", (int)InputTypes.BUTTONS_3);
 		PlayerPrefs.Save();
-		return (int)InputTypes.GYRO;
+		return (int)InputTypes.BUTTONS_3;
 	}
 	
 	public static void SetUsingGyro(bool useGyro)

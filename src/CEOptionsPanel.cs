@@ -202,9 +202,7 @@ public class CEOptionsPanel : Singleton< CEOptionsPanel >
         }
 
         Singleton< CEClickSoundManager >.Instance.PlaySound();
-        // This reads the input-type toggle, not the effects toggle, so the stored effects setting
-        // follows that toggle's state.
-        CEQualityManager.SetUsingEffects( m_inputTypeToggleBox.StateNum == 1 );
+        CEQualityManager.SetUsingEffects( m_activateEffectsToggleBox.StateNum == 0 );
     }
 
     void OnCameraDistanceClick( IUIObject uiObject )

@@ -42,10 +42,11 @@ public abstract class GameTest : EngineTest
 {
 	protected readonly System.Collections.Generic.List<string> m_lines = new System.Collections.Generic.List<string>();
 
-	/// <summary>Saved prefs first (lines "type key value", type i/f/s), then the start and the commands.</summary>
+	/// <summary>Saved prefs first when given (lines "type key value", type i/f/s; else those of the last start), then the start.</summary>
 	protected void Start(string game, params string[] prefs)
 	{
-		File.WriteAllLines(Path.Combine(m_dataFolder, "PlayerPrefs.txt"), Array.ConvertAll(prefs, p => p.Replace(' ', '\t')));
+		if (prefs.Length > 0)
+			File.WriteAllLines(Path.Combine(m_dataFolder, "PlayerPrefs.txt"), Array.ConvertAll(prefs, p => p.Replace(' ', '\t')));
 		EngineHost.Output = m_lines.Add;
 		Example.Game.Start(new[] { "--game", game, "--data", m_dataFolder });
 	}

@@ -23,6 +23,7 @@ namespace Example
 				"m_playableVehiclesInfo", new[] { Vehicle("Player") },
 				"m_opponentsVehiclesInfo", new[] { Vehicle("Opponent1"), Vehicle("Opponent2"), Vehicle("Opponent3") },
 				"m_countdownSettings", Fields.New<GM.CountDownSettings>("timeBeforeGo", 3f),
+				"m_mustBuyVehiclesInOrder", true,
 				"m_buyableVehicles", new[] { Buyable(1, "Roadster", 0f, 150f, 1f), Buyable(2, "Coupe", 20000f, 180f, 1.2f), Buyable(3, "Racer", 60000f, 220f, 1.5f) },
 				"m_itemsInfo", new[] { Fields.New<GM.PurchasableItemInfo>("name", "Turbo", "maxItems", GM.C_MAX_TURBO_COUNT) },
 				"m_collectiblePrefabNames", new[] { "Collectibles/Coin" },

@@ -1,4 +1,5 @@
 // Scene 1: the menu (panel manager, Home, Levels, Options, Garage, Loading, the top bar) and its prefabs.
+using System.IO;
 using UnityEngine;
 using static Example.Fields;
 
@@ -7,10 +8,15 @@ namespace Example
 	public static class MenuScene
 	{
 		public const string C_RATE_POPUP = "CarEngine/Prefabs/GUI/RatePopup";
+		public const string C_PROMO_PATH = "Promo/";
 
-		/// <summary>Prefabs the menu loads from Resources: the garage previews and the rate popup.</summary>
+		/// <summary>What the menu loads from Resources: the promotion the game ships (its XML and picture), the garage previews and the rate popup.</summary>
 		public static void Register()
 		{
+			Resources.Register(C_PROMO_PATH + CEAutoPromoManager.C_XML_NAME.Split('.')[0], new TextAsset(
+				"<promos><game id=\"7\" name=\"Promo Game\"><Source os=\"Android\" market=\"0\" picture=\"promo7.png\" x=\"256\" y=\"128\"" +
+				" link=\"https://promo.example/game7\" money=\"500\"/></game></promos>"));
+			Resources.Register(C_PROMO_PATH + "promo7", new Texture2D(256, 128) { name = "promo7" });
 			for (int i = 1; i <= 3; i++)
 			{
 				int n = i;
@@ -40,12 +46,24 @@ namespace Example
 			GameObject menu = Obj("Menu");
 			UIPanelManager panels = menu.AddComponent<UIPanelManager>();
 			Add<TCCarLoader>("VehicleLoader", menu);
+			// The backdrop takes its material for the saved quality.
+			GameObject backdrop = Obj("Backdrop", menu);
+			backdrop.AddComponent<MeshRenderer>();
+			backdrop.AddComponent<CEMaterialLoader>().With("m_useQualityManager", true, "m_qualityManagerShaderToLoad", 0);
 
 			GameObject home = Panel("HomePanel", menu, CEMenuManager.Panels.HOME);
 			home.AddComponent<CEHomePanel>().With(
 				"m_playButton", Button("playButton", home, "Play"),
 				"m_moreGamesButton", Button("moreGamesButton", home, "More games"),
 				"m_optionsButton", Button("optionsButton", home, "Options"));
+			// The promotion: from the promo server when its mirror folder exists, else from Resources.
+			UIButton promo = Button("promoButton", home);
+			UIButton promoMoney = Button("promoMoneyIcon", home, "+$");
+			promo.Hide(true);
+			promoMoney.Hide(true);
+			home.AddComponent<CEAutoPromoManager>().With("m_loadFromInternet", Directory.Exists(EngineHost.WwwMirror),
+				"m_texturesPath", C_PROMO_PATH, "m_autopromoButton", promo, "m_moneyIcon", promoMoney);
+			home.AddComponent<CEAutopromoCarousel>();
 
 			GameObject levels = Panel("LevelsPanel", menu, CEMenuManager.Panels.LEVEL_SELECTION);
 			levels.AddComponent<CELevelSelectionPanel>().With(
@@ -95,6 +113,8 @@ namespace Example
 			GameObject loading = Panel("LoadingPanel", menu, CEMenuManager.Panels.LOADING);
 			Text("loadingText", loading, "Loading...");
 			GameObject wheel = Button("loadingWheel", loading).gameObject;
+			// On the screen whenever the menu activates it; no one brings it in.
+			loading.GetComponent<UIPanel>().BringIn();
 
 			menu.AddComponent<CEMenuManager>().With(
 				"m_panelManager", panels,
