@@ -36,6 +36,7 @@ namespace Example
 			EngineHost.SceneBuilder = BuildScene;
 			GameManagerPrefab.Register();
 			MenuScene.Register();
+			RaceScene.Register();
 			EngineHost.LoadScene(0);
 		}
 
@@ -45,7 +46,7 @@ namespace Example
 			{
 				case 0: SplashScene.Build(); break;
 				case 1: MenuScene.Build(); break;
-				// case 2: the race (Scenes/RaceScene.cs, by Variant) comes with the race issue.
+				case 2: RaceScene.Build(); break;
 				default: EngineHost.Output("error: no scene " + scene); break;
 			}
 		}

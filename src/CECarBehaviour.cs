@@ -68,6 +68,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
         float deltaTime = Time.deltaTime * Time.timeScale;
         this.UpdateWheelGraphics(v3RelativeVelocity, deltaTime);
         this.UpdateGear(v3RelativeVelocity);
+        this.m_lastRelativeVelocity = v3RelativeVelocity;
+        if (this.m_isInTurboMode) this.CheckTurboTime();
     }
 
     private void FixedUpdate()

@@ -400,6 +400,7 @@ public class CETrackManager : Singleton<CETrackManager>
 		}
 		
 		Singleton<CEGameButtonsManager>.Instance.ChangeConfig();
+		m_player.OnInputTypeChanged();
 		
 		m_racePhase = RacePhase.COUNT_DOWN;
 	}
@@ -760,7 +761,7 @@ public class CETrackManager : Singleton<CETrackManager>
 		int fastestLap = Mathf.Min(m_lapTimes);
 		
 		// Best time has been done
-		int bestLapTime = CEGameManager.GetLevelBestTime(currentLevel);
+		int bestLapTime = isInGamePlus ? CEGameManager.GetLevelBestTimePlus(currentLevel) : CEGameManager.GetLevelBestTime(currentLevel);
 		if(fastestLap < bestLapTime)
 		{
 			if(!isInGamePlus)

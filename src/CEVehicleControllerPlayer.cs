@@ -24,7 +24,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
     AnalogicStick m_stick = null;
 
     /// <summary>
-    /// 0 is tilt, 1 is stick, 2 is button set 2, 3 and 4 are button set 3.
+    /// 0 is tilt, 1 is stick, 2 is button set 2, 3, 4 and 5 are button set 3.
     /// </summary>
     int m_usedInputsType = 0;
 
@@ -229,7 +229,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
                     }
                 }
             }
-            else if( m_usedInputsType == 3 || m_usedInputsType == 4 )
+            else if( m_usedInputsType == 3 || m_usedInputsType == 4 || m_usedInputsType == 5 )
             {
                 m_vehicleCommand.throttle = 1;
 

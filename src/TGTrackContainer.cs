@@ -47,7 +47,8 @@ public class TGTrackContainer : Singleton<TGTrackContainer>
 	#region public methods
 
 	/// <summary>
-	/// A part that the scene's rules refuse after the previous one is left out and logged.
+	/// A part that the scene's rules refuse after the previous one is left out and logged. The
+	/// collectibles manager, when there is one, then places the track's collectibles.
 	/// </summary>
 	public void LoadTrack()
 	{
@@ -70,6 +71,12 @@ public class TGTrackContainer : Singleton<TGTrackContainer>
 			}
 			exit = AddPart(partPrefab, exit).FindChild(C_EXIT_MARKER_NAME);
 			lastPart = nodePart;
+		}
+
+		CECollectiblesManager collectibles = Singleton<CECollectiblesManager>.Instance;
+		if (collectibles != null)
+		{
+			collectibles.LoadCollectiblePrefabs();
 		}
 	}
 

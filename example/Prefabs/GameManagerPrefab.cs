@@ -58,10 +58,10 @@ namespace Example
 		{
 			return Fields.New<GM.LevelInfo>(
 				"sceneIdx", 2, "worldPrefabName", "World" + n, "environmentTexturesToLoad", "", "trackPrefabName", "Track" + n,
-				"lapsToWin", 3, "minPosToWin", 1, "collectibleValue", 1f,
+				"lapsToWin", 2, "minPosToWin", 1, "collectibleValue", 1f,
 				"opponents", new[] { Opponent(0), Opponent(1), Opponent(2) },
 				"playerCharacs", new[] { 150f, 1f },
-				"AICharacs", new[] { 140f + 20f * n, 1f },
+				"AICharacs", new[] { 90f + 20f * n, 1f },
 				"itemsPrices", new[] { 500f * n },
 				"awardLevel1", award, "awardLevel2", award * 3, "awardLevel3", award * 10);
 		}

@@ -1,0 +1,123 @@
+// The race cars: the player's car and the opponents' cars, loaded from Resources by the track manager.
+using UnityEngine;
+using static Example.Fields;
+
+namespace Example
+{
+	public static class VehiclePrefabs
+	{
+		/// <summary>CETrackManager.m_vehicleResourcesPath in the race scene.</summary>
+		public const string C_PATH = "Cars/";
+		/// <summary>Where the car rests on its springs above the road.</summary>
+		public const float C_REST_HEIGHT = 0.37f;
+		const float C_WHEEL_RADIUS = 0.35f;
+		static readonly string[] s_wheels = { "FL", "FR", "RL", "RR" };
+
+		public static void Register()
+		{
+			Resources.Register(C_PATH + "Player", EngineHost.NewPrefab(() => Car("Player", true)));
+			for (int i = 1; i <= 3; i++)
+			{
+				int n = i;
+				Resources.Register(C_PATH + "Opponent" + n, EngineHost.NewPrefab(() => Car("Opponent" + n, false)));
+			}
+		}
+
+		/// <summary>A car body on four wheel colliders; its body box is the collider that meets the start line and the coins.</summary>
+		static GameObject Car(string name, bool isPlayer)
+		{
+			GameObject car = new GameObject(name);
+			car.AddComponent<Rigidbody>().With("mass", 1000f, "drag", 0.05f, "angularDrag", 0.5f);
+
+			GameObject body = Obj("Body", car);
+			body.transform.localPosition = new Vector3(0f, 0.4f, 0f);
+			body.AddComponent<BoxCollider>().size = new Vector3(1.8f, 0.6f, 4f);
+			MeshRenderer bodyRenderer = body.AddComponent<MeshRenderer>();
+			body.AddComponent<CEStartTriggerDetector>();
+
+			Transform[] graphics = new Transform[4];
+			ParticleSystem[] smokes = new ParticleSystem[4];
+			Vector3[] wheelPositions = new Vector3[4];
+			for (int i = 0; i < 4; i++)
+			{
+				wheelPositions[i] = new Vector3(i % 2 == 0 ? -0.8f : 0.8f, 0f, i < 2 ? 1.3f : -1.3f);
+				// The behaviour turns each wheel's own pivot to show the steering.
+				GameObject pivot = Obj("Pivot" + s_wheels[i], car);
+				pivot.transform.localPosition = wheelPositions[i];
+				graphics[i] = Obj("Wheel" + s_wheels[i], pivot).transform;
+				graphics[i].localPosition = Vector3.zero; // Obj kept its world position: put it on its pivot
+				Add<WheelCollider>("Wheel" + s_wheels[i] + "Collider", car).radius = C_WHEEL_RADIUS;
+				smokes[i] = Particles("Smoke" + s_wheels[i], car);
+			}
+			Transform centerOfMass = Obj("CenterOfMass", car).transform;
+			ParticleSystem shock = Particles("ShockFx", car);
+
+			CEVehicle vehicle = car.AddComponent<CEVehicle>();
+			CECarBehaviour behaviour = car.AddComponent<CECarBehaviour>().With(
+				"m_gearsInfo", New<CEGearsInfo>(
+					"m_gears", new[] { Gear(60f), Gear(110f), Gear(150f) },
+					"m_turnCurve", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0.4f)),
+					"m_maxTurnDegrees", 25f),
+				"m_frontWheels", new[] { graphics[0], graphics[1] },
+				"m_rearWheels", new[] { graphics[2], graphics[3] },
+				"m_vehicleFxInfo", New<VehicleFxInfo>("shockParticles", shock, "shockParticlesTransform", shock.transform, "shockSoundIdx", 1),
+				"m_brakeInfo", New<BrakeInfo>("m_brakeForceMultiplier", 150f, "m_minBrakeForce", 500f, "m_turnMuliplier", 1.5f),
+				"m_driftInfo", New<DriftInfo>("m_canDrift", false),
+				"m_turboInfo", New<TurboInfo>("soundIdx", 0, "turboDuration", 2f, "instantBoost", 10f),
+				"m_turboFx", new[] { Particles("TurboFx", car) },
+				"m_shockLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
+				"m_carFxInfo", New<CarFxInfo>("skidmarkSmokeFL", smokes[0], "skidmarkSmokeFR", smokes[1], "skidmarkSmokeRL", smokes[2], "skidmarkSmokeRR", smokes[3]),
+				"m_centerOfMass", centerOfMass,
+				"m_suspensionInfo", New<CESuspensionInfo>("m_suspensionRange", 0.1f, "m_suspensionDamper", 4000f, "m_susprensionSpringFront", 30000f, "m_suspensionSpringRear", 30000f),
+				"m_useRigidbodyConstraints", true,
+				"m_mainBodyCollider", body);
+
+			CEIVehicleController controller;
+			if (isPlayer)
+			{
+				controller = car.AddComponent<CEVehicleControllerPlayer>().With("m_driftAutomatically", false);
+				car.AddComponent<CEPlayerCollisionsManager>();
+			}
+			else
+			{
+				car.AddComponent<CEPathfindingComponent>();
+				controller = car.AddComponent<CEAIVehicleController>().With(
+					"m_carSize", new Vector2(1.8f, 4f),
+					"m_collisionUsedLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
+					"m_proximityMinSqrDistance", 100f);
+			}
+			car.AddComponent<CECarPhysicsComponent>().Set("m_applyRotationReduction", false);
+			CEMaterialLoader materialLoader = car.AddComponent<CEMaterialLoader>();
+			materialLoader.m_renderers = new Renderer[] { bodyRenderer };
+			CEVehicleSoundFxManager soundFx = car.AddComponent<CEVehicleSoundFxManager>().With(
+				"m_sounds", new[] { Clip("Turbo"), Clip("Shock") },
+				"m_soundName", new[] { "Turbo", "Shock" },
+				"m_soundVolumes", new[] { 1f, 1f });
+			// Only the player's engine is heard: an opponent's loops would fill the output.
+			car.AddComponent<CECarSoundManager>().With(
+				"m_soundD", isPlayer ? Clip("EngineLow") : null,
+				"m_skidSound", isPlayer ? Clip("Skid") : null);
+
+			vehicle.With(
+				"m_behaviour", behaviour,
+				"m_carController", controller,
+				"m_materialLoader", materialLoader,
+				"m_soundFxManager", soundFx,
+				"m_geometryInfo", New<GeometryInfo>("m_wheelsLocalPosition", wheelPositions, "m_vehicleSize", new Vector2(1.8f, 4f)));
+			return car;
+		}
+
+		/// <summary>A gear up to maxSpeed km/h whose torque fades from 900 to 630 across it.</summary>
+		static CEGearsInfo.Gear Gear(float maxSpeed)
+		{
+			return New<CEGearsInfo.Gear>("maxGearSpeed", maxSpeed, "torque", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0.7f)), "torqueMultiplier", 900f);
+		}
+
+		static ParticleSystem Particles(string name, GameObject parent)
+		{
+			ParticleSystem p = Add<ParticleSystem>(name, parent);
+			p.playOnAwake = false;
+			return p;
+		}
+	}
+}
