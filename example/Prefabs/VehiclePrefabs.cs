@@ -23,6 +23,19 @@ namespace Example
 			}
 		}
 
+		/// <summary>The cars' loader on the menu's or the race's managers: it makes the garage previews and the race's cars.</summary>
+		public static void AddLoader(GameObject managers)
+		{
+			managers.AddComponent<TCCarLoader>();
+		}
+
+		/// <summary>The cars' loader and track info in the race scene.</summary>
+		public static void AddTo(GameObject managers, CETrackManager track)
+		{
+			AddLoader(managers);
+			track.With("m_vehicleResourcesPath", C_PATH, "m_gameSpecificInfo", track.gameObject.AddComponent<TCTrackInfo>());
+		}
+
 		/// <summary>A car body on four wheel colliders; its body box is the collider that meets the start line and the coins.</summary>
 		static GameObject Car(string name, bool isPlayer)
 		{

@@ -45,7 +45,14 @@ namespace Example
 			// turbo count reaches CEGaragePanel.Instance before showing it.
 			GameObject menu = Obj("Menu");
 			UIPanelManager panels = menu.AddComponent<UIPanelManager>();
-			Add<TCCarLoader>("VehicleLoader", menu);
+			GameObject loader = Obj("VehicleLoader", menu);
+			switch (Game.Variant)
+			{
+				case "formula": FormulaPrefabs.AddLoader(loader); break;
+				case "motos": MotoPrefabs.AddLoader(loader); break;
+				case "boats": BoatPrefabs.AddLoader(loader); break;
+				default: VehiclePrefabs.AddLoader(loader); break;
+			}
 			// The backdrop takes its material for the saved quality.
 			GameObject backdrop = Obj("Backdrop", menu);
 			backdrop.AddComponent<MeshRenderer>();

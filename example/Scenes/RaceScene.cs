@@ -20,7 +20,13 @@ namespace Example
 
 		public static void Register()
 		{
-			VehiclePrefabs.Register();
+			switch (Game.Variant)
+			{
+				case "formula": FormulaPrefabs.Register(); break;
+				case "motos": MotoPrefabs.Register(); break;
+				case "boats": BoatPrefabs.Register(); break;
+				default: VehiclePrefabs.Register(); break;
+			}
 			TrackPrefabs.Register();
 			RaceGuiPrefabs.Register();
 		}
@@ -30,7 +36,6 @@ namespace Example
 			GameObject race = Obj("Race");
 
 			GameObject managers = Obj("Managers", race);
-			managers.AddComponent<TCCarLoader>();
 			managers.AddComponent<TCCharacsCalculator>();
 			managers.AddComponent<CEVehicleSimplePathfindingManager>();
 			managers.AddComponent<CEVehiclePhysicsManager>().With(
@@ -112,11 +117,17 @@ namespace Example
 				"m_opponentIconPrefab", EngineHost.NewPrefab(() => new GameObject("OpponentIcon").AddComponent<CEMinimapIcon>().gameObject));
 
 			GameObject trackManager = Obj("TrackManager", race);
-			trackManager.AddComponent<CETrackManager>().With(
+			CETrackManager track = trackManager.AddComponent<CETrackManager>().With(
 				"m_countDown", countDown.GetComponent<CEFxRaceCountDown>(),
-				"m_lineMinimap", minimap.GetComponent<CEStraightMinimap>(),
-				"m_vehicleResourcesPath", VehiclePrefabs.C_PATH,
-				"m_gameSpecificInfo", trackManager.AddComponent<TCTrackInfo>());
+				"m_lineMinimap", minimap.GetComponent<CEStraightMinimap>());
+			// The variant's own parts: its vehicle loader (and additional data), its track info and its vehicles' path.
+			switch (Game.Variant)
+			{
+				case "formula": FormulaPrefabs.AddTo(managers, track); break;
+				case "motos": MotoPrefabs.AddTo(managers, track); break;
+				case "boats": BoatPrefabs.AddTo(managers, track); break;
+				default: VehiclePrefabs.AddTo(managers, track); break;
+			}
 
 			GameObject endRaceFx = Obj("EndRaceFx", race);
 			endRaceFx.AddComponent<CEEndRaceFx>().With(
