@@ -48,6 +48,7 @@ public abstract class GameTest : EngineTest
 		if (prefs.Length > 0)
 			File.WriteAllLines(Path.Combine(m_dataFolder, "PlayerPrefs.txt"), Array.ConvertAll(prefs, p => p.Replace(' ', '\t')));
 		EngineHost.Output = m_lines.Add;
+		UnityEngine.Random.seed = 7;
 		Example.Game.Start(new[] { "--game", game, "--data", m_dataFolder });
 	}
 
@@ -58,5 +59,17 @@ public abstract class GameTest : EngineTest
 		foreach (string c in commands)
 			Example.Game.Command(c);
 		return string.Join("\n", m_lines.GetRange(from, m_lines.Count - from));
+	}
+
+	/// <summary>From the menu into level 1's race (the input popup on the screen).</summary>
+	protected void StartRace(string game, params string[] prefs)
+	{
+		Start(game, prefs);
+		Run("wait 9", "click playButton", "click levelTile", "wait 0.1");
+	}
+
+	protected static CEVehicle Player()
+	{
+		return UnityEngine.Object.FindObjectOfType<CEVehicleControllerPlayer>().GetComponent<CEVehicle>();
 	}
 }

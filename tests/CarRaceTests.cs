@@ -1,0 +1,172 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class CarRaceTests : GameTest
+{
+	/// <summary>Two laps of level 1's loop on the buttons, steering into each right corner.</summary>
+	static readonly string[] s_winningDrive = {
+		"click buttonsButton", "wait 10.06", "hold rightButton3 0.68", "wait 2.76", "hold rightButton3 0.64", "wait 3.88", "hold rightButton3 0.62",
+		"wait 2.44", "hold rightButton3 0.64", "wait 3.86", "hold rightButton3 0.62", "wait 2.40", "hold rightButton3 0.62", "wait 3.84",
+		"hold rightButton3 0.64", "wait 2.56", "hold rightButton3 0.62" };
+
+	/// <summary>How far the player's car turned since that heading, in -180..180 degrees (right is positive).</summary>
+	static float Turn(float heading)
+	{
+		return (Player().transform.eulerAngles.y - heading + 540f) % 360f - 180f;
+	}
+
+	[Fact]
+	public void J10TheRaceSceneHoldsTheWorldTheTrackAndTheCarsOnTheGrid()
+	{
+		StartRace("cars");
+		Assert.Equal(2, Application.loadedLevel);
+		TGTrackContainer track = Object.FindObjectOfType<TGTrackContainer>();
+		Assert.True(track.GetComponentsInChildren<NCTrackNodePart>().Length > 4);
+		Assert.NotNull(GameObject.Find("World1(Clone)"));
+		CEVehicle[] cars = Object.FindObjectsOfType(typeof(CEVehicle)).Cast<CEVehicle>().ToArray();
+		Assert.Equal(4, cars.Length);
+		Assert.Single(cars, c => c.GetComponent<CEVehicleControllerPlayer>() != null);
+		foreach (CEVehicle car in cars)
+			Assert.Contains(track.m_startingPositions.GetComponentsInChildren<CEStartingPosition>(),
+				p => (p.transform.position - car.transform.position).magnitude < 1f);
+	}
+
+	[Fact]
+	public void J11TheFirstRaceAsksForTheInputAndTheChoiceSteers()
+	{
+		StartRace("cars");
+		Assert.Contains("gyroButton", Run("screen"));
+		Run("click buttonsButton", "wait 5");
+		Assert.Equal((int)CEOptionsManager.InputTypes.BUTTONS, CEOptionsManager.GetInputType());
+		float heading = Player().transform.eulerAngles.y;
+		Run("hold rightButton3 0.5");
+		Assert.InRange(Turn(heading), 5f, 90f);
+
+		StartRace("cars", "i Mute 0");
+		Run("click gyroButton", "wait 5");
+		heading = Player().transform.eulerAngles.y;
+		Run("tilt 1", "wait 0.5", "tilt 0");
+		Assert.InRange(Turn(heading), 5f, 90f);
+		Assert.DoesNotContain("gyroButton", Run("key Escape", "click pauseQuitButton", "wait 2", "click playButton", "click levelTile", "wait 0.1", "screen"));
+	}
+
+	[Fact]
+	public void J12TheCarsWaitForTheCountdownThenGo()
+	{
+		StartRace("cars");
+		string counting = Run("click buttonsButton", "wait 2.5", "screen");
+		Assert.Contains("speedText: 0", counting);
+		Assert.DoesNotContain("positionText", counting);
+		Assert.Contains("positionText: 1 / 4", Run("wait 2", "screen"));
+		Assert.All(Object.FindObjectsOfType(typeof(CEVehicle)).Cast<CEVehicle>(), c => Assert.True(c.GetLastLocalVelocity() > 1f));
+	}
+
+	[Fact]
+	public void J13ThePlayerBrakesUsesATurboAndChangesViews()
+	{
+		StartRace("cars");
+		Run("click gyroButton", "wait 10");
+		float speed = Player().GetLastLocalVelocity();
+		string turbo = Run("hold turboButton 0.1", "wait 1", "screen");
+		Assert.Contains("Sound: Turbo", turbo);
+		Assert.Contains("turboButton: 9", turbo);
+		Assert.Equal(9, CEGameManager.GetTurboCnt());
+		Assert.True(Player().GetLastLocalVelocity() > speed + 2f);
+		ParticleSystem turboFx = Player().transform.FindChild("TurboFx").GetComponent<ParticleSystem>();
+		Assert.True(turboFx.isPlaying);
+		Run("wait 6");
+		Assert.False(turboFx.isPlaying);
+		speed = Player().GetLastLocalVelocity();
+		Run("hold brakeButton 1");
+		Assert.True(Player().GetLastLocalVelocity() < speed - 5f);
+		int view = CEGameManager.GetPreferredCameraView();
+		Run("click cameraViewButton");
+		Assert.NotEqual(view, CEGameManager.GetPreferredCameraView());
+		Run("key Escape", "click pauseInputTypeToggle", "click pauseResumeButton", "wait 1");
+		Assert.Equal((int)CEOptionsManager.InputTypes.STICK, CEOptionsManager.GetInputType());
+		speed = Player().GetLastLocalVelocity();
+		Run("hold stickDown 1");
+		Assert.True(Player().GetLastLocalVelocity() < speed - 5f);
+	}
+
+	[Fact]
+	public void J14OpponentsFollowTheLoopAndAStuckOneRespawns()
+	{
+		StartRace("cars");
+		Run("click buttonsButton", "wait 20");
+		CEVehicle[] opponents = Object.FindObjectsOfType(typeof(CEAIVehicleController)).Cast<CEAIVehicleController>().Select(c => c.GetComponent<CEVehicle>()).ToArray();
+		Assert.Equal(3, opponents.Length);
+		Assert.All(opponents, o => Assert.True(o.m_currentLap >= 1 || o.m_currentCheckpoint.id > 3));
+		Assert.DoesNotContain("Sound: Shock", string.Join("\n", m_lines));
+
+		Rigidbody stuck = opponents[0].GetComponent<Rigidbody>();
+		stuck.constraints = RigidbodyConstraints.FreezeAll;
+		Vector3 where = stuck.transform.position;
+		Run("wait 3");
+		Assert.True((stuck.transform.position - where).magnitude > 5f);
+	}
+
+	[Fact]
+	public void J15LapsPositionCoinsAndWrongWayShowOnTheHud()
+	{
+		StartRace("cars");
+		Run(s_winningDrive.Take(9).ToArray());
+		string hud = Run("screen");
+		Assert.Contains("lapText: 2 / 2", hud);
+		Assert.Contains("positionText: 1 / 4", hud);
+		Assert.Matches("coinsText: \\+ [1-9]", hud);
+		Assert.Contains("Sound: Coin", string.Join("\n", m_lines));
+		Assert.Equal(1, Player().m_currentLap);
+
+		StartRace("cars", "i Mute 0");
+		Run("click buttonsButton", "wait 5", "hold rightButton3 1.2", "wait 2");
+		Assert.Contains("wrongWayText: WRONG WAY", Run("screen"));
+	}
+
+	[Fact]
+	public void J16PauseStopsTheRaceAndResumesRetriesOrQuits()
+	{
+		StartRace("cars");
+		Run("click buttonsButton", "wait 6");
+		string paused = Run("key Escape", "screen");
+		Assert.Contains("pauseResumeButton", paused);
+		Vector3 where = Player().transform.position;
+		Run("wait 2");
+		Assert.True((Player().transform.position - where).magnitude < 0.5f);
+		Run("click pauseMuteToggle");
+		Assert.True(CEOptionsManager.IsSoundMute());
+		Run("click pauseResumeButton", "wait 1");
+		Assert.True((Player().transform.position - where).magnitude > 3f);
+		Assert.Contains("scene 2", Run("hold homeButton 0.1", "click pauseRetryButton", "wait 1", "screen"));
+		Assert.True(Player().transform.position == Object.FindObjectOfType<TGTrackContainer>().m_startingPositions.GetComponentsInChildren<CEStartingPosition>().Last().transform.position
+			|| Player().GetLastLocalVelocity() < 1f);
+		Assert.Contains("playButton", Run("key Escape", "click pauseQuitButton", "wait 2", "screen"));
+	}
+
+	[Fact]
+	public void J17TheRaceEndPaysTheResultSavesItAndUnlocksTheNextLevel()
+	{
+		StartRace("cars", "i Difficulty 2");
+		Run(s_winningDrive);
+		string results = Run("wait 12", "screen");
+		Assert.Contains("YOU ARE [#77E036]1/4", results);
+		Assert.Contains("+3000", results);
+		Assert.Contains("nextButton: NEXT LEVEL", results);
+		Assert.True(CEGameManager.GetMoney() > 3000f);
+		Assert.Equal(1, CEGameManager.GetLevelBestPositionPerDifficulty(1, 2));
+		Assert.True(CEGameManager.GetLevelBestTime(1) < 20000);
+		Assert.False(CEGameManager.IsLevelLocked(2));
+		Run("click nextButton", "wait 4");
+		Assert.Equal(2, Singleton<CESceneManager>.Instance.GetTrackIdx());
+		Assert.NotNull(GameObject.Find("World2(Clone)"));
+	}
+
+	[Fact]
+	public void J19TheRaceMusicPlaysInTheRaceAndTheMenuMusicComesBack()
+	{
+		StartRace("cars");
+		Assert.Contains("Sound: RaceMusic", string.Join("\n", m_lines));
+		Assert.Contains("Sound: MenuMusic", Run("click buttonsButton", "wait 4", "key Escape", "click pauseQuitButton", "wait 2"));
+	}
+}
