@@ -5,7 +5,7 @@ using Xunit;
 public class CarRaceTests : GameTest
 {
 	/// <summary>Two laps of level 1's loop on the buttons, steering into each right corner.</summary>
-	static readonly string[] s_winningDrive = {
+	internal static readonly string[] s_winningDrive = {
 		"click buttonsButton", "wait 10.06", "hold rightButton3 0.68", "wait 2.76", "hold rightButton3 0.64", "wait 3.88", "hold rightButton3 0.62",
 		"wait 2.44", "hold rightButton3 0.64", "wait 3.86", "hold rightButton3 0.62", "wait 2.40", "hold rightButton3 0.62", "wait 3.84",
 		"hold rightButton3 0.64", "wait 2.56", "hold rightButton3 0.62" };
