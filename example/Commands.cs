@@ -30,6 +30,8 @@ namespace Example
 			}
 			CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
 			EngineHost.Reset();
+			// The same random draws (grid slots, AI) each start, so that a typed session replays the same.
+			UnityEngine.Random.seed = 7;
 			Directory.CreateDirectory(data);
 			EngineHost.DataFolder = data;
 			EngineHost.WwwMirror = Path.Combine(data, "promo-server");

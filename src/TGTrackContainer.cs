@@ -73,6 +73,13 @@ public class TGTrackContainer : Singleton<TGTrackContainer>
 			lastPart = nodePart;
 		}
 
+		// The vehicle loader hears which track (numbered from 1) is now laid, e.g. to dress the vehicles for its world.
+		CEIVehicleLoader vehicleLoader = Singleton<CEIVehicleLoader>.Instance;
+		if (vehicleLoader != null)
+		{
+			vehicleLoader.OnTrackLoaded(Singleton<CESceneManager>.Instance.GetTrackIdx());
+		}
+
 		CECollectiblesManager collectibles = Singleton<CECollectiblesManager>.Instance;
 		if (collectibles != null)
 		{

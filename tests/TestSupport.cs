@@ -48,7 +48,6 @@ public abstract class GameTest : EngineTest
 		if (prefs.Length > 0)
 			File.WriteAllLines(Path.Combine(m_dataFolder, "PlayerPrefs.txt"), Array.ConvertAll(prefs, p => p.Replace(' ', '\t')));
 		EngineHost.Output = m_lines.Add;
-		UnityEngine.Random.seed = 7;
 		Example.Game.Start(new[] { "--game", game, "--data", m_dataFolder });
 	}
 

@@ -37,7 +37,7 @@ namespace Example
 		}
 
 		/// <summary>A car body on four wheel colliders; its body box is the collider that meets the start line and the coins.</summary>
-		static GameObject Car(string name, bool isPlayer)
+		internal static GameObject Car(string name, bool isPlayer)
 		{
 			GameObject car = new GameObject(name);
 			car.AddComponent<Rigidbody>().With("mass", 1000f, "drag", 0.05f, "angularDrag", 0.5f);
