@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Each variant's race, from the menu to the results, by a typed session that wins it (tests/Sessions),
+/// stopped at the go to check what the variant adds to the car race.
+/// </summary>
+public class VariantRaceTests : GameTest
+{
+	string[] m_session;
+
+	/// <summary>Starts the variant and runs its session up to the input choice.</summary>
+	void StartSession(string game)
+	{
+		m_session = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Sessions", game + ".txt"));
+		Start(game);
+		Run(m_session.TakeWhile(l => l != "click buttonsButton").ToArray());
+	}
+
+	/// <summary>The rest of the session: the race and its results.</summary>
+	string FinishSession()
+	{
+		string results = Run(m_session.SkipWhile(l => l != "click buttonsButton").ToArray());
+		Assert.Contains("YOU ARE [#77E036]1/4", results);
+		Assert.False(CEGameManager.IsLevelLocked(2));
+		Assert.True(CEGameManager.GetMoney() > 2000f);
+		return results;
+	}
+
+	static CEVehicle[] Vehicles()
+	{
+		return UnityEngine.Object.FindObjectsOfType(typeof(CEVehicle)).Cast<CEVehicle>().ToArray();
+	}
+
+	[Fact]
+	public void FormulaCarsCarryTheirPilotsAndTheWorldsDecals()
+	{
+		StartSession("formula");
+		Assert.All(Vehicles(), v => Assert.NotNull(v.GetComponentInChildren<CEPilot>()));
+		Assert.Equal("World1", Player().transform.FindChild("Renderers").FindChild("Decals").GetComponent<MeshRenderer>().sharedMaterial.mainTexture.name);
+		Assert.Contains("shopButton: SHOP", FinishSession());
+	}
+
+	[Fact]
+	public void MotosHoverWithNoWheelsAndTheirRidersLeanInTheCorners()
+	{
+		StartSession("motos");
+		Assert.All(Vehicles(), v => Assert.Empty(v.GetComponentsInChildren<WheelCollider>()));
+		CEVehicleAnimator rider = Player().GetComponentInChildren<CEPilot>().m_animator;
+		Run(m_session.SkipWhile(l => l != "click buttonsButton").Take(4).ToArray());
+		Assert.InRange(Player().transform.position.y, 0.01f, 1f);
+		Assert.Equal(0, rider.m_lastAnimationPlayed);
+		Run("hold rightButton3 0.6");
+		Assert.Contains(rider.m_lastAnimationPlayed, new[] { 3, 4 });
+		StartSession("motos");
+		FinishSession();
+	}
+
+	[Fact]
+	public void BoatsFloatOnTheCourseAndSlowOnTheBanks()
+	{
+		StartSession("boats");
+		Assert.All(Vehicles(), v => Assert.IsType<CEBoatBehaviour>(v.GetBehaviour()));
+		Assert.Contains("shopButton: SHOP", FinishSession());
+		StartSession("boats");
+		Run("click buttonsButton", "wait 9");
+		float onCourse = Player().GetLastLocalVelocity();
+		Run("hold leftButton3 1", "wait 5");
+		Assert.True(Player().GetLastLocalVelocity() < onCourse * 0.8f);
+	}
+}
