@@ -83,6 +83,13 @@ public class CarRaceTests : GameTest
 		int view = CEGameManager.GetPreferredCameraView();
 		Run("click cameraViewButton");
 		Assert.NotEqual(view, CEGameManager.GetPreferredCameraView());
+		UIButton rearView = GameObject.Find("rearViewButton").GetComponent<UIButton>();
+		rearView.SetPressed(true);
+		Run("wait 0.5");
+		Assert.True(Vector3.Dot(Camera.main.transform.position - Player().transform.position, Player().transform.forward) > 0f);
+		rearView.SetPressed(false);
+		Run("wait 0.5");
+		Assert.True(Vector3.Dot(Camera.main.transform.position - Player().transform.position, Player().transform.forward) < 0f);
 		Run("key Escape", "click pauseInputTypeToggle", "click pauseResumeButton", "wait 1");
 		Assert.Equal((int)CEOptionsManager.InputTypes.STICK, CEOptionsManager.GetInputType());
 		speed = Player().GetLastLocalVelocity();
@@ -111,7 +118,9 @@ public class CarRaceTests : GameTest
 	public void J15LapsPositionCoinsAndWrongWayShowOnTheHud()
 	{
 		StartRace("cars");
+		Vector3 icon = GameObject.Find("PlayerIcon(Clone)").transform.position;
 		Run(s_winningDrive.Take(9).ToArray());
+		Assert.NotEqual(icon, GameObject.Find("PlayerIcon(Clone)").transform.position);
 		string hud = Run("screen");
 		Assert.Contains("lapText: 2 / 2", hud);
 		Assert.Contains("positionText: 1 / 4", hud);

@@ -7,8 +7,9 @@ public class MenuJobsTests : GameTest
 	[Fact]
 	public void J4TilesShowProgressAndOnlyAnUnlockedTileLoadsItsRace()
 	{
-		Start("cars", "i Locked-1 0", "i Locked-2 0", "i LastUnlocked 2", "i BestTime-1 65432", "i BestPosition-0-1 1", "i BestPosition-1-1 2");
+		Start("cars", "i Locked-1 0", "i Locked-2 0", "i LastUnlocked 2", "i BestTime-1 65432", "i BestPosition-0-1 1", "i BestPosition-1-1 2", "i BestPosition+-1 1");
 		string page = Run("wait 9", "click playButton", "wait 1", "screen");
+		Assert.Contains("gamePlusCompletion: [state 3]", page);
 		Assert.Contains("bestTimeText: 01:05.432", page);
 		Assert.Contains("completion1: [state 2]\ncompletion2: [state 2]\ncompletion3: [state 1]", page);
 		Assert.DoesNotContain("lockedIcon", page);
