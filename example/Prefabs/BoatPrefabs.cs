@@ -84,35 +84,10 @@ namespace Example
 				"m_rendererMoveInfo", New<BoatRendererMoveInfo>("maxRotationSpeed", new Vector3(-20f, 0f, 10f), "rotationVelocityCoefs", new Vector3(1f, 0f, 1f), "lateralRotationFreq", 0.05f),
 				"m_mainBodyCollider", hull);
 
-			CEIVehicleController controller;
-			if (isPlayer)
-			{
-				controller = boat.AddComponent<CEVehicleControllerPlayer>().With("m_driftAutomatically", false);
-				boat.AddComponent<CEPlayerCollisionsManager>();
-			}
-			else
-			{
-				boat.AddComponent<CEPathfindingComponent>();
-				controller = boat.AddComponent<CEAIVehicleController>().With(
-					"m_carSize", new Vector2(1.8f, 4.5f),
-					"m_collisionUsedLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
-					"m_proximityMinSqrDistance", 100f);
-			}
-			CEMaterialLoader materialLoader = boat.AddComponent<CEMaterialLoader>();
-			materialLoader.m_renderers = new Renderer[] { hullMesh };
-			CEVehicleSoundFxManager soundFx = boat.AddComponent<CEVehicleSoundFxManager>().With(
-				"m_sounds", new[] { Clip("Turbo"), Clip("Shock") },
-				"m_soundName", new[] { "Turbo", "Shock" },
-				"m_soundVolumes", new[] { 1f, 1f });
+			VehiclePrefabs.Drive(vehicle, behaviour, isPlayer, new Vector2(1.8f, 4.5f), hullMesh, new Vector3[0]);
 			// Only the player's outboard is heard: an opponent's loop would fill the output.
 			boat.AddComponent<CESimpleVehicleSoundManager>().With("m_engineSoundClip", isPlayer ? Clip("Outboard") : null, "m_engineSoundVolume", 1f);
 
-			vehicle.With(
-				"m_behaviour", behaviour,
-				"m_carController", controller,
-				"m_materialLoader", materialLoader,
-				"m_soundFxManager", soundFx,
-				"m_geometryInfo", New<GeometryInfo>("m_wheelsLocalPosition", new Vector3[0], "m_vehicleSize", new Vector2(1.8f, 4.5f)));
 			return boat;
 		}
 
@@ -120,13 +95,6 @@ namespace Example
 		static CEGearsInfo.Gear Gear(float maxSpeed)
 		{
 			return New<CEGearsInfo.Gear>("maxGearSpeed", maxSpeed, "torque", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0.6f)), "torqueMultiplier", 1f);
-		}
-
-		static ParticleSystem Particles(string name, GameObject parent)
-		{
-			ParticleSystem p = Add<ParticleSystem>(name, parent);
-			p.playOnAwake = false;
-			return p;
 		}
 	}
 }

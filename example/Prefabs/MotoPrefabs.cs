@@ -97,35 +97,10 @@ namespace Example
 				"m_shockLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
 				"m_mainBodyCollider", body);
 
-			CEIVehicleController controller;
-			if (isPlayer)
-			{
-				controller = moto.AddComponent<CEVehicleControllerPlayer>().With("m_driftAutomatically", false);
-				moto.AddComponent<CEPlayerCollisionsManager>();
-			}
-			else
-			{
-				moto.AddComponent<CEPathfindingComponent>();
-				controller = moto.AddComponent<CEAIVehicleController>().With(
-					"m_carSize", new Vector2(0.8f, 2f),
-					"m_collisionUsedLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
-					"m_proximityMinSqrDistance", 100f);
-			}
-			CEMaterialLoader materialLoader = moto.AddComponent<CEMaterialLoader>();
-			materialLoader.m_renderers = new Renderer[] { bodyRenderer };
-			CEVehicleSoundFxManager soundFx = moto.AddComponent<CEVehicleSoundFxManager>().With(
-				"m_sounds", new[] { Clip("Turbo"), Clip("Shock") },
-				"m_soundName", new[] { "Turbo", "Shock" },
-				"m_soundVolumes", new[] { 1f, 1f });
+			VehiclePrefabs.Drive(vehicle, behaviour, isPlayer, new Vector2(0.8f, 2f), bodyRenderer, null);
 			// Only the player's engine is heard: an opponent's loop would fill the output.
 			moto.AddComponent<CESimpleVehicleSoundManager>().With("m_engineSoundClip", isPlayer ? Clip("MotoEngine") : null, "m_engineSoundVolume", 1f);
 
-			vehicle.With(
-				"m_behaviour", behaviour,
-				"m_carController", controller,
-				"m_materialLoader", materialLoader,
-				"m_soundFxManager", soundFx,
-				"m_geometryInfo", New<GeometryInfo>("m_vehicleSize", new Vector2(0.8f, 2f)));
 			return moto;
 		}
 
@@ -156,13 +131,6 @@ namespace Example
 			CEVehicleAnimator animator = rider.AddComponent<CEVehicleAnimator>().With("m_animation", rider.AddComponent<Animation>(), "m_animationsName", s_riderClips);
 			rider.AddComponent<CEPilot>().With("m_materialLoader", loader, "m_animator", animator);
 			return rider;
-		}
-
-		static ParticleSystem Particles(string name, GameObject parent)
-		{
-			ParticleSystem p = Add<ParticleSystem>(name, parent);
-			p.playOnAwake = false;
-			return p;
 		}
 	}
 }

@@ -85,52 +85,53 @@ namespace Example
 				"m_useRigidbodyConstraints", true,
 				"m_mainBodyCollider", body);
 
-			CEIVehicleController controller;
-			if (isPlayer)
-			{
-				controller = car.AddComponent<CEVehicleControllerPlayer>().With("m_driftAutomatically", false);
-				car.AddComponent<CEPlayerCollisionsManager>();
-			}
-			else
-			{
-				car.AddComponent<CEPathfindingComponent>();
-				controller = car.AddComponent<CEAIVehicleController>().With(
-					"m_carSize", new Vector2(1.8f, 4f),
-					"m_collisionUsedLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
-					"m_proximityMinSqrDistance", 100f);
-			}
 			car.AddComponent<CECarPhysicsComponent>().Set("m_applyRotationReduction", false);
-			CEMaterialLoader materialLoader = car.AddComponent<CEMaterialLoader>();
-			materialLoader.m_renderers = new Renderer[] { bodyRenderer };
-			CEVehicleSoundFxManager soundFx = car.AddComponent<CEVehicleSoundFxManager>().With(
-				"m_sounds", new[] { Clip("Turbo"), Clip("Shock") },
-				"m_soundName", new[] { "Turbo", "Shock" },
-				"m_soundVolumes", new[] { 1f, 1f });
+			Drive(vehicle, behaviour, isPlayer, new Vector2(1.8f, 4f), bodyRenderer, wheelPositions);
 			// Only the player's engine is heard: an opponent's loops would fill the output.
 			car.AddComponent<CECarSoundManager>().With(
 				"m_soundD", isPlayer ? Clip("EngineLow") : null,
 				"m_skidSound", isPlayer ? Clip("Skid") : null);
+			return car;
+		}
 
+		/// <summary>
+		/// The driver (the player's controls or the AI), the material loader and the sound effects of a vehicle of that
+		/// size, and the vehicle's links to them and to its behaviour.
+		/// </summary>
+		internal static void Drive(CEVehicle vehicle, CEIVehicleBehaviour behaviour, bool isPlayer, Vector2 size, Renderer body, Vector3[] wheels)
+		{
+			GameObject go = vehicle.gameObject;
+			CEIVehicleController controller;
+			if (isPlayer)
+			{
+				controller = go.AddComponent<CEVehicleControllerPlayer>().With("m_driftAutomatically", false);
+				go.AddComponent<CEPlayerCollisionsManager>();
+			}
+			else
+			{
+				go.AddComponent<CEPathfindingComponent>();
+				controller = go.AddComponent<CEAIVehicleController>().With(
+					"m_carSize", size,
+					"m_collisionUsedLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
+					"m_proximityMinSqrDistance", 100f);
+			}
+			CEMaterialLoader materialLoader = go.AddComponent<CEMaterialLoader>();
+			materialLoader.m_renderers = new Renderer[] { body };
 			vehicle.With(
 				"m_behaviour", behaviour,
 				"m_carController", controller,
 				"m_materialLoader", materialLoader,
-				"m_soundFxManager", soundFx,
-				"m_geometryInfo", New<GeometryInfo>("m_wheelsLocalPosition", wheelPositions, "m_vehicleSize", new Vector2(1.8f, 4f)));
-			return car;
+				"m_soundFxManager", go.AddComponent<CEVehicleSoundFxManager>().With(
+					"m_sounds", new[] { Clip("Turbo"), Clip("Shock") },
+					"m_soundName", new[] { "Turbo", "Shock" },
+					"m_soundVolumes", new[] { 1f, 1f }),
+				"m_geometryInfo", New<GeometryInfo>("m_wheelsLocalPosition", wheels, "m_vehicleSize", size));
 		}
 
 		/// <summary>A gear up to maxSpeed km/h whose torque fades from 900 to 630 across it.</summary>
 		static CEGearsInfo.Gear Gear(float maxSpeed)
 		{
 			return New<CEGearsInfo.Gear>("maxGearSpeed", maxSpeed, "torque", new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(1f, 0.7f)), "torqueMultiplier", 900f);
-		}
-
-		static ParticleSystem Particles(string name, GameObject parent)
-		{
-			ParticleSystem p = Add<ParticleSystem>(name, parent);
-			p.playOnAwake = false;
-			return p;
 		}
 	}
 }

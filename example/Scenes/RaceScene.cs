@@ -189,12 +189,5 @@ namespace Example
 			}
 			return New<CEGameButtonsManager.ConfigInfo>("buttons", infos);
 		}
-
-		static ParticleSystem Particles(string name, GameObject parent)
-		{
-			ParticleSystem p = Add<ParticleSystem>(name, parent);
-			p.playOnAwake = false;
-			return p;
-		}
 	}
 }
