@@ -14,18 +14,9 @@ namespace Example
 
 		public static void Register()
 		{
-			Resources.Register(C_PATH + "Player", EngineHost.NewPrefab(() => Boat("Player", true)));
-			for (int i = 1; i <= 3; i++)
-			{
-				int n = i;
-				Resources.Register(C_PATH + "Opponent" + n, EngineHost.NewPrefab(() => Boat("Opponent" + n, false)));
-				// The garage reads its previews under CEGameManager.m_pathToVehiclesPreviewPrefab: boats replace the cars there.
-				Resources.Register("Cars Preview/Preview" + n, EngineHost.NewPrefab(() => {
-					GameObject preview = new GameObject("BoatPreview" + n);
-					preview.AddComponent<CEMaterialLoader>().m_renderers = new Renderer[] { Add<MeshRenderer>("HullMesh", preview) };
-					return preview;
-				}));
-			}
+			VehiclePrefabs.RegisterVehicles(C_PATH, Boat);
+			for (int n = 1; n <= 3; n++)
+				VehiclePrefabs.RegisterPreview(n, "BoatPreview", "HullMesh");
 		}
 
 		/// <summary>The vehicle loader (and what it reads) on the menu's or the race's managers: it makes the garage previews and the race's vehicles.</summary>

@@ -22,19 +22,9 @@ namespace Example
 				Resources.Register(texture, new Texture2D(256, 256) { name = texture.Substring(texture.LastIndexOf('/') + 1) });
 			s_pilot = EngineHost.NewPrefab(() => Pilot("Pilot"));
 			s_lastPilot = EngineHost.NewPrefab(() => Pilot("LastPilot"));
-			Resources.Register(C_PATH + "Player", EngineHost.NewPrefab(() => Formula("Player", true)));
-			for (int i = 1; i <= 3; i++)
-			{
-				int n = i;
-				Resources.Register(C_PATH + "Opponent" + n, EngineHost.NewPrefab(() => Formula("Opponent" + n, false)));
-				// In place of the menu's car previews: the loader seats the pilot on the preview's first child.
-				Resources.Register("Cars Preview/Preview" + n, EngineHost.NewPrefab(() => {
-					GameObject preview = new GameObject("FormulaPreview" + n);
-					MeshRenderer body = Add<MeshRenderer>("Body", preview);
-					preview.AddComponent<CEMaterialLoader>().m_renderers = new Renderer[] { body };
-					return preview;
-				}));
-			}
+			VehiclePrefabs.RegisterVehicles(C_PATH, Formula);
+			for (int n = 1; n <= 3; n++)
+				VehiclePrefabs.RegisterPreview(n, "FormulaPreview", "Body");
 		}
 
 		/// <summary>The vehicle loader and the pilots it seats, on the menu's or the race's managers: it makes the garage previews and the race's vehicles.</summary>

@@ -18,19 +18,9 @@ namespace Example
 		{
 			s_male = EngineHost.NewPrefab(() => Rider("MaleRider"));
 			s_female = EngineHost.NewPrefab(() => Rider("FemaleRider"));
-			Resources.Register(C_PATH + "Player", EngineHost.NewPrefab(() => Moto("Player", true)));
-			for (int i = 1; i <= 3; i++)
-			{
-				int n = i;
-				Resources.Register(C_PATH + "Opponent" + n, EngineHost.NewPrefab(() => Moto("Opponent" + n, false)));
-				// The loader seats the rider on the preview's first child.
-				Resources.Register("Cars Preview/Preview" + n, EngineHost.NewPrefab(() => {
-					GameObject preview = new GameObject("MotoPreview" + n);
-					MeshRenderer body = Add<MeshRenderer>("Seat", preview);
-					preview.AddComponent<CEMaterialLoader>().m_renderers = new Renderer[] { body };
-					return preview;
-				}));
-			}
+			VehiclePrefabs.RegisterVehicles(C_PATH, Moto);
+			for (int n = 1; n <= 3; n++)
+				VehiclePrefabs.RegisterPreview(n, "MotoPreview", "Seat");
 		}
 
 		/// <summary>The moto loader and the riders' data, on the menu's or the race's managers: it makes the garage previews and the race's motos.</summary>

@@ -15,12 +15,31 @@ namespace Example
 
 		public static void Register()
 		{
-			Resources.Register(C_PATH + "Player", EngineHost.NewPrefab(() => Car("Player", true)));
+			RegisterVehicles(C_PATH, Car);
+		}
+
+		/// <summary>The player's vehicle and the three opponents' under path, each made by vehicle(name, isPlayer).</summary>
+		internal static void RegisterVehicles(string path, System.Func<string, bool, GameObject> vehicle)
+		{
+			Resources.Register(path + "Player", EngineHost.NewPrefab(() => vehicle("Player", true)));
 			for (int i = 1; i <= 3; i++)
 			{
 				int n = i;
-				Resources.Register(C_PATH + "Opponent" + n, EngineHost.NewPrefab(() => Car("Opponent" + n, false)));
+				Resources.Register(path + "Opponent" + n, EngineHost.NewPrefab(() => vehicle("Opponent" + n, false)));
 			}
+		}
+
+		/// <summary>
+		/// Garage preview n in place of the menu's car preview: its first child, named body, is the renderer its material
+		/// loader dresses (and where a loader seats a pilot or rider).
+		/// </summary>
+		internal static void RegisterPreview(int n, string name, string body)
+		{
+			Resources.Register("Cars Preview/Preview" + n, EngineHost.NewPrefab(() => {
+				GameObject preview = new GameObject(name + n);
+				preview.AddComponent<CEMaterialLoader>().m_renderers = new Renderer[] { Add<MeshRenderer>(body, preview) };
+				return preview;
+			}));
 		}
 
 		/// <summary>The cars' loader on the menu's or the race's managers: it makes the garage previews and the race's cars.</summary>
