@@ -1,14 +1,13 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class CarRaceTests : GameTest
 {
-	/// <summary>Two laps of level 1's loop on the buttons, steering into each right corner.</summary>
-	internal static readonly string[] s_winningDrive = {
-		"click buttonsButton", "wait 10.06", "hold rightButton3 0.68", "wait 2.76", "hold rightButton3 0.64", "wait 3.88", "hold rightButton3 0.62",
-		"wait 2.44", "hold rightButton3 0.64", "wait 3.86", "hold rightButton3 0.62", "wait 2.40", "hold rightButton3 0.62", "wait 3.84",
-		"hold rightButton3 0.64", "wait 2.56", "hold rightButton3 0.62" };
+	/// <summary>Two laps of level 1's loop on the buttons (tests/Sessions/cars.txt from the input choice to the last lap), steering in short taps.</summary>
+	internal static readonly string[] s_winningDrive = File.ReadAllLines(Path.Combine(System.AppContext.BaseDirectory, "Sessions", "cars.txt"))
+		.SkipWhile(l => l != "click buttonsButton").TakeWhile(l => l != "wait 12").ToArray();
 
 	/// <summary>How far the player's car turned since that heading, in -180..180 degrees (right is positive).</summary>
 	static float Turn(float heading)
@@ -119,7 +118,8 @@ public class CarRaceTests : GameTest
 	{
 		StartRace("cars");
 		Vector3 icon = GameObject.Find("PlayerIcon(Clone)").transform.position;
-		Run(s_winningDrive.Take(9).ToArray());
+		foreach (string c in s_winningDrive.TakeWhile(c => Player().m_currentLap == 0))
+			Run(c);
 		Assert.NotEqual(icon, GameObject.Find("PlayerIcon(Clone)").transform.position);
 		string hud = Run("screen");
 		Assert.Contains("lapText: 2 / 2", hud);

@@ -61,7 +61,7 @@ namespace Example
 				"m_rearWheels", new Transform[0],
 				"m_vehicleFxInfo", New<VehicleFxInfo>("shockParticles", shock, "shockParticlesTransform", shock.transform, "shockSoundIdx", 1),
 				"m_brakeInfo", New<BrakeInfo>("m_brakeForceMultiplier", 60f, "m_minBrakeForce", 100f, "m_turnMuliplier", 1.5f),
-				"m_driftInfo", New<DriftInfo>("m_canDrift", false),
+				"m_driftInfo", New<DriftInfo>(),
 				"m_turboInfo", New<TurboInfo>("soundIdx", 0, "turboDuration", 2f, "instantBoost", 8f),
 				"m_turboFx", new[] { Particles("TurboFx", boat) },
 				"m_shockLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
@@ -70,10 +70,11 @@ namespace Example
 				"m_centerOfMass", centerOfMass,
 				"m_power", 500f,
 				"m_maxAngularVelocityBase", 2.5f,
+				"m_useConstantHeight", true,
 				"m_heightFromRoad", 0.15f,
 				"m_velocityFX", new[] { New<CEVelocityFX>("particleSystem", wake) },
 				"m_rendererMoveInfo", New<BoatRendererMoveInfo>("maxRotationSpeed", new Vector3(-20f, 0f, 10f), "rotationVelocityCoefs", new Vector3(1f, 0f, 1f), "lateralRotationFreq", 0.05f),
-				"m_mainBodyCollider", hull);
+				"m_mainBodyCollider", hull).With(VehiclePrefabs.SlipstreamAndSpeedFx(boat));
 
 			VehiclePrefabs.Drive(vehicle, behaviour, isPlayer, new Vector2(1.8f, 4.5f), hullMesh, new Vector3[0]);
 			// Only the player's outboard is heard: an opponent's loop would fill the output.

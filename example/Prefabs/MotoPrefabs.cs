@@ -81,11 +81,11 @@ namespace Example
 				"m_motoFxInfo", New<MotoFxInfo>("skidmarkSmokeFront", Particles("SmokeFront", moto), "skidmarkSmokeRear", Particles("SmokeRear", moto)),
 				"m_vehicleFxInfo", New<VehicleFxInfo>("shockParticles", shock, "shockParticlesTransform", shock.transform, "shockSoundIdx", 1),
 				"m_brakeInfo", New<BrakeInfo>("m_brakeForceMultiplier", 1500f, "m_minBrakeForce", 500f, "m_stopMovingSpeed", 1f, "m_turnMuliplier", 1.5f),
-				"m_driftInfo", New<DriftInfo>("m_canDrift", false),
+				"m_driftInfo", New<DriftInfo>(),
 				"m_turboInfo", New<TurboInfo>("soundIdx", 0, "turboDuration", 2f, "instantBoost", 10f),
 				"m_turboFx", new[] { Particles("TurboFx", moto) },
 				"m_shockLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
-				"m_mainBodyCollider", body);
+				"m_mainBodyCollider", body).With(VehiclePrefabs.SlipstreamAndSpeedFx(moto));
 
 			VehiclePrefabs.Drive(vehicle, behaviour, isPlayer, new Vector2(0.8f, 2f), bodyRenderer, null);
 			// Only the player's engine is heard: an opponent's loop would fill the output.

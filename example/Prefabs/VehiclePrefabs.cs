@@ -94,7 +94,7 @@ namespace Example
 				"m_rearWheels", new[] { graphics[2], graphics[3] },
 				"m_vehicleFxInfo", New<VehicleFxInfo>("shockParticles", shock, "shockParticlesTransform", shock.transform, "shockSoundIdx", 1),
 				"m_brakeInfo", New<BrakeInfo>("m_brakeForceMultiplier", 150f, "m_minBrakeForce", 500f, "m_turnMuliplier", 1.5f),
-				"m_driftInfo", New<DriftInfo>("m_canDrift", false),
+				"m_driftInfo", New<DriftInfo>(),
 				"m_turboInfo", New<TurboInfo>("soundIdx", 0, "turboDuration", 2f, "instantBoost", 10f),
 				"m_turboFx", new[] { Particles("TurboFx", car) },
 				"m_shockLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
@@ -123,7 +123,7 @@ namespace Example
 			CEIVehicleController controller;
 			if (isPlayer)
 			{
-				controller = go.AddComponent<CEVehicleControllerPlayer>().With("m_driftAutomatically", false);
+				controller = go.AddComponent<CEVehicleControllerPlayer>();
 				go.AddComponent<CEPlayerCollisionsManager>();
 			}
 			else
@@ -145,6 +145,21 @@ namespace Example
 					"m_soundName", new[] { "Turbo", "Shock" },
 					"m_soundVolumes", new[] { 1f, 1f }),
 				"m_geometryInfo", New<GeometryInfo>("m_wheelsLocalPosition", wheels, "m_vehicleSize", size));
+		}
+
+		/// <summary>
+		/// The slipstream behind another vehicle (a throttle boost from 1.1 at 15 m to 1.3 touching, and its effect) and the
+		/// speed effect of a moto or a boat: its behaviour's fields.
+		/// </summary>
+		internal static object[] SlipstreamAndSpeedFx(GameObject vehicle)
+		{
+			GameObject aspiration = Obj("AspirationFx", vehicle);
+			ParticleSystem speed = Particles("SpeedFx", vehicle);
+			return new object[] {
+				"m_useAspiration", true,
+				"m_aspirationInfo", New<AspirationInfo>("minDistanceForAspiration", 15f, "minAspirationCoef", 1.1f, "maxAspirationCoef", 1.3f,
+					"aspirationFx", aspiration.AddComponent<CEAspirationFX>().With("m_particles", new[] { Particles("AspirationParticles", aspiration) })),
+				"m_speedFx", speed.gameObject.AddComponent<CECarFxSpeed>().With("m_velocityFx", new[] { New<CEVelocityFX>("particleSystem", speed) }) };
 		}
 
 		/// <summary>A gear up to maxSpeed km/h whose torque fades from 900 to 630 across it.</summary>
