@@ -6,12 +6,13 @@ using UnityEngine;
 public static class MeshUtils
 {
 	/// <summary>
-	/// Scales a 1 by 1 interface mesh so that the orthographic camera shows it width by height
-	/// pixels.
+	/// Scales an interface mesh (drawn in its x, y plane) so that the orthographic camera shows it
+	/// width by height pixels, whatever the size of the mesh itself.
 	/// </summary>
 	public static void ResizeMeshToFitScreenSize(Renderer renderer, float width, float height, Camera camera)
 	{
 		float worldPerPixel = camera.orthographicSize * 2.0f / camera.pixelHeight;
-		renderer.transform.localScale = new Vector3(width * worldPerPixel, height * worldPerPixel, 1.0f);
+		Vector3 meshSize = renderer.GetComponent<MeshFilter>().sharedMesh.bounds.size;
+		renderer.transform.localScale = new Vector3(width * worldPerPixel / meshSize.x, height * worldPerPixel / meshSize.y, 1.0f);
 	}
 }

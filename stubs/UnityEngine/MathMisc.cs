@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Mathf, Random, Color, Rect, Ray, Plane and LayerMask (not the engine's code).
+// Stand-in for the Unity engine's Mathf, Random, Color, Rect, Bounds, Ray, Plane and LayerMask (not the engine's code).
 using System;
 using System.Globalization;
 
@@ -74,6 +74,12 @@ namespace UnityEngine
 		public float yMax => y + height;
 		public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
 		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+	}
+
+	public struct Bounds
+	{
+		public Vector3 center, size;
+		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
 	}
 
 	public struct Ray

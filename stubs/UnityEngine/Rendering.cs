@@ -166,9 +166,26 @@ namespace UnityEngine
 	public class Mesh : Object
 	{
 		Vector2[] m_uv = new Vector2[0];
+		Vector3[] m_vertices = new Vector3[0];
 
 		/// <summary>Copied in and out, as the engine does.</summary>
 		public Vector2[] uv { get { return (Vector2[])m_uv.Clone(); } set { m_uv = (Vector2[])value.Clone(); } }
+		public Vector3[] vertices { get { return (Vector3[])m_vertices.Clone(); } set { m_vertices = (Vector3[])value.Clone(); } }
+
+		/// <summary>The box around the vertices, as the engine recomputes it when they are set.</summary>
+		public Bounds bounds
+		{
+			get
+			{
+				Vector3 min = m_vertices.Length > 0 ? m_vertices[0] : Vector3.zero, max = min;
+				foreach (Vector3 v in m_vertices)
+				{
+					min = new Vector3(Mathf.Min(min.x, v.x), Mathf.Min(min.y, v.y), Mathf.Min(min.z, v.z));
+					max = new Vector3(Mathf.Max(max.x, v.x), Mathf.Max(max.y, v.y), Mathf.Max(max.z, v.z));
+				}
+				return new Bounds((min + max) * 0.5f, max - min);
+			}
+		}
 	}
 
 	public class MeshFilter : Component
