@@ -17,6 +17,10 @@ namespace Example
 				"<promos><game id=\"7\" name=\"Promo Game\"><Source os=\"Android\" market=\"0\" picture=\"promo7.png\" x=\"256\" y=\"128\"" +
 				" link=\"https://promo.example/game7\" money=\"500\"/></game></promos>"));
 			Resources.Register(C_PROMO_PATH + "promo7", new Texture2D(256, 128) { name = "promo7" });
+			// The backdrop's picture, in its material for each quality.
+			Texture2D backdrop = new Texture2D(1024, 512) { name = "Backdrop" };
+			foreach (string quality in new[] { "Low", "Medium", "High" })
+				Resources.Register("Materials/" + quality + "/Track", new Material(Shader.Find("Diffuse")) { name = "Track", mainTexture = backdrop });
 			for (int i = 1; i <= 3; i++)
 			{
 				int n = i;
@@ -53,14 +57,23 @@ namespace Example
 				case "boats": BoatPrefabs.AddLoader(loader); break;
 				default: VehiclePrefabs.AddLoader(loader); break;
 			}
-			// The backdrop takes its material for the saved quality.
+			GameObject uiCamera = Obj("UICamera", menu);
+			uiCamera.transform.position = new Vector3(0f, 0f, -10f);
+			Camera guiCamera = uiCamera.AddComponent<Camera>().With("orthographic", true);
+			// The backdrop takes its material for the saved quality, covers the screen behind the panels and fades in.
 			GameObject backdrop = Obj("Backdrop", menu);
 			backdrop.AddComponent<MeshRenderer>();
+			backdrop.AddComponent<MeshFilter>().sharedMesh = Quad();
 			backdrop.AddComponent<CEMaterialLoader>().With("m_useQualityManager", true, "m_qualityManagerShaderToLoad", 0);
+			backdrop.AddComponent<CEMeshGui>().With("m_guiCamera", guiCamera, "m_v2TextureScreenPercent", Vector2.one,
+				"m_viewportPosition", new Vector3(0.5f, 0.5f, 10f), "m_eSizeFit", AxisSizeFit.XY);
+			backdrop.AddComponent<CEFade>().Set("m_startingAlpha", 0f);
 
 			GameObject home = Panel("HomePanel", menu, CEMenuManager.Panels.HOME);
+			UIButton play = Button("playButton", home, "Play");
+			play.gameObject.AddComponent<CEShakingButton>().m_maxScale = new Vector2(1.2f, 1.2f);
 			home.AddComponent<CEHomePanel>().With(
-				"m_playButton", Button("playButton", home, "Play"),
+				"m_playButton", play,
 				"m_moreGamesButton", Button("moreGamesButton", home, "More games"),
 				"m_optionsButton", Button("optionsButton", home, "Options"));
 			// The promotion: from the promo server when its mirror folder exists, else from Resources.
@@ -68,6 +81,7 @@ namespace Example
 			UIButton promoMoney = Button("promoMoneyIcon", home, "+$");
 			promo.Hide(true);
 			promoMoney.Hide(true);
+			promoMoney.gameObject.AddComponent<CEButtonFade>().m_button = promoMoney;
 			home.AddComponent<CEAutoPromoManager>().With("m_loadFromInternet", Directory.Exists(EngineHost.WwwMirror),
 				"m_texturesPath", C_PROMO_PATH, "m_autopromoButton", promo, "m_moneyIcon", promoMoney);
 			home.AddComponent<CEAutopromoCarousel>();
@@ -100,6 +114,11 @@ namespace Example
 			UIButton turbo = Button("buyItemButton", topBar);
 
 			GameObject garage = Panel("GaragePanel", menu, CEMenuManager.Panels.GARAGE);
+			// The turbo item shows its part of the items' picture, once its UVs are set.
+			UIButton turboItem = Button("turboItemButton", garage);
+			turboItem.gameObject.AddComponent<MeshRenderer>().enabled = false;
+			turboItem.gameObject.AddComponent<MeshFilter>().sharedMesh = Quad();
+			turboItem.gameObject.AddComponent<CEButtonUvChanger>().m_buttonPartToDisplay = new Rect(0f, 0f, 0.5f, 1f);
 			garage.AddComponent<CEGaragePanel>().With(
 				"m_backButton", Button("garageBackButton", garage, "Back"),
 				"m_previousButton", Toggle("previousButton", garage, 2),
@@ -111,13 +130,18 @@ namespace Example
 				"m_priceText", Text("priceText", garage),
 				"m_moneySymbolButton", Button("moneySymbolButton", garage, "$"),
 				"m_charactericBars", new[] { Add<UIProgressBar>("speedBar", garage), Add<UIProgressBar>("accelerationBar", garage) },
-				"m_itemsButton", new[] { Button("turboItemButton", garage) },
+				"m_itemsButton", new[] { turboItem },
 				"m_buyButton", Button("buyButton", garage, "Buy"),
 				"m_buySoundIdx", 2,
 				"m_garageCamera", Add<Camera>("GarageCamera", garage),
 				"m_watchAdsButton", Button("watchAdsButton", garage, "Watch an ad"));
 
 			GameObject loading = Panel("LoadingPanel", menu, CEMenuManager.Panels.LOADING);
+			// Kept at its depth as the menu slides it onto the screen, over a background that covers the screen.
+			loading.AddComponent<CustomConstraintPlane>().Z = true;
+			UIButton loadingBackground = Button("loadingBackground", loading);
+			loadingBackground.gameObject.AddComponent<MeshRenderer>();
+			loadingBackground.gameObject.AddComponent<CEMeshGui>().With("m_guiCamera", guiCamera, "m_viewportPosition", new Vector3(0.5f, 0.5f, 1f), "m_eSizeFit", AxisSizeFit.XY);
 			Text("loadingText", loading, "Loading...");
 			GameObject wheel = Button("loadingWheel", loading).gameObject;
 			// On the screen whenever the menu activates it; no one brings it in.
@@ -140,6 +164,14 @@ namespace Example
 			menu.SetActive(true);
 			// The top bar is on the screen from the start; no one brings it in.
 			topBar.GetComponent<UIPanel>().BringIn();
+		}
+
+		/// <summary>A 1 by 1 quad facing the camera, as the engine's own.</summary>
+		static Mesh Quad()
+		{
+			return new Mesh {
+				vertices = new[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f) },
+				uv = new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f) } };
 		}
 
 		static GameObject Panel(string name, GameObject parent, CEMenuManager.Panels index)

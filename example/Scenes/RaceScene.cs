@@ -73,6 +73,9 @@ namespace Example
 				"m_rightZone", Zone("stickRight", controls[5]).GetComponent<EZGuiInputZone>(),
 				"m_upZone", Zone("stickUp", controls[5]).GetComponent<EZGuiInputZone>(),
 				"m_downZone", Zone("stickDown", controls[5]).GetComponent<EZGuiInputZone>());
+			// The pause control: placed at the top left by its viewport position.
+			GameObject home = Zone("homeButton", buttons);
+			home.AddComponent<EZScreenPlacementViewport>().m_viewportPlacement = new Vector3(0.05f, 0.9f, 0f);
 			Vector3 low = new Vector3(0.1f, 0.15f, 0f), lowNext = new Vector3(0.25f, 0.15f, 0f), highNext = new Vector3(0.75f, 0.15f, 0f), high = new Vector3(0.9f, 0.15f, 0f);
 			buttons.AddComponent<CEGameButtonsManager>().With(
 				"m_configs", new[] {
@@ -86,7 +89,7 @@ namespace Example
 				"m_leftButton3", Zone(controls[2]), "m_rightButton3", Zone(controls[3]),
 				"m_brakeButton", Zone(controls[4]),
 				"m_analogicStick", controls[5].GetComponent<AnalogicStick>(),
-				"m_homeButton", Zone(Zone("homeButton", buttons)),
+				"m_homeButton", Zone(home),
 				"m_turboButton", Zone(Zone("turboButton", buttons, "0")),
 				"m_rearViewButton", Zone(Zone("rearViewButton", buttons)),
 				"m_cameraViewButton", Zone(Zone("cameraViewButton", buttons)));
