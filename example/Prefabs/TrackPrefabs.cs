@@ -35,7 +35,7 @@ namespace Example
 			}
 		}
 
-		/// <summary>A flat grass field under the whole track: slower than the road, so leaving the road costs time.</summary>
+		/// <summary>A flat grass field under the whole track (slower than the road, so leaving the road costs time) and its birds.</summary>
 		static GameObject World(string name)
 		{
 			GameObject world = new GameObject(name);
@@ -46,6 +46,7 @@ namespace Example
 			box.size = new Vector3(400f, 1f, 400f);
 			box.sharedMaterial = new PhysicMaterial("Grass");
 			ground.AddComponent<MeshRenderer>();
+			Sound("Birds", world).gameObject.AddComponent<CEAmbientSound>();
 			return world;
 		}
 
