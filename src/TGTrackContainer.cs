@@ -48,7 +48,8 @@ public class TGTrackContainer : Singleton<TGTrackContainer>
 
 	/// <summary>
 	/// A part that the scene's rules refuse after the previous one is left out and logged. The
-	/// collectibles manager, when there is one, then places the track's collectibles.
+	/// collectibles manager, when there is one, then places the track's collectibles, and the mesh
+	/// merge manager, when there is one, merges the decorations' meshes.
 	/// </summary>
 	public void LoadTrack()
 	{
@@ -84,6 +85,12 @@ public class TGTrackContainer : Singleton<TGTrackContainer>
 		if (collectibles != null)
 		{
 			collectibles.LoadCollectiblePrefabs();
+		}
+
+		CEMeshMergeManager meshMergeManager = Singleton<CEMeshMergeManager>.Instance;
+		if (meshMergeManager != null)
+		{
+			meshMergeManager.MergeMeshes();
 		}
 	}
 

@@ -178,4 +178,20 @@ public class CarRaceTests : GameTest
 		Assert.Contains("Sound: RaceMusic", string.Join("\n", m_lines));
 		Assert.Contains("Sound: MenuMusic", Run("click buttonsButton", "wait 4", "key Escape", "click pauseQuitButton", "wait 2"));
 	}
+
+	[Fact]
+	public void J20DecorationsAreHiddenBelowTheirQualityAndMergedAtIt()
+	{
+		StartRace("cars", "i Quality 0");
+		Assert.False(GameObject.Find("World1(Clone)").transform.FindChild("Tree0").gameObject.activeSelf);
+		Assert.Null(GameObject.Find("MergedMesh0"));
+
+		StartRace("cars", "i Quality 2");
+		MeshFilter[] trees = Object.FindObjectsOfType(typeof(CETrackRendererDisplayer)).Select(d => ((Component)d).GetComponent<MeshFilter>()).ToArray();
+		Vector3[] merged = GameObject.Find("MergedMesh0").GetComponent<MeshFilter>().sharedMesh.vertices;
+		Assert.True(trees.Length > 1);
+		Assert.Equal(trees.Sum(t => t.sharedMesh.vertices.Length), merged.Length);
+		Assert.Contains(trees[1].transform.TransformPoint(trees[1].sharedMesh.vertices[3]), merged);
+		Assert.All(trees, t => Assert.False(t.GetComponent<MeshRenderer>().enabled));
+	}
 }

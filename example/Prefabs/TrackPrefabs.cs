@@ -35,7 +35,7 @@ namespace Example
 			}
 		}
 
-		/// <summary>A flat grass field under the whole track (slower than the road, so leaving the road costs time) and its birds.</summary>
+		/// <summary>A flat grass field under the whole track (slower than the road, so leaving the road costs time), its birds and its trees.</summary>
 		static GameObject World(string name)
 		{
 			GameObject world = new GameObject(name);
@@ -47,6 +47,21 @@ namespace Example
 			box.sharedMaterial = new PhysicMaterial("Grass");
 			ground.AddComponent<MeshRenderer>();
 			Sound("Birds", world).gameObject.AddComponent<CEAmbientSound>();
+			// Two trees inside the loop, shown from their quality up and drawn as one mesh.
+			Mesh treeMesh = new Mesh { name = "Tree",
+				vertices = new[] { new Vector3(-1f, 0f, -1f), new Vector3(1f, 0f, -1f), new Vector3(0f, 0f, 1f), new Vector3(0f, 4f, 0f) },
+				uv = new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0.5f, 0f), new Vector2(0.5f, 1f) },
+				triangles = new[] { 0, 1, 2, 0, 3, 1, 1, 3, 2, 2, 3, 0 } };
+			Material treeMaterial = new Material(Shader.Find("Diffuse")) { name = "Tree" };
+			Vector3[] trees = { new Vector3(40f, 0f, 60f), new Vector3(80f, 0f, 100f) };
+			for (int i = 0; i < trees.Length; i++)
+			{
+				GameObject tree = Obj("Tree" + i, world);
+				tree.transform.localPosition = trees[i];
+				tree.AddComponent<MeshFilter>().sharedMesh = treeMesh;
+				tree.AddComponent<MeshRenderer>().sharedMaterial = treeMaterial;
+				tree.AddComponent<CETrackRendererDisplayer>();
+			}
 			return world;
 		}
 

@@ -49,6 +49,7 @@ namespace Example
 			});
 			managers.AddComponent<NCRulesManager>();
 			managers.AddComponent<InputsManager>();
+			managers.AddComponent<CEMeshMergeManager>();
 
 			GameObject hud = Obj("HUD", race);
 			hud.AddComponent<CEInGameHUD>().With(

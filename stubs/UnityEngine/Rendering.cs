@@ -166,9 +166,13 @@ namespace UnityEngine
 	public class Mesh : Object
 	{
 		Vector2[] m_uv = new Vector2[0];
+		Vector3[] m_vertices = new Vector3[0];
+		int[] m_triangles = new int[0];
 
 		/// <summary>Copied in and out, as the engine does.</summary>
 		public Vector2[] uv { get { return (Vector2[])m_uv.Clone(); } set { m_uv = (Vector2[])value.Clone(); } }
+		public Vector3[] vertices { get { return (Vector3[])m_vertices.Clone(); } set { m_vertices = (Vector3[])value.Clone(); } }
+		public int[] triangles { get { return (int[])m_triangles.Clone(); } set { m_triangles = (int[])value.Clone(); } }
 	}
 
 	public class MeshFilter : Component
