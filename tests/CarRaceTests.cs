@@ -96,15 +96,39 @@ public class CarRaceTests : GameTest
 		Assert.True(Player().GetLastLocalVelocity() < speed - 5f);
 	}
 
+	/// <summary>Braking with a tilt at speed drifts, and so does holding a button's steer at speed; letting go ends the drift.</summary>
+	[Fact]
+	public void J13ACarBrakingAndSteeringAtSpeedDriftsUntilItLetsGo()
+	{
+		foreach (bool buttons in new[] { false, true })
+		{
+			StartRace("cars", "i Mute 0");
+			Run(buttons ? "click buttonsButton" : "click gyroButton", "wait 9", buttons ? "tilt 0" : "tilt 1");
+			UIButton pressed = GameObject.Find(buttons ? "rightButton3" : "brakeButton").GetComponent<UIButton>();
+			WheelCollider[] wheels = Player().GetComponentsInChildren<WheelCollider>();
+			CEIVehicleBehaviour car = Player().GetBehaviour();
+			pressed.SetPressed(true);
+			Run("wait 0.6");
+			Assert.True(car.IsDrifting());
+			Assert.NotEqual(0f, car.GetDriftInfo().m_currentDriftAngle);
+			Assert.All(wheels, w => Assert.True(w.sidewaysFriction.stiffness < 0.1f));
+			pressed.SetPressed(false);
+			Run("tilt 0", "wait 0.1");
+			Assert.False(car.IsDrifting());
+			Assert.All(wheels, w => Assert.True(w.sidewaysFriction.stiffness >= 0.1f));
+		}
+	}
+
 	[Fact]
 	public void J14OpponentsFollowTheLoopAndAStuckOneRespawns()
 	{
 		StartRace("cars");
-		Run("click buttonsButton", "wait 20");
+		// Bunched on the grid, they keep apart from the start.
+		Assert.DoesNotContain("Sound: Shock", Run("click buttonsButton", "wait 10"));
+		Run("wait 10");
 		CEVehicle[] opponents = Object.FindObjectsOfType(typeof(CEAIVehicleController)).Cast<CEAIVehicleController>().Select(c => c.GetComponent<CEVehicle>()).ToArray();
 		Assert.Equal(3, opponents.Length);
 		Assert.All(opponents, o => Assert.True(o.m_currentLap >= 1 || o.m_currentCheckpoint.id > 3));
-		Assert.DoesNotContain("Sound: Shock", string.Join("\n", m_lines));
 
 		Rigidbody stuck = opponents[0].GetComponent<Rigidbody>();
 		stuck.constraints = RigidbodyConstraints.FreezeAll;

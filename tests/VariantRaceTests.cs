@@ -59,6 +59,31 @@ public class VariantRaceTests : GameTest
 		FinishSession();
 	}
 
+	/// <summary>A moto 8 m behind another, the same way at speed, is aspired and gains on one with the other beside it; out of it, the effect stops.</summary>
+	[Fact]
+	public void MotosGainInTheSlipstreamOfAnother()
+	{
+		float[] gains = new float[2];
+		for (int behind = 0; behind < 2; behind++)
+		{
+			StartRace("motos");
+			Run("click buttonsButton", "wait 7");
+			Transform player = Player().transform;
+			CEVehicle other = Vehicles().First(v => v.GetComponent<CEAIVehicleController>() != null);
+			other.transform.rotation = player.rotation;
+			other.transform.position = player.position + (behind == 1 ? player.forward * 8f : player.right * 10f);
+			other.GetComponent<Rigidbody>().velocity = player.GetComponent<Rigidbody>().velocity;
+			float speed = Player().GetLastLocalVelocity();
+			Run("wait 1");
+			gains[behind] = Player().GetLastLocalVelocity() - speed;
+			Assert.Equal(behind == 1, player.GetComponentInChildren<CEAspirationFX>().m_isPlaying);
+		}
+		Assert.True(gains[1] > gains[0] + 0.5f);
+		Vehicles().First(v => v.GetComponent<CEAIVehicleController>() != null).transform.position += Player().transform.right * 10f;
+		Run("wait 1");
+		Assert.False(Player().GetComponentInChildren<CEAspirationFX>().m_isPlaying);
+	}
+
 	[Fact]
 	public void BoatsFloatOnTheCourseAndSlowOnTheBanks()
 	{
