@@ -61,7 +61,8 @@ namespace Example
 				"m_rearWheels", new Transform[0],
 				"m_vehicleFxInfo", New<VehicleFxInfo>("shockParticles", shock, "shockParticlesTransform", shock.transform, "shockSoundIdx", 1),
 				"m_brakeInfo", New<BrakeInfo>("m_brakeForceMultiplier", 60f, "m_minBrakeForce", 100f, "m_turnMuliplier", 1.5f),
-				"m_driftInfo", New<DriftInfo>(),
+				// Its behaviour reads the drift speed in m/s (the car's converts it from km/h): 11 m/s is the 40 km/h of the default.
+				"m_driftInfo", New<DriftInfo>("m_minSpeedToDrift", 11f),
 				"m_turboInfo", New<TurboInfo>("soundIdx", 0, "turboDuration", 2f, "instantBoost", 8f),
 				"m_turboFx", new[] { Particles("TurboFx", boat) },
 				"m_shockLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),

@@ -81,7 +81,8 @@ namespace Example
 				"m_motoFxInfo", New<MotoFxInfo>("skidmarkSmokeFront", Particles("SmokeFront", moto), "skidmarkSmokeRear", Particles("SmokeRear", moto)),
 				"m_vehicleFxInfo", New<VehicleFxInfo>("shockParticles", shock, "shockParticlesTransform", shock.transform, "shockSoundIdx", 1),
 				"m_brakeInfo", New<BrakeInfo>("m_brakeForceMultiplier", 1500f, "m_minBrakeForce", 500f, "m_stopMovingSpeed", 1f, "m_turnMuliplier", 1.5f),
-				"m_driftInfo", New<DriftInfo>(),
+				// Its behaviour reads the drift speed in m/s (the car's converts it from km/h): 11 m/s is the 40 km/h of the default.
+				"m_driftInfo", New<DriftInfo>("m_minSpeedToDrift", 11f),
 				"m_turboInfo", New<TurboInfo>("soundIdx", 0, "turboDuration", 2f, "instantBoost", 10f),
 				"m_turboFx", new[] { Particles("TurboFx", moto) },
 				"m_shockLayers", (LayerMask)(1 << RaceScene.C_START_TRIGGER_LAYER),
