@@ -361,6 +361,7 @@ public class CEGaragePanel : Singleton<CEGaragePanel>
 
 
         // item cnt
+        HideAllItemButtons();
         m_itemsButton[itemId].Hide(false);
         int itemCnt = CEGameManager.GetItemCnt(itemId);
         m_itemsButton[itemId].Text = itemCnt + "/" + itemInfo.maxItems;
@@ -443,9 +444,10 @@ public class CEGaragePanel : Singleton<CEGaragePanel>
             m_previousButton.SetToggleState(0);
         }
 
-        // Right end is the last vehicle or the first vehicle that does not appear in the garage.
+        // Right end is the last vehicle or the first vehicle that does not appear in the garage
+        // (an item's next index is another item, always shown, below -1).
         if (m_currentItemIdx == Singleton<CEGameManager>.Instance.GetBuyableVehicleCnt() - 1 ||
-            !Singleton<CEGameManager>.Instance.IsVehicleAppearingInGarage(m_currentItemIdx + 1))
+            (m_currentItemIdx >= -1 && !Singleton<CEGameManager>.Instance.IsVehicleAppearingInGarage(m_currentItemIdx + 1)))
         {
             m_nextButton.SetToggleState(1);
         }

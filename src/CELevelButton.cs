@@ -73,6 +73,11 @@ public class CELevelButton : FlashReadyMonoBehaviour
                 m_lockedIcon.Hide(true);
             }
 
+            if(m_bestTimeText != null)
+            {
+                m_bestTimeText.Hide(false);
+            }
+
             if (!resultInfo.isLevelCompleted)
             {
                 if (m_background != null)

@@ -16,8 +16,9 @@ public class CELevelSelectionPanel : Singleton<CELevelSelectionPanel>
         public AlignType alignLastLevels = AlignType.CENTER;
         public float m_buttonSizePct = 1.0f;
         /// <summary>
-        /// Tiles per page; a negative value means one tile per level. RefreshButtons and the page
-        /// arithmetic divide by this value.
+        /// Tiles per page; a negative value means one tile per level (CreateButtons then sets it to
+        /// the level count, so all levels are on page 0). RefreshButtons and the page arithmetic
+        /// divide by this value.
         /// </summary>
         public int m_displayedButtonsCnt = 20;
     }
@@ -88,6 +89,7 @@ public class CELevelSelectionPanel : Singleton<CELevelSelectionPanel>
         if(levelsNumber < 0)
         {
             levelsNumber = gameManager.GetLevelsNumber();
+            m_levelButtonsSettings.m_displayedButtonsCnt = levelsNumber;
         }
 
         m_levelButtons = new CELevelButton[levelsNumber];
@@ -278,14 +280,17 @@ public class CELevelSelectionPanel : Singleton<CELevelSelectionPanel>
     {
         if (m_worldBackgroundButton != null)
         {
-            // Materials load lazily and are cached per page. A page with no name entry reads
-            // m_worldMaterials[m_currentPage], so there must be at least as many names as pages.
+            // Materials load lazily and are cached per page. A page with no name entry keeps the
+            // background shown before.
             if (m_currentPage < m_worldBackgroundsMaterialNames.Length && m_worldMaterials[m_currentPage] == null)
             {
                 m_worldMaterials[m_currentPage] = Resources.Load<Material>(m_worldBackgroundsMaterialNames[m_currentPage]);
             }
 
-            m_worldBackgroundButton.GetComponent<Renderer>().sharedMaterial = m_worldMaterials[m_currentPage];
+            if (m_currentPage < m_worldMaterials.Length)
+            {
+                m_worldBackgroundButton.GetComponent<Renderer>().sharedMaterial = m_worldMaterials[m_currentPage];
+            }
         }
     }
 }

@@ -22,6 +22,52 @@ public class MenuJobsTests : GameTest
 	}
 
 	[Fact]
+	public void J4AnUnlockedTileShowsItsBestTimeAfterShowingALockedLevel()
+	{
+		Start("cars");
+		Run("wait 9", "click playButton", "wait 1", "click levelsNextButton");
+		Assert.Contains("levelNumberText: 1\nbestTimeText: -", Run("click levelsPreviousButton", "screen"));
+	}
+
+	[Fact]
+	public void J4ANegativeTileCountShowsEveryLevelOnOnePage()
+	{
+		Start("cars", "i LastUnlocked 2");
+		Run("wait 9");
+		SetField(LevelSelectionPanel(), "m_levelButtonsSettings", new CELevelSelectionPanel.LevelButtonsSettings { numberPerRow = 2, m_displayedButtonsCnt = -1 });
+		string page = Run("click playButton", "wait 1", "screen");
+		Assert.Contains("levelNumberText: 1\n", page);
+		Assert.Contains("levelNumberText: 4\n", page);
+		Assert.DoesNotContain("levelNumberText: 5", page);
+	}
+
+	[Fact]
+	public void J4APageWithoutItsWorldBackgroundKeepsTheOneShown()
+	{
+		Start("cars");
+		Run("wait 9");
+		MeshRenderer background = new GameObject("worldBackground").AddComponent<MeshRenderer>();
+		CELevelSelectionPanel panel = LevelSelectionPanel();
+		SetField(panel, "m_worldBackgroundButton", background.gameObject.AddComponent<UIButton>());
+		SetField(panel, "m_worldBackgroundsMaterialNames", new[] { "Worlds/World1Background" });
+		Run("click playButton", "wait 1");
+		Material first = background.sharedMaterial;
+		Assert.NotNull(first);
+		string page = Run("click levelsNextButton", "screen");
+		Assert.DoesNotContain("Error", page);
+		Assert.Contains("levelNumberText: 3", page);
+		Assert.Same(first, background.sharedMaterial);
+	}
+
+	static CELevelSelectionPanel LevelSelectionPanel()
+	{
+		foreach (GameObject go in EngineHost.LiveObjects)
+			if (go.GetComponent<CELevelSelectionPanel>() != null)
+				return go.GetComponent<CELevelSelectionPanel>();
+		return null;
+	}
+
+	[Fact]
 	public void J5GarageBuysInOrderWithMoneySelectsAndRefillsTurbos()
 	{
 		Start("cars", "f Money 30000", "i item-0 5");
@@ -38,6 +84,25 @@ public class MenuJobsTests : GameTest
 		Assert.Equal(9500f, CEGameManager.GetMoney());
 		Run("click watchAdsButton");
 		Assert.Equal(10, CEGameManager.GetTurboCnt());
+	}
+
+	[Fact]
+	public void J5MovingFromOneItemToAnotherShowsOnlyTheNewItemsCount()
+	{
+		Start("cars", "i item-1 2");
+		Run("wait 9");
+		CEGameManager gameManager = Singleton<CEGameManager>.Instance;
+		gameManager.m_itemsInfo = new[] { gameManager.m_itemsInfo[0], new CEGameManager.PurchasableItemInfo { name = "Shield", maxItems = 3 } };
+		gameManager.GetLevelInfo(1).itemsPrices = new[] { 500f, 800f };
+		GameObject turbo = GameObject.Find("turboItemButton");
+		UIButton shield = new GameObject("shieldItemButton").AddComponent<UIButton>();
+		shield.transform.parent = turbo.transform.parent;
+		SetField(CEGaragePanel.Instance, "m_itemsButton", new[] { turbo.GetComponent<UIButton>(), shield });
+		Run("click playButton", "wait 1", "click garageButton", "wait 1");
+		Assert.Contains("turboItemButton: 10/10", Run("click previousButton", "screen"));
+		string item = Run("click previousButton", "screen");
+		Assert.Contains("shieldItemButton: 2/3", item);
+		Assert.DoesNotContain("turboItemButton", item);
 	}
 
 	[Fact]
