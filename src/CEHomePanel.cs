@@ -124,8 +124,8 @@ public class CEHomePanel : Singleton<CEHomePanel>
     private void OnMoreGamesClickButton(IUIObject uiObject)
     {
         Singleton<CEClickSoundManager>.Instance.PlaySound(true);
-        // The Android link is opened on every platform; the iOS link field is not read here.
-        Application.OpenURL(m_androidMoreGamesLink);
+        // The iOS link on iOS, the Android link on every other platform.
+        Application.OpenURL(Application.platform == RuntimePlatform.IPhonePlayer ? m_iosMoreGamesLink : m_androidMoreGamesLink);
 
         // int.MinValue is passed as the level value since this event has no level.
         Singleton<Analytics>.Instance.SendEvent("MoreGames", "click", string.Empty, int.MinValue);

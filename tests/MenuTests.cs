@@ -59,6 +59,16 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
+	public void J9MoreGamesOpensTheIosLinkOnIosAndTheAndroidOneElsewhere()
+	{
+		Start("cars");
+		Run("wait 9");
+		Assert.Contains("OpenURL: https://moregames.example/android", Run("click moreGamesButton"));
+		EngineHost.Platform = RuntimePlatform.IPhonePlayer;
+		Assert.Contains("OpenURL: https://moregames.example/ios", Run("click moreGamesButton"));
+	}
+
+	[Fact]
 	public void J19MenuMusicPlaysAndMuteSilencesEverySound()
 	{
 		Start("cars");

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
+
 	public static class Application
 	{
 		internal static int s_loadedLevel = -1;
@@ -12,6 +14,7 @@ namespace UnityEngine
 
 		public static int loadedLevel { get { return s_loadedLevel; } }
 		public static string persistentDataPath { get { return EngineHost.DataFolder; } }
+		public static RuntimePlatform platform { get { return EngineHost.Platform; } }
 		public static void LoadLevel(int index) { EngineHost.RequestLoad(index); }
 		public static AsyncOperation LoadLevelAsync(int index) { return EngineHost.RequestLoad(index); }
 		public static void OpenURL(string url) { EngineHost.Output?.Invoke("OpenURL: " + url); }

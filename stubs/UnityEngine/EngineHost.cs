@@ -14,6 +14,8 @@ namespace UnityEngine
 		public static string WwwMirror;
 		public static bool QuitRequested;
 		public static Vector3 Acceleration;
+		/// <summary>The device's platform (Application.platform): Android unless a test sets another.</summary>
+		public static RuntimePlatform Platform = RuntimePlatform.Android;
 
 		internal static List<GameObject> s_live = new List<GameObject>();
 		internal static List<GameObject> s_assets = new List<GameObject>();
@@ -47,6 +49,7 @@ namespace UnityEngine
 			s_fixedAccumulator = 0;
 			QuitRequested = false;
 			Acceleration = Vector3.zero;
+			Platform = RuntimePlatform.Android;
 			Time.Reset();
 			Input.Reset();
 			Resources.Reset();
