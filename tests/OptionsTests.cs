@@ -40,4 +40,11 @@ public class OptionsTests : EngineTest
 		Assert.True(PlayerPrefs.HasKey("Mute"));
 		Assert.True(PlayerPrefs.HasKey("SelectedVehicle"));
 	}
+
+	[Fact]
+	public void TheFirstInputTypeReadGivesTheStoredThreeButtons()
+	{
+		Assert.Equal((int)CEOptionsManager.InputTypes.BUTTONS_3, CEOptionsManager.GetInputType());
+		Assert.Equal((int)CEOptionsManager.InputTypes.BUTTONS_3, PlayerPrefs.GetInt("Input"));
+	}
 }
