@@ -245,7 +245,7 @@ public class CEGameButtonsManager : Singleton<CEGameButtonsManager>
 	{
 		if (!m_raceEnded)
 		{
-			if (m_homeButton.IsClicked() || Input.GetKey(KeyCode.Escape))
+			if (m_homeButton.IsClicked() || Input.GetKeyDown(KeyCode.Escape))
 			{
 				if(m_displayPausePopup) Singleton<CEPausePanel>.Instance.OnPauseButtonClick();
 				else Singleton<CESceneManager>.Instance.LoadHomeScene(CEMenuManager.Panels.HOME);

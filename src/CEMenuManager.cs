@@ -88,7 +88,10 @@ public class CEMenuManager : Singleton<CEMenuManager>
             yield return null;
         }
 
-        TryDisplayRatePopup();
+        if (m_lastPanelDisplayed != Panels.LOADING)
+        {
+            TryDisplayRatePopup();
+        }
     }
 
     private void TryDisplayRatePopup()
@@ -110,8 +113,13 @@ public class CEMenuManager : Singleton<CEMenuManager>
                 {
                     DisplayPanel(Panels.RATE_GAME);
 
-                    System.DateTime newRateGameDate = System.DateTime.Now;
-                    CEGameRatingManager.SetLastRateGameDate(newRateGameDate.ToShortDateString());
+                    // The date is stored only when the popup was shown: DisplayPanel drops a
+                    // request too close to the previous one.
+                    if (m_rateGamePopup != null)
+                    {
+                        System.DateTime newRateGameDate = System.DateTime.Now;
+                        CEGameRatingManager.SetLastRateGameDate(newRateGameDate.ToShortDateString());
+                    }
                 }
             }
             else
@@ -259,9 +267,11 @@ public class CEMenuManager : Singleton<CEMenuManager>
                 loadingPanelTransform.position = loadingPanelTransform.position - (Vector3.right * loadingPanelTransform.position.x);
 
                 m_loadingWheel.Hide(false);
+                m_lastPanelDisplayed = panelType;
             }
             // Returns rather than breaks: loading shows over the current panel without a
-            // transition and does not become the last displayed panel.
+            // transition, but becomes the last displayed panel (the back key and the rate prompt
+            // then leave it alone).
             return;
 
             case Panels.RATE_GAME:

@@ -34,7 +34,7 @@ public class CEOptionsPanel : Singleton< CEOptionsPanel >
     public override void InitializeComponent() 
 	{
         m_isDisplayed = false;
-		if( m_inputTypeToggleBox != null ) {
+		if( m_activateEffectsToggleBox != null ) {
 	        if( m_useActivateEffectsOption ) {
 	            m_activateEffectsToggleBox.AddValueChangedDelegate( OnActivateEffectsClick );
 	        }

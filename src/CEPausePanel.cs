@@ -72,13 +72,14 @@ public class CEPausePanel : Singleton< CEPausePanel >
         }
 
         if( m_vibrationsToggleButton != null ) {
-            // Vibration has no such detach; its handler returns early only while m_isDisplayed is
-            // false, and that flag is already true here.
+            // Detached the same way, as m_isDisplayed is already true here.
+            m_vibrationsToggleButton.SetValueChangedDelegate( null );
             m_vibrationsToggleButton.SetToggleState( CEOptionsManager.IsUsingVibrations() ? 0 : 1 );
             m_vibrationsToggleButton.SetValueChangedDelegate( OnVibrationClick );
         }
 
         if( m_inputTypeButton != null ) {
+            m_inputTypeButton.SetValueChangedDelegate( null );
             m_inputTypeButton.SetToggleState( CEOptionsManager.GetInputType() );
             m_inputTypeButton.SetValueChangedDelegate( OnInputTypeClick );
         }
