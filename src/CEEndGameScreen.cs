@@ -44,8 +44,8 @@ public class CEEndGameScreen : Singleton<CEEndGameScreen>
 	private void OnMoreGamesButtonClick(IUIObject uiObject)
 	{
 		CEClickSoundManager.Instance.PlaySound(true);
-		// Always opens the Android link, also on iOS.
-		Application.OpenURL(m_androidMoreGamesLink);
+		// The iOS link on iOS, the Android link on every other platform.
+		Application.OpenURL(Application.platform == RuntimePlatform.IPhonePlayer ? m_iosMoreGamesLink : m_androidMoreGamesLink);
 	}
 
 	private void OnDestroy()
