@@ -48,6 +48,10 @@ public class CEAmbientSound : MonoBehaviour
     void OnDestroy() 
     {
         m_audioSource = null;
+        if (s_ambientSounds != null)
+        {
+            s_ambientSounds.Remove(this);
+        }
     }
 
     /// <summary>

@@ -193,6 +193,8 @@ public class CEAutoPromoManager : Singleton<CEAutoPromoManager>
 			yield break;
 		}
 		
+		m_isTryingToDownloadXml = false;
+
 		// If no error, save the last downloaded xml and
 		// store it in the game preferences.
 		SetLastDownloadedXml(xmlFromWeb.text);
@@ -396,26 +398,33 @@ public class CEAutoPromoManager : Singleton<CEAutoPromoManager>
 		string autopromoDirectory = Application.persistentDataPath + C_IMAGES_DIRECTORY;
 		if (!Directory.Exists(autopromoDirectory))
 			Directory.CreateDirectory(autopromoDirectory);
+		bool saved = false;
 		try
 		{
 			using (FileStream imageFile = File.Create(imagePath))
 			{
 				imageFile.Write(imageData, 0, imageData.Length);
 				imageFile.Close();
+				saved = true;
 			}
 		}
 		catch
 		{
+			// A partly written file would pass for a stored image.
+			if (File.Exists(imagePath))
+				File.Delete(imagePath);
 		}
 		
 		m_isDownloadingImage = false;
-		m_lastImageDownloadedSuccessfully = true;
+		m_lastImageDownloadedSuccessfully = saved;
 	}
 	
 	private Texture2D CreateTexture(int promoIdx)
 	{
 		if (m_loadFromInternet)
 		{
+			if (m_promoInfos[promoIdx].texture != null)
+				return m_promoInfos[promoIdx].texture;
 			Texture2D autoPromoTexture = new Texture2D((int)m_promoInfos[promoIdx].imageSize.x, (int)m_promoInfos[promoIdx].imageSize.y, TextureFormat.RGB24, false);
 			byte[] imageData = new byte[autoPromoTexture.width * autoPromoTexture.height * 4];
 			bool loadedSuccessfully = false;
@@ -444,6 +453,7 @@ public class CEAutoPromoManager : Singleton<CEAutoPromoManager>
 				return autoPromoTexture;
 			}
 			
+			Destroy(autoPromoTexture);
 			return null;
 		}		
 		else

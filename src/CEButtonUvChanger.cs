@@ -6,6 +6,11 @@ public class CEButtonUvChanger : MonoBehaviour
 	public Rect			m_buttonPartToDisplay;
 	
 	/// <summary>
+	/// The mesh shared with other users; its UVs are read, this button's own copy gets the result.
+	/// </summary>
+	private Mesh		m_sourceMesh;
+	
+	/// <summary>
 	/// Waits one frame before changing UVs.
 	/// </summary>
 	private IEnumerator Start()
@@ -25,7 +30,12 @@ public class CEButtonUvChanger : MonoBehaviour
 	public void ChangeUV()
 	{
 		MeshFilter meshFilter = GetComponent<MeshFilter>();
-		Mesh mesh = meshFilter.sharedMesh;
+		if (m_sourceMesh == null)
+		{
+			m_sourceMesh = meshFilter.sharedMesh;
+			meshFilter.sharedMesh = Instantiate(m_sourceMesh);
+		}
+		Mesh mesh = m_sourceMesh;
 		Vector2[] uv = mesh.uv;
 		
 		// Starts at opposite extremes so the first vertex sets both bounds.
@@ -42,12 +52,12 @@ public class CEButtonUvChanger : MonoBehaviour
 		
 		for (int i = 0; i < uv.Length; ++i)
 		{
-			// Maps the mesh UVs into the chosen sub-rectangle; the mesh is shared, so all users of
-			// it change, and running twice compounds the change.
+			// Maps the shared mesh's UVs into the chosen sub-rectangle, so running twice gives the
+			// same result and the other users of the mesh keep theirs.
 			uv[i].x = m_buttonPartToDisplay.x * (maxUv.x - minUv.x) + uv[i].x * m_buttonPartToDisplay.width;
 			uv[i].y = m_buttonPartToDisplay.y * (maxUv.y - minUv.y) + uv[i].y * m_buttonPartToDisplay.height;
 		}
 		
-		mesh.uv = uv;
+		meshFilter.sharedMesh.uv = uv;
 	}
 }

@@ -212,6 +212,7 @@ public class CECarSoundManager : CEIVehicleSoundManager
 
 			SetPitch(newPitch);
 			SetVolume(newPitch, newPercentFactor);
+			prevPitchFactor = gearPercentage;
 		}
 
         // With no Skid request this frame the skid volume fades by 20% per frame and snaps to zero
@@ -280,9 +281,9 @@ public class CECarSoundManager : CEIVehicleSoundManager
                 SetPitch(fNewPitch);
                 SetVolume(fNewPitch, fCarThrottle);
 
-                // Time advances by deltaTime times timeScale, so the shift pauses when timeScale
+                // deltaTime is already scaled by timeScale, so the shift pauses when timeScale
                 // is zero.
-                fTimer += Time.deltaTime * Time.timeScale;
+                fTimer += Time.deltaTime;
                 yield return null;
             }
         }
@@ -295,7 +296,7 @@ public class CECarSoundManager : CEIVehicleSoundManager
                 SetPitch(fNewPitch);
                 SetVolume(fNewPitch, fCarThrottle);
 
-                fTimer += Time.deltaTime * Time.timeScale;
+                fTimer += Time.deltaTime;
                 yield return null;
             }
         }

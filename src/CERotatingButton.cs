@@ -73,7 +73,7 @@ public class CERotatingButton : FlashReadyMonoBehaviour
 		if (m_useSteps == true) 
 		{
 			// Update time elapsed since last rotation
-			m_fTimeSinceLastRotation += Time.deltaTime * Time.timeScale;
+			m_fTimeSinceLastRotation += Time.deltaTime;
 			// Check if as much time has elapsed as we need between rotations
 			if (m_fTimeSinceLastRotation >= m_timeBetweenRotation)
 			{

@@ -164,6 +164,7 @@ public class CESimpleVehicleSoundManager : CEIVehicleSoundManager
             }
 
             SetPitch(newPitch);
+            prevPitchFactor = gearPercentage;
         }
 
         // Without a Skid call this frame the skid volume fades 20% per frame and snaps to zero
@@ -223,8 +224,8 @@ public class CESimpleVehicleSoundManager : CEIVehicleSoundManager
 
                 SetPitch(fNewPitch);
 
-                // Scaled by timeScale, so shifts freeze while the game is paused.
-                fTimer += Time.deltaTime * Time.timeScale;
+                // deltaTime is already scaled, so shifts freeze while the game is paused.
+                fTimer += Time.deltaTime;
                 yield return null;
             }
         }
@@ -236,7 +237,7 @@ public class CESimpleVehicleSoundManager : CEIVehicleSoundManager
                 fNewPitch = Mathf.Lerp(lowPitch, highPitchSecond, fPitchFactor);
                 SetPitch(fNewPitch);
 
-                fTimer += Time.deltaTime * Time.timeScale;
+                fTimer += Time.deltaTime;
                 yield return null;
             }
         }

@@ -76,17 +76,24 @@ public class CEStraightMinimap : Singleton<CEStraightMinimap>
 		Vector3 minimapPosition = m_lineButton.transform.position;
 		switch (m_lineDirection)
 		{
-			// Only these two directions set the end points. For the other directions both points
-			// stay at zero.
+			// The reversed directions swap the begin and end points.
 			case Direction.BOTTOM_TO_TOP:
 				// The line spans half the button size on each side of its centre. It is pulled 0.1
 				// toward the camera so icons draw in front of the line.
 				m_beginPosition = minimapPosition + Vector3.down * m_lineButton.height * 0.5f + Vector3.back * 0.1f;
 				m_endPosition = minimapPosition + Vector3.up * m_lineButton.height * 0.5f + Vector3.back * 0.1f;
 			break;
+			case Direction.TOP_TO_BOTTOM:
+				m_beginPosition = minimapPosition + Vector3.up * m_lineButton.height * 0.5f + Vector3.back * 0.1f;
+				m_endPosition = minimapPosition + Vector3.down * m_lineButton.height * 0.5f + Vector3.back * 0.1f;
+			break;
 			case Direction.LEFT_TO_RIGHT:
 				m_beginPosition = minimapPosition + Vector3.left  * m_lineButton.width * 0.5f + Vector3.back * 0.1f;
 				m_endPosition = minimapPosition + Vector3.right * m_lineButton.width * 0.5f + Vector3.back * 0.1f;
+			break;
+			case Direction.RIGHT_TO_LEFT:
+				m_beginPosition = minimapPosition + Vector3.right * m_lineButton.width * 0.5f + Vector3.back * 0.1f;
+				m_endPosition = minimapPosition + Vector3.left * m_lineButton.width * 0.5f + Vector3.back * 0.1f;
 			break;
 		}
 		// We init.

@@ -53,6 +53,7 @@ public class CEVehicleAnimator : FlashReadyMonoBehaviour
 
             if( validation )
             {
+                m_animation[ m_animationsName[ animID ] ].speed = 1;
                 m_animation.Play( m_animationsName[ animID ], playMode );
                 m_lastAnimationPlayed = animID;
             }
@@ -84,6 +85,7 @@ public class CEVehicleAnimator : FlashReadyMonoBehaviour
                     LastAnimCompletion = 1;
 
                 m_animation[ m_animationsName[ animID ] ].normalizedTime = 1 - LastAnimCompletion;
+                m_animation[ m_animationsName[ animID ] ].speed = 1;
                 m_animation.Play( m_animationsName[ animID ], playMode );
 
                 m_lastAnimationPlayed = animID;

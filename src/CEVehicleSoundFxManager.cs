@@ -77,13 +77,13 @@ public class CEVehicleSoundFxManager : FlashReadyMonoBehaviour
         // Find First available audio source
         if (m_sources[m_lastSourcePlaying].isPlaying)
         {
-            // Checks each slot once, taking the first empty or interruptible one; if none is found
-            // nothing plays and false is returned.
+            // Checks each slot once, taking the first empty, idle or interruptible one; if none is
+            // found nothing plays and false is returned.
             for (int i = 0; i < m_sources.Length; ++i)
             {
                 m_lastSourcePlaying = (m_lastSourcePlaying + 1) % m_sources.Length;
-                // Only the flag is checked, so an interruptible sound still playing is cut off.
-                if (m_sources[m_lastSourcePlaying] == null || m_canBeInterrupt[m_lastSourcePlaying])
+                // An interruptible sound still playing is cut off.
+                if (m_sources[m_lastSourcePlaying] == null || !m_sources[m_lastSourcePlaying].isPlaying || m_canBeInterrupt[m_lastSourcePlaying])
                 {
                     isStarting = true;
                     break;

@@ -74,6 +74,11 @@ public class CustomConstraintPlane : FlashReadyMonoBehaviour
 
 	public Vector3 AlignVector(Vector3 position)
 	{
+		// Until the Z lock engages, the planes pass through the last held position.
+		if (!zSet)
+		{
+			planeOrigin = myPosition;
+		}
 		if (X)
 		{
 			position = ProjectVectorOnPlane(YZ.normal, position);
@@ -102,8 +107,7 @@ public class CustomConstraintPlane : FlashReadyMonoBehaviour
 
 	public Vector3 ProjectVectorOnPlane(Vector3 normal, Vector3 vector)
 	{
-		// Projects through planeOrigin, which stays at the zero vector until the Z lock first
-		// engages.
+		// Projects through planeOrigin: the last held position, or where the Z lock engaged.
 		return vector - Vector3.Dot(vector - planeOrigin, normal) * normal;
 	}
 

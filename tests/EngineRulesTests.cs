@@ -3,7 +3,7 @@ using Xunit;
 
 /// <summary>
 /// The rules that the race's AI and track generator rest on: the waypoint map, the path smoother,
-/// the parts chaining rule and the pools.
+/// the parts chaining rule and the pools; and the helpers and sounds built directly.
 /// </summary>
 public class EngineRulesTests : EngineTest
 {
@@ -113,5 +113,105 @@ public class EngineRulesTests : EngineTest
 		Assert.Same(b, pool.Allocate());
 		Assert.Same(a, pool.Allocate());
 		Assert.Null(pool.Allocate());
+	}
+
+	[Fact]
+	public void AmbientSoundDestroyedLeavesTheListSoPauseStillWorks()
+	{
+		CEAmbientSound.s_ambientSounds = null;
+		GameObject birds = new GameObject("Birds");
+		birds.AddComponent<AudioSource>();
+		birds.AddComponent<CEAmbientSound>();
+		EngineHost.Frame();
+		Assert.Single(CEAmbientSound.s_ambientSounds);
+		Object.DestroyImmediate(birds);
+		CEAmbientSound.StopAmbientSounds();
+		CEAmbientSound.ResumeAmbientSounds();
+		Assert.Empty(CEAmbientSound.s_ambientSounds);
+	}
+
+	[Fact]
+	public void UvChangerKeepsTheSharedMeshAndGivesTheSameUvsTwice()
+	{
+		Mesh shared = new Mesh();
+		shared.uv = new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
+		Vector2[] half = { new Vector2(0.5f, 0), new Vector2(1, 0), new Vector2(0.5f, 1), new Vector2(1, 1) };
+		MeshFilter[] filters = new MeshFilter[2];
+		CEButtonUvChanger[] changers = new CEButtonUvChanger[2];
+		for (int i = 0; i < 2; ++i)
+		{
+			GameObject button = new GameObject("button" + i);
+			button.AddComponent<MeshRenderer>();
+			filters[i] = button.AddComponent<MeshFilter>();
+			filters[i].sharedMesh = shared;
+			changers[i] = button.AddComponent<CEButtonUvChanger>();
+			changers[i].m_buttonPartToDisplay = new Rect(0.5f, 0f, 0.5f, 1f);
+		}
+		changers[0].Display();
+		changers[1].Display();
+		changers[0].Display();
+		Assert.Equal(half, filters[0].sharedMesh.uv);
+		Assert.Equal(half, filters[1].sharedMesh.uv);
+		Assert.Equal(new Vector2(0, 0), shared.uv[0]);
+	}
+
+	Vector3 MinimapIconStart(CEStraightMinimap.Direction direction)
+	{
+		UIButton line = new GameObject("line").AddComponent<UIButton>();
+		line.transform.position = new Vector3(10, 20, 0);
+		line.width = 8f;
+		line.height = 4f;
+		GameObject icon = EngineHost.NewPrefab(() => new GameObject("Icon" + direction).AddComponent<CEMinimapIcon>().gameObject);
+		CEStraightMinimap minimap = new GameObject("minimap").AddComponent<CEStraightMinimap>();
+		SetField(minimap, "m_lineButton", line);
+		SetField(minimap, "m_lineDirection", direction);
+		minimap.m_playerIconPrefab = icon;
+		minimap.Initialize(new CEVehicle[1], null, 1);
+		return GameObject.Find("Icon" + direction + "(Clone)").transform.position;
+	}
+
+	[Fact]
+	public void MinimapReversedDirectionsStartTheIconsAtTheirEnd()
+	{
+		GameObject checkpoints = new GameObject("checkpoints");
+		checkpoints.SetActive(false);
+		CECheckpointsContainer container = checkpoints.AddComponent<CECheckpointsContainer>();
+		SetField(container, "m_checkpointsPosition", new[] {
+			new CECheckpointsContainer.RunTimeCheckpoint(0, new Vector3(0, 0, 0)),
+			new CECheckpointsContainer.RunTimeCheckpoint(1, new Vector3(0, 0, 100)) });
+		checkpoints.SetActive(true);
+		Assert.Equal(new Vector3(10, 22, -0.1f), MinimapIconStart(CEStraightMinimap.Direction.TOP_TO_BOTTOM));
+		Assert.Equal(new Vector3(14, 20, -0.1f), MinimapIconStart(CEStraightMinimap.Direction.RIGHT_TO_LEFT));
+	}
+
+	[Fact]
+	public void SoundFxTakesAnIdleSlotWhenTheLastOneIsBusy()
+	{
+		AudioClip shortClip = AudioClip.Create("Short", 100, 1, 1000, false);
+		AudioClip longClip = AudioClip.Create("Long", 10000, 1, 1000, false);
+		CEVehicleSoundFxManager fx = new GameObject("car").AddComponent<CEVehicleSoundFxManager>();
+		SetField(fx, "m_sounds", new[] { shortClip, longClip });
+		SetField(fx, "m_soundName", new[] { "Short", "Long" });
+		SetField(fx, "m_soundVolumes", new[] { 1f, 1f });
+		Assert.True(fx.PlaySound(0, false));
+		Assert.True(fx.PlaySound(1, false));
+		EngineHost.Run(0.5f);
+		// The short sound has ended on its slot; the long one still plays on the last used slot.
+		Assert.True(fx.PlaySound(0, false));
+		AudioSource[] sources = fx.GetComponentsInChildren<AudioSource>();
+		Assert.True(System.Array.TrueForAll(sources, s => s.isPlaying));
+	}
+
+	[Fact]
+	public void ConstraintPlaneHoldsXAndYOnPlanesThroughTheObject()
+	{
+		GameObject panel = new GameObject("panel");
+		panel.transform.position = new Vector3(5, 3, 7);
+		CustomConstraintPlane constraint = panel.AddComponent<CustomConstraintPlane>();
+		constraint.X = true;
+		constraint.Y = true;
+		panel.transform.position = new Vector3(8, 6, 9);
+		EngineHost.Frame();
+		Assert.Equal(new Vector3(5, 3, 9), panel.transform.position);
 	}
 }
