@@ -280,7 +280,9 @@ public class CEVehicle : FlashReadyMonoBehaviour
 
     public void DisableSoundFx()
     {
-        // Unlike PlaySoundFx, this does not check for a missing sound manager.
+        if( m_soundFxManager == null )
+            return;
+
         m_soundFxManager.Enable( false );
     }
 }

@@ -155,12 +155,12 @@ public class CEVehicleControllerPlayer : CEIVehicleController
                         m_steerTimeBegin = Time.time;
                     }
 
-                    // Steering again within m_timeToReDrift of the last drift ends turns
-                    // m_steerTimeBegin into an elapsed time. It is then small, so the drift delay
-                    // counts as already passed and the drift starts again at once.
+                    // Steering again within m_timeToReDrift of the last drift ends sets
+                    // m_steerTimeBegin to 0, so the drift delay counts as already passed and the
+                    // drift starts again at once.
                     if( Time.time - m_driftStopTime < m_timeToReDrift )
                     {
-                        m_steerTimeBegin = Time.time - m_steerTimeBegin;
+                        m_steerTimeBegin = 0;
                     }
 
                     // A drift brake starts after holding steer past m_steerTimeBeforeDrift at high
@@ -183,7 +183,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
 
                     if( Time.time - m_driftStopTime < m_timeToReDrift )
                     {
-                        m_steerTimeBegin = Time.time - m_steerTimeBegin;
+                        m_steerTimeBegin = 0;
                     }
 
                     if( (Time.time - m_steerTimeBegin > m_steerTimeBeforeDrift && carState == CarState.HIGH_SPEED && m_driftAutomatically || carState == CarState.IMMOBILE_OR_BACK) )
@@ -285,7 +285,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
 
                     if( Time.time - m_driftStopTime < m_timeToReDrift )
                     {
-                        m_steerTimeBegin = Time.time - m_steerTimeBegin;
+                        m_steerTimeBegin = 0;
                     }
 
                     if( (Time.time - m_steerTimeBegin > m_steerTimeBeforeDrift && carState == CarState.HIGH_SPEED && m_driftAutomatically || carState == CarState.IMMOBILE_OR_BACK ) )
@@ -306,7 +306,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
 
                     if( Time.time - m_driftStopTime < m_timeToReDrift )
                     {
-                        m_steerTimeBegin = Time.time - m_steerTimeBegin;
+                        m_steerTimeBegin = 0;
                     }
 
                     if( (Time.time - m_steerTimeBegin > m_steerTimeBeforeDrift && carState == CarState.HIGH_SPEED && m_driftAutomatically || carState == CarState.IMMOBILE_OR_BACK) )

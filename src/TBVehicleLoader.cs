@@ -76,12 +76,12 @@ public class TBVehicleLoader : CEIVehicleLoader
 				}
 				else
 				{
-					// The int upper bound is exclusive, so the last AI car is never chosen at
-					// random. The retry loop never ends if every other AI car is already in use.
-					int num4 = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount() - 1);
+					// The int upper bound is exclusive, so any AI car can be chosen at random.
+					// The retry loop never ends if every AI car is already in use.
+					int num4 = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
 					while (list.Contains(num4))
 					{
-						num4 = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount() - 1);
+						num4 = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
 					}
 					vehicleInfo = instance.GetAICarInfo(num4);
 					vehicles[i] = instance2.SpawnVehicle(instance2.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, false, i);

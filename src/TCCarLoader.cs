@@ -55,12 +55,12 @@ public class TCCarLoader : CEIVehicleLoader
 				}
 				else
 				{
-					// The int upper bound is exclusive, so the last AI car is never drawn. This
-					// spins forever if no unused car remains in that range.
-					int num = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount() - 1);
+					// The int upper bound is exclusive, so any AI car can be drawn. This spins
+					// forever if no unused car remains.
+					int num = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
 					while (list.Contains(num))
 					{
-						num = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount() - 1);
+						num = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
 					}
 					vehicleInfo = instance.GetAICarInfo(num);
 					vehicles[i] = instance2.SpawnVehicle(instance2.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, false, i);

@@ -110,12 +110,12 @@ public class TMMotoLoader : CEIVehicleLoader
 				}
 				else //random ai vehicle
 				{
-					// The upper bound is excluded, so the last AI car is never chosen at random,
-					// and the loop needs an unused index to exist.
-					int iCar = UnityEngine.Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount() - 1);
+					// The upper bound is excluded, so any AI car can be chosen at random, and the
+					// loop needs an unused index to exist.
+					int iCar = UnityEngine.Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
 
 					while (cars.Contains(iCar))
-						iCar = UnityEngine.Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount() - 1);
+						iCar = UnityEngine.Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
 
 					vehicleInfo = gameManager.GetAICarInfo(iCar);
 					vehicles[i] = trackManager.SpawnVehicle(trackManager.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, false, i);

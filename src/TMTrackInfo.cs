@@ -245,7 +245,7 @@ public class TMTrackInfo : CEIGameSpecificInfo
 			return;
 
 		var endGameScreen = CETrackManager.LoadEndGameScreen(Vector3.right * 20f);
-		StartCoroutine(DisplayEndGameScreen(endGameScreen, 0f));
+		StartCoroutine(DisplayEndGameScreen(endGameScreen, delay));
 	}
 
 	private IEnumerator DisplayEndGameScreen(CEEndGameScreen endGameScreen, float delay)

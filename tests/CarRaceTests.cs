@@ -218,4 +218,60 @@ public class CarRaceTests : GameTest
 		Assert.Contains(trees[1].transform.TransformPoint(trees[1].sharedMesh.vertices[3]), merged);
 		Assert.All(trees, t => Assert.False(t.GetComponent<MeshRenderer>().enabled));
 	}
+
+	/// <summary>On both button sets, a steer pressed again just after a drift's end (inside the re-drift window) brakes for the drift on every frame.</summary>
+	[Fact]
+	public void J13BASteerPressedAgainJustAfterADriftKeepsTheDriftBrakeOn()
+	{
+		foreach (int input in new[] { (int)CEOptionsManager.InputTypes.BUTTONS_3, (int)CEOptionsManager.InputTypes.BUTTONS })
+			foreach (string side in new[] { "right", "left" })
+			{
+				StartRace("cars", "i hasPlayed 1", "i Input " + input);
+				Run("wait 9");
+				UIButton steer = GameObject.Find(side + "Button" + (input == (int)CEOptionsManager.InputTypes.BUTTONS_3 ? "2" : "3")).GetComponent<UIButton>();
+				CEVehicleCommand command = Player().GetBehaviour().CarCommand;
+				steer.SetPressed(true);
+				Run("wait 0.6");
+				Assert.True(command.isBraking);
+				steer.SetPressed(false);
+				Run("wait 0.1");
+				steer.SetPressed(true);
+				for (int frame = 0; frame < 10; frame++)
+				{
+					EngineHost.Frame();
+					Assert.True(command.isBraking, input + " " + side + " frame " + frame);
+				}
+			}
+	}
+
+	/// <summary>Each loader draws every AI car for opponents left to chance, the last one included, so as many such opponents as AI cars all get one.</summary>
+	[Fact]
+	public async System.Threading.Tasks.Task J10AOpponentsLeftToChanceTakeEveryAICar()
+	{
+		foreach (string game in new[] { "cars", "boats", "motos" })
+		{
+			Start(game);
+			Run("wait 9", "click playButton");
+			foreach (CEGameManager.OpponentInfo opponent in Singleton<CEGameManager>.Instance.GetLevelInfo(1).opponents)
+				opponent.opponentCarInfoIndex = -1;
+			// The draw loops on a thread of its own, so a draw that never ends fails here rather than hanging the run.
+			System.Threading.Tasks.Task load = System.Threading.Tasks.Task.Run(() => Run("click levelTile", "wait 0.1"));
+			Assert.True(load == await System.Threading.Tasks.Task.WhenAny(load, System.Threading.Tasks.Task.Delay(30000)), game + ": the race never loaded");
+			string[] opponents = Object.FindObjectsOfType(typeof(CEAIVehicleController)).Cast<CEAIVehicleController>().Select(c => c.name.Substring(0, c.name.IndexOf('('))).OrderBy(n => n).ToArray();
+			Assert.Equal(new[] { "Opponent1", "Opponent2", "Opponent3" }, opponents);
+		}
+	}
+
+	/// <summary>A car without a sound effects manager still ends its race, and the results follow.</summary>
+	[Fact]
+	public void J17AACarWithoutASoundEffectsManagerEndsTheRace()
+	{
+		StartRace("cars");
+		foreach (CEVehicle car in Object.FindObjectsOfType(typeof(CEVehicle)).Cast<CEVehicle>())
+			SetField(car, "m_soundFxManager", null);
+		Run(s_winningDrive);
+		string results = Run("wait 12", "screen");
+		Assert.DoesNotContain("Exception", string.Join("\n", m_lines));
+		Assert.Contains("YOU ARE [#77E036]1/4", results);
+	}
 }
