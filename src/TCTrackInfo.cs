@@ -238,7 +238,7 @@ public class TCTrackInfo : CEIGameSpecificInfo
 			return;
 		}
 		CEEndGameScreen endGameScreen = CETrackManager.LoadEndGameScreen(Vector3.right * 20f);
-		StartCoroutine(DisplayEndGameScreen(endGameScreen, 0f));
+		StartCoroutine(DisplayEndGameScreen(endGameScreen, delay));
 	}
 
 	private IEnumerator DisplayEndGameScreen(CEEndGameScreen endGameScreen, float delay)

@@ -229,7 +229,7 @@ public class TFTrackInfo : CEIGameSpecificInfo
 		}
 		// The end screen is built off-screen to the right before sliding in.
 		CEEndGameScreen endGameScreen = CETrackManager.LoadEndGameScreen(Vector3.right * 20f);
-		StartCoroutine(DisplayEndGameScreen(endGameScreen, 0f));
+		StartCoroutine(DisplayEndGameScreen(endGameScreen, delay));
 	}
 
 	private IEnumerator DisplayEndGameScreen(CEEndGameScreen endGameScreen, float delay)

@@ -119,13 +119,13 @@ public class TFVehicleLoader : CEIVehicleLoader
 				}
 				else //random ai vehicle
 				{
-					// The int Range excludes its upper bound, so the last AI car index is never
-					// picked at random. The loop only ends if an unused index remains, so there
-					// must be more candidates than random opponents.
-					int iCar = UnityEngine.Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount() - 1);
+					// The int Range excludes its upper bound, so any AI car index can be picked at
+					// random. The loop only ends if an unused index remains, so there must be at
+					// least as many candidates as random opponents.
+					int iCar = UnityEngine.Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
 
 					while (cars.Contains(iCar))
-						iCar = UnityEngine.Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount() - 1);
+						iCar = UnityEngine.Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
 
 					vehicleInfo = gameManager.GetAICarInfo(iCar);
 					vehicles[i] = trackManager.SpawnVehicle(trackManager.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, false, i);

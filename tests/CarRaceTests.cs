@@ -248,7 +248,7 @@ public class CarRaceTests : GameTest
 	[Fact]
 	public async System.Threading.Tasks.Task J10AOpponentsLeftToChanceTakeEveryAICar()
 	{
-		foreach (string game in new[] { "cars", "boats", "motos" })
+		foreach (string game in new[] { "cars", "formula", "boats", "motos" })
 		{
 			Start(game);
 			Run("wait 9", "click playButton");
