@@ -159,7 +159,7 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
 
         m_carCurrentVelocity = m_rigidBody.velocity;
         Vector3 v3RelativeVelocity = m_transform.InverseTransformDirection(m_carCurrentVelocity);
-        float deltaTime = Time.deltaTime * Time.timeScale;
+        float deltaTime = Time.deltaTime;
 
         if (deltaTime == 0f)
         {
@@ -768,9 +768,9 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
             }
         }
 
-        // Above 10 speed, thrust is rotated by the last steer angle toward the steer side, so the
-        // boat is pushed into the turn.
-        if (Mathf.Abs(v3RelativeVelocity.z) > 10f)
+        // Above 10 speed, while steering, thrust is rotated by the last steer angle toward the
+        // steer side, so the boat is pushed into the turn.
+        if (Mathf.Abs(v3RelativeVelocity.z) > 10f && m_vehicleCommand.steer != 0)
         {
             float x = forwardNormVelocity.x;
             float z = forwardNormVelocity.z;
@@ -879,7 +879,7 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
             // the bottom. The timer is rewritten to match.
             if (Time.time - m_timeSinceNoSteering < 0.2f)
             {
-                m_timeSinceSteering = 0.4f / (m_timeSinceSteering * m_carTurnInverseInertia);
+                m_timeSinceSteering = Mathf.Sign(m_timeSinceSteering) * 0.4f / m_carTurnInverseInertia;
                 timeSinceSteeringCoef = 0.4f;
             }
 

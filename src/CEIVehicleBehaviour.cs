@@ -528,12 +528,12 @@ public abstract class CEIVehicleBehaviour : FlashReadyMonoBehaviour
             if (m_aspirationInfo.aspirationBeginningTime > 0f && Time.time - m_aspirationInfo.aspirationBeginningTime > m_aspirationInfo.minAspirationTime)
             {
                 m_aspirationInfo.isAspired = true;
+                // Clearing this while aspired means the next loss of a rival begins a fresh grace
+                // period.
+                m_aspirationInfo.timeSinceNoAspiration = -1f;
                 if (m_isDisplayingEffects && !m_aspirationInfo.aspirationFx.m_isPlaying)
                 {
                     m_aspirationInfo.aspirationFx.Play();
-                    // Clearing this when effects start means the next loss of a rival begins a
-                    // fresh grace period.
-                    m_aspirationInfo.timeSinceNoAspiration = -1f;
                 }
             }
             else

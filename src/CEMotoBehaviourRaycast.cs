@@ -353,7 +353,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
         Vector3 v3RelativeVelocity = m_transform.InverseTransformDirection(m_vehicleCurrentVelocity);
 
         // Update returns while paused (timeScale 0), so wheels, FX and gear do not advance.
-        float deltaTime = Time.deltaTime * Time.timeScale;
+        float deltaTime = Time.deltaTime;
 
         if (deltaTime == 0)
         {
@@ -892,12 +892,12 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
             }
         }
 
-        if (Mathf.Abs(v3RelativeVelocity.z) > 10f)
+        if (Mathf.Abs(v3RelativeVelocity.z) > 10f && m_vehicleCommand.steer != 0)
         {
             float oldX = v3ForwardDir.x;
             float oldZ = v3ForwardDir.z;
-            // Above 10 m/s the push direction is turned by the last steer angle toward the steer
-            // side, so thrust follows the turn.
+            // Above 10 m/s, while steering, the push direction is turned by the last steer angle
+            // toward the steer side, so thrust follows the turn.
             float angle = m_lastSteerAngle * Mathf.Deg2Rad * Mathf.Sign(m_vehicleCommand.steer);
             v3ForwardDir.x = oldX * Mathf.Cos(angle) - oldZ * Mathf.Sin(angle);
             v3ForwardDir.z = oldX * Mathf.Sin(angle) + oldZ * Mathf.Cos(angle);
@@ -1003,7 +1003,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
             {
                 // Within 0.2 s of releasing the steer, re-steering starts at a fixed 0.4 response
                 // instead of ramping from zero.
-                m_timeSinceSteering = 0.4f / (m_timeSinceSteering * m_vehicleTurnInverseInertia);
+                m_timeSinceSteering = Mathf.Sign(m_timeSinceSteering) * 0.4f / m_vehicleTurnInverseInertia;
                 offsetSteer = 0.4f;
             }
             maxAngularVelocity *= offsetTurn * offsetSteer * brakeMultiplier;
@@ -1221,7 +1221,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
         foreach (CENoColliderWheel wheel in m_aWheels)
         {
             //Process tires graphics
-            wheel.tireGraphicTransform.Rotate(v3RelativeVelocity.z * 1.6f * deltaTime * 360 / (2 * Mathf.PI), 0, 0);
+            wheel.tireGraphicTransform.Rotate(v3RelativeVelocity.z * 1.6f * Time.deltaTime * 360 / (2 * Mathf.PI), 0, 0);
 
             iWheelCount++;
         }

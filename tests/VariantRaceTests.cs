@@ -96,4 +96,53 @@ public class VariantRaceTests : GameTest
 		Run("hold leftButton3 1", "wait 5");
 		Assert.True(Player().GetLastLocalVelocity() < onCourse * 0.8f);
 	}
+
+	/// <summary>A moto that loses its slipstream rival, regains it and loses it again keeps the slipstream for the stop delay after the second loss too.</summary>
+	[Fact]
+	public void MotosKeepTheSlipstreamForTheStopDelayAfterEachLoss()
+	{
+		StartRace("motos");
+		Run("click buttonsButton", "wait 7");
+		Transform player = Player().transform;
+		CEVehicle other = Vehicles().First(v => v.GetComponent<CEAIVehicleController>() != null);
+		CEAspirationFX fx = player.GetComponentInChildren<CEAspirationFX>();
+		for (int loss = 0; loss < 2; loss++)
+		{
+			other.transform.rotation = player.rotation;
+			other.transform.position = player.position + player.forward * 8f;
+			other.GetComponent<Rigidbody>().velocity = player.GetComponent<Rigidbody>().velocity;
+			Run(loss == 0 ? "wait 1" : "wait 0.4");
+			Assert.True(fx.m_isPlaying);
+			other.transform.position += player.right * 10f;
+			Run("wait 0.2");
+			Assert.True(fx.m_isPlaying);
+		}
+	}
+
+	/// <summary>Steering again just after a release restarts the turn at 40% and ramps it from there, without jumping to the full turn rate.</summary>
+	[Theory]
+	[InlineData("motos", "wait 7")]
+	[InlineData("boats", "wait 5")]
+	public void ReSteeringJustAfterAReleaseRampsTheTurnFromFortyPercent(string game, string wait)
+	{
+		StartRace(game);
+		Run("click buttonsButton", wait, "hold rightButton3 0.1", "wait 0.1", "hold rightButton3 0.1");
+		Transform player = Player().transform;
+		float yaw = player.InverseTransformDirection(player.GetComponent<Rigidbody>().angularVelocity).y;
+		Run("hold rightButton3 0.06");
+		Assert.InRange(player.InverseTransformDirection(player.GetComponent<Rigidbody>().angularVelocity).y, yaw, yaw * 1.5f);
+	}
+
+	/// <summary>Driving straight at speed after a steer, the thrust stays along the hull: no sideways slide builds up.</summary>
+	[Theory]
+	[InlineData("motos", "wait 6")]
+	[InlineData("boats", "wait 4")]
+	public void StraightAfterASteerTheThrustStaysAlongTheHull(string game, string wait)
+	{
+		StartRace(game);
+		Run("click buttonsButton", wait, "hold leftButton3 0.1", "wait 1.5");
+		Transform player = Player().transform;
+		Assert.True(Player().GetLastLocalVelocity() > 10f);
+		Assert.InRange(Vector3.Dot(player.GetComponent<Rigidbody>().velocity, player.right), -0.1f, 0.1f);
+	}
 }
