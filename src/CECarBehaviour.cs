@@ -230,7 +230,7 @@ public class CECarBehaviour : CEIVehicleBehaviour
         for (int i = 0; i < aWheels.Length; i++)
         {
             CEWheel cEWheel = aWheels[i];
-            if (cEWheel.wheelCollider.GetGroundHit(out wheelHit) && wheelHit.collider.material != null)
+            if (cEWheel.wheelCollider.GetGroundHit(out wheelHit) && wheelHit.collider.sharedMaterial != null)
             {
                 physicMaterial = wheelHit.collider.sharedMaterial;
                 num++;

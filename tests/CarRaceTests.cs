@@ -119,6 +119,18 @@ public class CarRaceTests : GameTest
 		}
 	}
 
+	/// <summary>Driving onto the grass reads its surface without giving the ground a copy of its material.</summary>
+	[Fact]
+	public void J13BTheCarReadsTheGrassWithoutCopyingItsMaterial()
+	{
+		StartRace("cars", "i Mute 0");
+		Collider ground = GameObject.Find("Ground").GetComponent<Collider>();
+		PhysicMaterial grass = ground.sharedMaterial;
+		Run("click buttonsButton", "wait 5", "hold rightButton3 1.2", "wait 2");
+		Assert.Contains(Player().GetComponentsInChildren<WheelCollider>(), w => w.GetGroundHit(out WheelHit hit) && hit.collider == ground);
+		Assert.Same(grass, ground.sharedMaterial);
+	}
+
 	[Fact]
 	public void J14OpponentsFollowTheLoopAndAStuckOneRespawns()
 	{

@@ -27,7 +27,18 @@ namespace UnityEngine
 		public bool enabled = true;
 		public bool isTrigger;
 		public PhysicMaterial sharedMaterial;
-		public PhysicMaterial material { get { return sharedMaterial; } set { sharedMaterial = value; } }
+		[NonSerialized] PhysicMaterial m_instance;
+		/// <summary>The collider's own copy of its material, made on first use and put in sharedMaterial, as the engine does.</summary>
+		public PhysicMaterial material
+		{
+			get
+			{
+				if (sharedMaterial != null && sharedMaterial != m_instance)
+					sharedMaterial = m_instance = new PhysicMaterial(sharedMaterial.name + " (Instance)") { dynamicFriction = sharedMaterial.dynamicFriction, bounciness = sharedMaterial.bounciness };
+				return sharedMaterial;
+			}
+			set { sharedMaterial = value; }
+		}
 
 		/// <summary>The rigidbody on this object or the nearest parent.</summary>
 		public Rigidbody attachedRigidbody
