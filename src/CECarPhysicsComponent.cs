@@ -35,9 +35,8 @@ public class CECarPhysicsComponent : FlashReadyMonoBehaviour
     
     void FixedUpdate ()
     {    
-        // Nothing is done unless drag or extra gravity is on, so central gravity and rotation
-        // reduction never run by themselves.
-        if ( !m_applyDrag && !m_applyExtraGravity )
+        // Nothing is done unless at least one of the four is on.
+        if ( !m_applyDrag && !m_applyExtraGravity && !m_applyCentralGravity && !m_applyRotationReduction )
             return;
 
         // Time.deltaTime inside FixedUpdate returns the fixed step, so the per-step scaling stays
@@ -105,8 +104,8 @@ public class CECarPhysicsComponent : FlashReadyMonoBehaviour
         }
         if( Mathf.Abs( localAngularVelocity.x ) > 0.05f )
         {
-            // Pitch torque is in local space (AddRelativeTorque), but the roll torque below is in
-            // world space (AddTorque).
+            // Pitch and roll torques are in local space (AddRelativeTorque), about the car's own
+            // axes.
             m_rigidBody.AddRelativeTorque( -localAngularVelocity.x * Vector3.right / deltaTime );
             // The remaining pitch is flipped and cut to 20%, so 0.5 becomes -0.1.
             localAngularVelocity.x = localAngularVelocity.x * -0.2f;
@@ -114,7 +113,7 @@ public class CECarPhysicsComponent : FlashReadyMonoBehaviour
         }
         if( Mathf.Abs( localAngularVelocity.z ) > 0.05f )
         {
-            m_rigidBody.AddTorque( -localAngularVelocity.z * Vector3.forward / deltaTime );
+            m_rigidBody.AddRelativeTorque( -localAngularVelocity.z * Vector3.forward / deltaTime );
             localAngularVelocity.z = localAngularVelocity.z * -0.2f;
 		    reduceRot = true;
         }

@@ -131,6 +131,30 @@ public class CarRaceTests : GameTest
 		Assert.Same(grass, ground.sharedMaterial);
 	}
 
+	/// <summary>With the rotation reduction on, a rolling car is damped about its own roll axis, so alike whichever way it heads.</summary>
+	[Fact]
+	public void J13CARollingCarIsDampedAlikeWhicheverWayItHeads()
+	{
+		StartRace("cars");
+		Run("click buttonsButton", "wait 1");
+		Transform car = Player().transform;
+		SetField(car.GetComponent<CECarPhysicsComponent>(), "m_applyRotationReduction", true);
+		Rigidbody body = car.GetComponent<Rigidbody>();
+		Vector3 where = car.position + Vector3.up * 20f;
+		Vector3[] spin = new Vector3[2];
+		for (int i = 0; i < 2; i++)
+		{
+			car.position = where;
+			car.rotation = Quaternion.Euler(0f, 90f * i, 0f);
+			body.velocity = Vector3.zero;
+			body.angularVelocity = car.forward * 2f;
+			Run("wait 0.02");
+			spin[i] = car.InverseTransformDirection(body.angularVelocity);
+		}
+		Assert.Equal(spin[0].x, spin[1].x, 4);
+		Assert.Equal(spin[0].z, spin[1].z, 4);
+	}
+
 	[Fact]
 	public void J14OpponentsFollowTheLoopAndAStuckOneRespawns()
 	{
