@@ -65,7 +65,7 @@ public class CECarBehaviour : CEIVehicleBehaviour
         // Velocity in the car's local space, where z is forward speed (negative when rolling
         // backwards).
         Vector3 v3RelativeVelocity = this.m_transform.InverseTransformDirection(this.m_rigidBody.velocity);
-        float deltaTime = Time.deltaTime * Time.timeScale;
+        float deltaTime = Time.deltaTime;
         this.UpdateWheelGraphics(v3RelativeVelocity, deltaTime);
         this.UpdateGear(v3RelativeVelocity);
         this.m_lastRelativeVelocity = v3RelativeVelocity;
@@ -86,7 +86,7 @@ public class CECarBehaviour : CEIVehicleBehaviour
         }
         else
         {
-            float fixedDeltaTime = Time.deltaTime * Time.timeScale;
+            float fixedDeltaTime = Time.deltaTime;
             Vector3 v3RelativeVelocity = this.m_transform.InverseTransformDirection(this.m_rigidBody.velocity);
             // The order matters. The surface must be known before CheckBrake adds its brake force.
             // CheckBrake sets m_isDrifting, which CalculateEnginePower reads. ApplyThrottle then
