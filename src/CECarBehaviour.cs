@@ -600,9 +600,9 @@ public class CECarBehaviour : CEIVehicleBehaviour
             {
                 this.m_currentMotorTorque = 0f;
             }
-            // Drift torque scaling applies only beyond 20% of the max drift angle, on the positive
-            // side of the angle.
-            if (this.m_isDrifting && this.m_driftInfo.m_currentDriftAngle > this.m_driftInfo.m_maxDriftAngle * 0.2f)
+            // Drift torque scaling applies only beyond 20% of the max drift angle, on either side
+            // of the angle.
+            if (this.m_isDrifting && Mathf.Abs(this.m_driftInfo.m_currentDriftAngle) > this.m_driftInfo.m_maxDriftAngle * 0.2f)
             {
                 this.m_currentMotorTorque *= this.m_driftInfo.m_driftMotorForceMultiplier;
             }
