@@ -653,7 +653,10 @@ public class CECarBehaviour : CEIVehicleBehaviour
         for (int i = 0; i < aWheels.Length; i++)
         {
             CEWheel cEWheel = aWheels[i];
-            cEWheel.wheelCollider.motorTorque = this.m_currentMotorTorque;
+            if (cEWheel.isDriveWheel)
+            {
+                cEWheel.wheelCollider.motorTorque = this.m_currentMotorTorque;
+            }
         }
     }
 
