@@ -65,7 +65,7 @@ public class CECarBehaviour : CEIVehicleBehaviour
         // Velocity in the car's local space, where z is forward speed (negative when rolling
         // backwards).
         Vector3 v3RelativeVelocity = this.m_transform.InverseTransformDirection(this.m_rigidBody.velocity);
-        float deltaTime = Time.deltaTime * Time.timeScale;
+        float deltaTime = Time.deltaTime;
         this.UpdateWheelGraphics(v3RelativeVelocity, deltaTime);
         this.UpdateGear(v3RelativeVelocity);
         this.m_lastRelativeVelocity = v3RelativeVelocity;
@@ -86,7 +86,7 @@ public class CECarBehaviour : CEIVehicleBehaviour
         }
         else
         {
-            float fixedDeltaTime = Time.deltaTime * Time.timeScale;
+            float fixedDeltaTime = Time.deltaTime;
             Vector3 v3RelativeVelocity = this.m_transform.InverseTransformDirection(this.m_rigidBody.velocity);
             // The order matters. The surface must be known before CheckBrake adds its brake force.
             // CheckBrake sets m_isDrifting, which CalculateEnginePower reads. ApplyThrottle then
@@ -230,7 +230,7 @@ public class CECarBehaviour : CEIVehicleBehaviour
         for (int i = 0; i < aWheels.Length; i++)
         {
             CEWheel cEWheel = aWheels[i];
-            if (cEWheel.wheelCollider.GetGroundHit(out wheelHit) && wheelHit.collider.material != null)
+            if (cEWheel.wheelCollider.GetGroundHit(out wheelHit) && wheelHit.collider.sharedMaterial != null)
             {
                 physicMaterial = wheelHit.collider.sharedMaterial;
                 num++;
@@ -600,9 +600,9 @@ public class CECarBehaviour : CEIVehicleBehaviour
             {
                 this.m_currentMotorTorque = 0f;
             }
-            // Drift torque scaling applies only beyond 20% of the max drift angle, on the positive
-            // side of the angle.
-            if (this.m_isDrifting && this.m_driftInfo.m_currentDriftAngle > this.m_driftInfo.m_maxDriftAngle * 0.2f)
+            // Drift torque scaling applies only beyond 20% of the max drift angle, on either side
+            // of the angle.
+            if (this.m_isDrifting && Mathf.Abs(this.m_driftInfo.m_currentDriftAngle) > this.m_driftInfo.m_maxDriftAngle * 0.2f)
             {
                 this.m_currentMotorTorque *= this.m_driftInfo.m_driftMotorForceMultiplier;
             }
@@ -653,7 +653,10 @@ public class CECarBehaviour : CEIVehicleBehaviour
         for (int i = 0; i < aWheels.Length; i++)
         {
             CEWheel cEWheel = aWheels[i];
-            cEWheel.wheelCollider.motorTorque = this.m_currentMotorTorque;
+            if (cEWheel.isDriveWheel)
+            {
+                cEWheel.wheelCollider.motorTorque = this.m_currentMotorTorque;
+            }
         }
     }
 

@@ -119,6 +119,42 @@ public class CarRaceTests : GameTest
 		}
 	}
 
+	/// <summary>Driving onto the grass reads its surface without giving the ground a copy of its material.</summary>
+	[Fact]
+	public void J13BTheCarReadsTheGrassWithoutCopyingItsMaterial()
+	{
+		StartRace("cars", "i Mute 0");
+		Collider ground = GameObject.Find("Ground").GetComponent<Collider>();
+		PhysicMaterial grass = ground.sharedMaterial;
+		Run("click buttonsButton", "wait 5", "hold rightButton3 1.2", "wait 2");
+		Assert.Contains(Player().GetComponentsInChildren<WheelCollider>(), w => w.GetGroundHit(out WheelHit hit) && hit.collider == ground);
+		Assert.Same(grass, ground.sharedMaterial);
+	}
+
+	/// <summary>With the rotation reduction on, a rolling car is damped about its own roll axis, so alike whichever way it heads.</summary>
+	[Fact]
+	public void J13CARollingCarIsDampedAlikeWhicheverWayItHeads()
+	{
+		StartRace("cars");
+		Run("click buttonsButton", "wait 1");
+		Transform car = Player().transform;
+		SetField(car.GetComponent<CECarPhysicsComponent>(), "m_applyRotationReduction", true);
+		Rigidbody body = car.GetComponent<Rigidbody>();
+		Vector3 where = car.position + Vector3.up * 20f;
+		Vector3[] spin = new Vector3[2];
+		for (int i = 0; i < 2; i++)
+		{
+			car.position = where;
+			car.rotation = Quaternion.Euler(0f, 90f * i, 0f);
+			body.velocity = Vector3.zero;
+			body.angularVelocity = car.forward * 2f;
+			Run("wait 0.02");
+			spin[i] = car.InverseTransformDirection(body.angularVelocity);
+		}
+		Assert.Equal(spin[0].x, spin[1].x, 4);
+		Assert.Equal(spin[0].z, spin[1].z, 4);
+	}
+
 	[Fact]
 	public void J14OpponentsFollowTheLoopAndAStuckOneRespawns()
 	{
