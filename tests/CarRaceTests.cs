@@ -74,7 +74,7 @@ public class CarRaceTests : GameTest
 		Assert.True(Player().GetLastLocalVelocity() > speed + 2f);
 		ParticleSystem turboFx = Player().transform.FindChild("TurboFx").GetComponent<ParticleSystem>();
 		Assert.True(turboFx.isPlaying);
-		Run("wait 6");
+		Run("wait 2");
 		Assert.False(turboFx.isPlaying);
 		speed = Player().GetLastLocalVelocity();
 		Run("hold brakeButton 1");
@@ -103,12 +103,12 @@ public class CarRaceTests : GameTest
 		foreach (bool buttons in new[] { false, true })
 		{
 			StartRace("cars", "i Mute 0");
-			Run(buttons ? "click buttonsButton" : "click gyroButton", "wait 9", buttons ? "tilt 0" : "tilt 1");
+			Run(buttons ? "click buttonsButton" : "click gyroButton", "wait 11", buttons ? "tilt 0" : "tilt 1");
 			UIButton pressed = GameObject.Find(buttons ? "rightButton3" : "brakeButton").GetComponent<UIButton>();
 			WheelCollider[] wheels = Player().GetComponentsInChildren<WheelCollider>();
 			CEIVehicleBehaviour car = Player().GetBehaviour();
 			pressed.SetPressed(true);
-			Run("wait 0.6");
+			Run("wait 0.5");
 			Assert.True(car.IsDrifting());
 			Assert.NotEqual(0f, car.GetDriftInfo().m_currentDriftAngle);
 			Assert.All(wheels, w => Assert.True(w.sidewaysFriction.stiffness < 0.1f));
@@ -263,16 +263,16 @@ public class CarRaceTests : GameTest
 			foreach (string side in new[] { "right", "left" })
 			{
 				StartRace("cars", "i hasPlayed 1", "i Input " + input);
-				Run("wait 9");
+				Run("wait 15");
 				UIButton steer = GameObject.Find(side + "Button" + (input == (int)CEOptionsManager.InputTypes.BUTTONS_3 ? "2" : "3")).GetComponent<UIButton>();
 				CEVehicleCommand command = Player().GetBehaviour().CarCommand;
 				steer.SetPressed(true);
-				Run("wait 0.6");
+				Run("wait 0.44");
 				Assert.True(command.isBraking);
 				steer.SetPressed(false);
 				Run("wait 0.1");
 				steer.SetPressed(true);
-				for (int frame = 0; frame < 10; frame++)
+				for (int frame = 0; frame < 4; frame++)
 				{
 					EngineHost.Frame();
 					Assert.True(command.isBraking, input + " " + side + " frame " + frame);

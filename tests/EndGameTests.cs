@@ -12,7 +12,7 @@ public class EndGameTests : GameTest
 		Assert.Equal(4, Singleton<CESceneManager>.Instance.GetTrackIdx());
 		float opponentsSpeed = Opponents().Max(o => o.GetTopSpeed());
 		foreach (CEVehicle opponent in Opponents())
-			opponent.SetTopSpeed(60f, 1f);
+			opponent.SetTopSpeed(80f, 1f);
 		Player().SetTopSpeed(150f, 1f);
 		Run(CarRaceTests.s_winningDrive);
 		Assert.Contains("YOU ARE [#77E036]1/4", Run("wait 12", "screen"));
