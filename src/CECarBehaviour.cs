@@ -78,10 +78,10 @@ public class CECarBehaviour : CEIVehicleBehaviour
         // drift and surface checks are not updated then.
         if (this.m_drivingState != CEIVehicleBehaviour.DrivingState.DRIVE)
         {
-            foreach (CEWheel current in this.m_aWheels)
+            foreach (CEWheel wheel in this.m_aWheels)
             {
-                current.wheelCollider.brakeTorque = 200f;
-                current.wheelCollider.motorTorque = 0f;
+                wheel.wheelCollider.brakeTorque = 200f;
+                wheel.wheelCollider.motorTorque = 0f;
             }
         }
         else
@@ -106,39 +106,39 @@ public class CECarBehaviour : CEIVehicleBehaviour
         // Fronts fill the first slots and rears follow. With two of each, indices 0-1 are front
         // and 2-3 are rear, which Drift and the smoke assignment rely on.
         this.m_aWheels = new CEWheel[this.m_frontWheels.Length + this.m_rearWheels.Length];
-        int num = 0;
+        int wheelIndex = 0;
         Transform[] frontWheels = this.m_frontWheels;
         for (int i = 0; i < frontWheels.Length; i++)
         {
             Transform trWheel = frontWheels[i];
-            this.m_aWheels[num] = this.SetupWheel(trWheel, true);
+            this.m_aWheels[wheelIndex] = this.SetupWheel(trWheel, true);
             // Only the first front wheel gets the left smoke; every later front wheel gets the
             // right one.
-            if (num == 0)
+            if (wheelIndex == 0)
             {
-                this.m_aWheels[num].skidmarkSmoke = this.m_carFxInfo.skidmarkSmokeFL;
+                this.m_aWheels[wheelIndex].skidmarkSmoke = this.m_carFxInfo.skidmarkSmokeFL;
             }
             else
             {
-                this.m_aWheels[num].skidmarkSmoke = this.m_carFxInfo.skidmarkSmokeFR;
+                this.m_aWheels[wheelIndex].skidmarkSmoke = this.m_carFxInfo.skidmarkSmokeFR;
             }
-            num++;
+            wheelIndex++;
         }
         Transform[] rearWheels = this.m_rearWheels;
         for (int i = 0; i < rearWheels.Length; i++)
         {
-            Transform trWheel2 = rearWheels[i];
-            this.m_aWheels[num] = this.SetupWheel(trWheel2, false);
+            Transform trWheel = rearWheels[i];
+            this.m_aWheels[wheelIndex] = this.SetupWheel(trWheel, false);
             // Index 2 is the first rear wheel only when there are exactly two front wheels.
-            if (num == 2)
+            if (wheelIndex == 2)
             {
-                this.m_aWheels[num].skidmarkSmoke = this.m_carFxInfo.skidmarkSmokeRL;
+                this.m_aWheels[wheelIndex].skidmarkSmoke = this.m_carFxInfo.skidmarkSmokeRL;
             }
             else
             {
-                this.m_aWheels[num].skidmarkSmoke = this.m_carFxInfo.skidmarkSmokeRR;
+                this.m_aWheels[wheelIndex].skidmarkSmoke = this.m_carFxInfo.skidmarkSmokeRR;
             }
-            num++;
+            wheelIndex++;
         }
     }
 
@@ -172,12 +172,12 @@ public class CECarBehaviour : CEIVehicleBehaviour
     {
         // Each wheel model needs a sibling child named "<model name>Collider". It is moved onto
         // the model so the physics wheel starts where the graphic is.
-        Transform transform = this.m_transform.FindChild(trWheel.name + "Collider");
-        transform.position = trWheel.position;
-        transform.rotation = trWheel.rotation;
-        WheelCollider component = transform.GetComponent<WheelCollider>();
-        component.suspensionDistance = this.m_suspensionInfo.m_suspensionRange;
-        JointSpring suspensionSpring = component.suspensionSpring;
+        Transform colliderTransform = this.m_transform.FindChild(trWheel.name + "Collider");
+        colliderTransform.position = trWheel.position;
+        colliderTransform.rotation = trWheel.rotation;
+        WheelCollider wheelCollider = colliderTransform.GetComponent<WheelCollider>();
+        wheelCollider.suspensionDistance = this.m_suspensionInfo.m_suspensionRange;
+        JointSpring suspensionSpring = wheelCollider.suspensionSpring;
         if (bIsFrontWheel)
         {
             suspensionSpring.spring = this.m_suspensionInfo.m_susprensionSpringFront;
@@ -187,26 +187,26 @@ public class CECarBehaviour : CEIVehicleBehaviour
             suspensionSpring.spring = this.m_suspensionInfo.m_suspensionSpringRear;
         }
         suspensionSpring.damper = this.m_suspensionInfo.m_suspensionDamper;
-        component.suspensionSpring = suspensionSpring;
-        component.sidewaysFriction = this.m_wheelFrictionCurveSideways;
-        component.forwardFriction = this.m_wheelFrictionCurveForward;
-        CEWheel cEWheel = new CEWheel();
-        cEWheel.wheelCollider = component;
-        cEWheel.wheelColliderTransform = transform;
-        cEWheel.wheelGraphicTransform = trWheel;
-        cEWheel.wheelGraphicTransformParent = trWheel.parent;
+        wheelCollider.suspensionSpring = suspensionSpring;
+        wheelCollider.sidewaysFriction = this.m_wheelFrictionCurveSideways;
+        wheelCollider.forwardFriction = this.m_wheelFrictionCurveForward;
+        CEWheel wheel = new CEWheel();
+        wheel.wheelCollider = wheelCollider;
+        wheel.wheelColliderTransform = colliderTransform;
+        wheel.wheelGraphicTransform = trWheel;
+        wheel.wheelGraphicTransformParent = trWheel.parent;
         // The tyre and the wheel are the same transform, so spin and suspension offset act on one
         // object.
-        cEWheel.tireGraphicTransform = cEWheel.wheelGraphicTransform;
+        wheel.tireGraphicTransform = wheel.wheelGraphicTransform;
         if (bIsFrontWheel)
         {
-            cEWheel.isSteerWheel = true;
+            wheel.isSteerWheel = true;
         }
         else
         {
-            cEWheel.isDriveWheel = true;
+            wheel.isDriveWheel = true;
         }
-        return cEWheel;
+        return wheel;
     }
 
     private void SetupCenterOfMass(Vector3 v3Offset)
@@ -223,22 +223,22 @@ public class CECarBehaviour : CEIVehicleBehaviour
     /// </summary>
     private void CheckFieldType()
     {
-        PhysicMaterial physicMaterial = null;
-        int num = 0;
+        PhysicMaterial groundMaterial = null;
+        int wheelsInField = 0;
         WheelHit wheelHit = default(WheelHit);
         CEWheel[] aWheels = this.m_aWheels;
         for (int i = 0; i < aWheels.Length; i++)
         {
-            CEWheel cEWheel = aWheels[i];
-            if (cEWheel.wheelCollider.GetGroundHit(out wheelHit) && wheelHit.collider.sharedMaterial != null)
+            CEWheel wheel = aWheels[i];
+            if (wheel.wheelCollider.GetGroundHit(out wheelHit) && wheelHit.collider.sharedMaterial != null)
             {
-                physicMaterial = wheelHit.collider.sharedMaterial;
-                num++;
+                groundMaterial = wheelHit.collider.sharedMaterial;
+                wheelsInField++;
             }
         }
-        if (physicMaterial != null && num >= Singleton<CEVehiclePhysicsManager>.Instance.MinimumWheelsToBeInField)
+        if (groundMaterial != null && wheelsInField >= Singleton<CEVehiclePhysicsManager>.Instance.MinimumWheelsToBeInField)
         {
-            this.m_fieldType = Singleton<CEVehiclePhysicsManager>.Instance.GetFieldFromMaterial(physicMaterial);
+            this.m_fieldType = Singleton<CEVehiclePhysicsManager>.Instance.GetFieldFromMaterial(groundMaterial);
         }
         else
         {
@@ -336,8 +336,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
         CEWheel[] aWheels = this.m_aWheels;
         for (int i = 0; i < aWheels.Length; i++)
         {
-            CEWheel cEWheel = aWheels[i];
-            cEWheel.wheelCollider.brakeTorque = this.m_brakeTorque;
+            CEWheel wheel = aWheels[i];
+            wheel.wheelCollider.brakeTorque = this.m_brakeTorque;
         }
     }
 
@@ -355,8 +355,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
         CEWheel[] aWheels = this.m_aWheels;
         for (int i = 0; i < aWheels.Length; i++)
         {
-            CEWheel cEWheel = aWheels[i];
-            cEWheel.wheelCollider.sidewaysFriction = sidewaysFriction;
+            CEWheel wheel = aWheels[i];
+            wheel.wheelCollider.sidewaysFriction = sidewaysFriction;
         }
     }
 
@@ -369,71 +369,71 @@ public class CECarBehaviour : CEIVehicleBehaviour
         // Runs after the brake torque is set in CheckBrake, so this scales the brake for the
         // current step.
         this.m_brakeTorque *= this.m_driftInfo.m_driftingBrakeModifier;
-        float magnitude = this.m_rigidBody.velocity.magnitude;
+        float speed = this.m_rigidBody.velocity.magnitude;
         float steer = this.m_vehicleCommand.steer;
         this.m_driftInfo.m_currentDriftAngle = Utils.AngleSigned(this.m_transform.forward, this.m_rigidBody.velocity, Vector3.up);
-        Vector3 position = (this.m_aWheels[0].wheelColliderTransform.position + this.m_aWheels[1].wheelColliderTransform.position) * 0.5f;
-        Vector3 position2 = (this.m_aWheels[2].wheelColliderTransform.position + this.m_aWheels[3].wheelColliderTransform.position) * 0.5f;
+        Vector3 frontAxleCenter = (this.m_aWheels[0].wheelColliderTransform.position + this.m_aWheels[1].wheelColliderTransform.position) * 0.5f;
+        Vector3 rearAxleCenter = (this.m_aWheels[2].wheelColliderTransform.position + this.m_aWheels[3].wheelColliderTransform.position) * 0.5f;
         // Sideways push proportional to speed and steer. It is applied fully at the rear axle and
         // a quarter of it in the opposite direction at the front, which yaws the car.
-        Vector3 vector = -magnitude * this.m_transform.right * steer * this.m_driftInfo.m_driftRotationCoef * Time.smoothDeltaTime;
+        Vector3 sidePush = -speed * this.m_transform.right * steer * this.m_driftInfo.m_driftRotationCoef * Time.smoothDeltaTime;
         // Fades the push as the drift angle nears the maximum. For example, max 40 and current 30
         // give 10/40 = 0.25 of the push. It is zero at the maximum and reverses past it.
-        float num = this.m_driftInfo.m_maxDriftAngle - Mathf.Abs(this.m_driftInfo.m_currentDriftAngle);
-        vector *= num / this.m_driftInfo.m_maxDriftAngle;
-        this.m_rigidBody.AddForceAtPosition(-vector * 0.25f, position, ForceMode.VelocityChange);
-        this.m_rigidBody.AddForceAtPosition(vector, position2, ForceMode.VelocityChange);
+        float driftAngleMargin = this.m_driftInfo.m_maxDriftAngle - Mathf.Abs(this.m_driftInfo.m_currentDriftAngle);
+        sidePush *= driftAngleMargin / this.m_driftInfo.m_maxDriftAngle;
+        this.m_rigidBody.AddForceAtPosition(-sidePush * 0.25f, frontAxleCenter, ForceMode.VelocityChange);
+        this.m_rigidBody.AddForceAtPosition(sidePush, rearAxleCenter, ForceMode.VelocityChange);
         // Forward force along the car's heading keeps speed up through the slide.
-        Vector3 a = this.m_transform.forward * magnitude * this.m_driftInfo.m_longitudinalForceCoef;
-        this.m_rigidBody.AddForce(a * Time.smoothDeltaTime, ForceMode.Force);
+        Vector3 forwardForce = this.m_transform.forward * speed * this.m_driftInfo.m_longitudinalForceCoef;
+        this.m_rigidBody.AddForce(forwardForce * Time.smoothDeltaTime, ForceMode.Force);
     }
 
     private void UpdateWheelGraphics(Vector3 v3RelativeVelocity, float deltaTime)
     {
         WheelHit wheelHit = default(WheelHit);
-        int num = 0;
-        float num2 = 1f;
+        int wheelIndex = 0;
+        float steerAngleMultiplier = 1f;
         if (this.m_vehicleCommand.isBraking && !this.m_vehicleCommand.isMovingBack)
         {
             // Undoes the steering reduction applied while braking, so the front wheel models show
             // the unreduced steer angle.
-            num2 /= this.m_brakeInfo.m_turnMuliplier;
+            steerAngleMultiplier /= this.m_brakeInfo.m_turnMuliplier;
         }
         CEWheel[] aWheels = this.m_aWheels;
         for (int i = 0; i < aWheels.Length; i++)
         {
-            CEWheel cEWheel = aWheels[i];
-            Transform wheelColliderTransform = cEWheel.wheelColliderTransform;
-            bool groundHit = cEWheel.wheelCollider.GetGroundHit(out wheelHit);
-            if (groundHit)
+            CEWheel wheel = aWheels[i];
+            Transform wheelColliderTransform = wheel.wheelColliderTransform;
+            bool isGrounded = wheel.wheelCollider.GetGroundHit(out wheelHit);
+            if (isGrounded)
             {
                 // Places the model at its contact point, lifted by the radius. Airborne wheels
                 // hang at full suspension travel.
-                cEWheel.wheelGraphicTransform.localPosition = wheelColliderTransform.up * (cEWheel.wheelCollider.radius + wheelColliderTransform.InverseTransformPoint(wheelHit.point).y);
+                wheel.wheelGraphicTransform.localPosition = wheelColliderTransform.up * (wheel.wheelCollider.radius + wheelColliderTransform.InverseTransformPoint(wheelHit.point).y);
             }
             else
             {
-                cEWheel.wheelGraphicTransform.localPosition = -wheelColliderTransform.up * this.m_suspensionInfo.m_suspensionRange;
+                wheel.wheelGraphicTransform.localPosition = -wheelColliderTransform.up * this.m_suspensionInfo.m_suspensionRange;
             }
-            if (cEWheel.isSteerWheel)
+            if (wheel.isSteerWheel)
             {
-                Vector3 localEulerAngles = cEWheel.wheelGraphicTransformParent.localEulerAngles;
-                localEulerAngles.y = cEWheel.wheelCollider.steerAngle * num2;
-                cEWheel.wheelGraphicTransformParent.localEulerAngles = localEulerAngles;
+                Vector3 localEulerAngles = wheel.wheelGraphicTransformParent.localEulerAngles;
+                localEulerAngles.y = wheel.wheelCollider.steerAngle * steerAngleMultiplier;
+                wheel.wheelGraphicTransformParent.localEulerAngles = localEulerAngles;
             }
             // rpm * 6 turns revolutions per minute into degrees per second (360 / 60).
-            cEWheel.tireGraphicTransform.Rotate(cEWheel.wheelCollider.rpm * 6f * deltaTime, 0f, 0f);
+            wheel.tireGraphicTransform.Rotate(wheel.wheelCollider.rpm * 6f * deltaTime, 0f, 0f);
             if (this.m_isDisplayingEffects)
             {
-                this.UpdateSkidmarks(cEWheel, num, groundHit, wheelHit, v3RelativeVelocity);
+                this.UpdateSkidmarks(wheel, wheelIndex, isGrounded, wheelHit, v3RelativeVelocity);
             }
-            num++;
+            wheelIndex++;
         }
     }
 
-    private void UpdateSkidmarks(CEWheel currentWheel, int wheelCount, bool isGrounded, WheelHit wheelHit, Vector3 v3RelativeVelocity)
+    private void UpdateSkidmarks(CEWheel currentWheel, int wheelIndex, bool isGrounded, WheelHit wheelHit, Vector3 v3RelativeVelocity)
     {
-        float num = Time.deltaTime;
+        float deltaTime = Time.deltaTime;
         WheelCollider wheelCollider = currentWheel.wheelCollider;
         if (isGrounded)
         {
@@ -442,39 +442,39 @@ public class CECarBehaviour : CEIVehicleBehaviour
             currentWheel.groundSpeed = currentWheel.wheelGraphicTransform.InverseTransformDirection(currentWheel.wheelVelocity);
             if (this.m_skidmarks != null)
             {
-                currentWheel.lastEmitDuration += num;
+                currentWheel.lastEmitDuration += deltaTime;
                 // Skid marks are placed at most every 0.025 s while a mark is running. The time in
                 // between is accumulated and used in place of the frame time.
-                if (this.m_aSkidmarkTime[wheelCount] < 0.025f && currentWheel.lastSkidmark != -1)
+                if (this.m_aSkidmarkTime[wheelIndex] < 0.025f && currentWheel.lastSkidmark != -1)
                 {
-                    this.m_aSkidmarkTime[wheelCount] += num;
+                    this.m_aSkidmarkTime[wheelIndex] += deltaTime;
                     currentWheel.skidmarkSmoke.loop = true;
                 }
                 else
                 {
-                    float num2 = (this.m_aSkidmarkTime[wheelCount] != 0f) ? this.m_aSkidmarkTime[wheelCount] : num;
-                    this.m_aSkidmarkTime[wheelCount] = 0f;
+                    float elapsedTime = (this.m_aSkidmarkTime[wheelIndex] != 0f) ? this.m_aSkidmarkTime[wheelIndex] : deltaTime;
+                    this.m_aSkidmarkTime[wheelIndex] = 0f;
                     // Brake-skid strength applies only to drive wheels while braking forward: 0.3
                     // of the wheel's speed.
-                    float num3 = (!this.m_vehicleCommand.isBraking || !currentWheel.isDriveWheel || this.m_vehicleCommand.isMovingBack) ? 0f : (currentWheel.wheelVelocity.magnitude * 0.3f);
+                    float brakeSkid = (!this.m_vehicleCommand.isBraking || !currentWheel.isDriveWheel || this.m_vehicleCommand.isMovingBack) ? 0f : (currentWheel.wheelVelocity.magnitude * 0.3f);
                     // Steer-skid strength is |steer| * (z / top speed)^2 - 0.7. For example, steer
                     // 1 at 1.2 times top speed gives 1.44 - 0.7 = 0.74, which is over the 0.5
                     // threshold.
-                    float num4 = v3RelativeVelocity.z / this.m_gearsInfo.m_topSpeed;
-                    num4 *= num4;
-                    float num5 = Mathf.Abs(this.m_vehicleCommand.steer) * num4 - 0.7f;
+                    float speedRatio = v3RelativeVelocity.z / this.m_gearsInfo.m_topSpeed;
+                    speedRatio *= speedRatio;
+                    float steerSkid = Mathf.Abs(this.m_vehicleCommand.steer) * speedRatio - 0.7f;
                     // Scaled by suspension load, so lightly loaded wheels mark less.
-                    float num6 = Mathf.Max(num5 * Mathf.Clamp01(wheelHit.force / wheelCollider.suspensionSpring.spring), num3);
-                    float num7 = 0.6f;
-                    if (num5 > 0.5f || num3 > 0.1f)
+                    float skidStrength = Mathf.Max(steerSkid * Mathf.Clamp01(wheelHit.force / wheelCollider.suspensionSpring.spring), brakeSkid);
+                    float minSmokeStrength = 0.6f;
+                    if (steerSkid > 0.5f || brakeSkid > 0.1f)
                     {
                         if (currentWheel.lastSkidmark != -1)
                         {
-                            if (num6 > num7)
+                            if (skidStrength > minSmokeStrength)
                             {
                                 // Slow brake skids (under 10 m/s) let the smoke die out instead of
                                 // emitting.
-                                if (v3RelativeVelocity.z < 10f && num3 != 0f)
+                                if (v3RelativeVelocity.z < 10f && brakeSkid != 0f)
                                 {
                                     currentWheel.skidmarkSmoke.loop = false;
                                 }
@@ -485,7 +485,7 @@ public class CECarBehaviour : CEIVehicleBehaviour
                                     // speeds are negated so particles leave backwards.
                                     float startSpeed = Mathf.Lerp(-this.m_carFxInfo.minSmokeParticlesSpeed, -this.m_carFxInfo.maxSmokeParticlesSpeed, (v3RelativeVelocity.z - this.m_carFxInfo.minSpeedToSmokeSpeed) / this.m_carFxInfo.minSpeedToSmokeSpeed);
                                     currentWheel.skidmarkSmoke.startSpeed = startSpeed;
-                                    currentWheel.skidmarkSmoke.startSize = Mathf.Lerp(this.m_carFxInfo.minSmokeSize, this.m_carFxInfo.maxSmokeSize, num6 - num7);
+                                    currentWheel.skidmarkSmoke.startSize = Mathf.Lerp(this.m_carFxInfo.minSmokeSize, this.m_carFxInfo.maxSmokeSize, skidStrength - minSmokeStrength);
                                     if (!currentWheel.skidmarkSmoke.isPlaying)
                                     {
                                         currentWheel.skidmarkSmoke.loop = true;
@@ -496,17 +496,17 @@ public class CECarBehaviour : CEIVehicleBehaviour
                         }
                         else
                         {
-                            if (v3RelativeVelocity.z < 10f && num3 != 0f)
+                            if (v3RelativeVelocity.z < 10f && brakeSkid != 0f)
                             {
                                 currentWheel.skidmarkSmoke.loop = false;
                             }
                             else
                             {
-                                if (num6 > num7 && v3RelativeVelocity.z > 10f)
+                                if (skidStrength > minSmokeStrength && v3RelativeVelocity.z > 10f)
                                 {
-                                    float startSpeed2 = Mathf.Lerp(-this.m_carFxInfo.minSmokeParticlesSpeed, -this.m_carFxInfo.maxSmokeParticlesSpeed, (v3RelativeVelocity.z - this.m_carFxInfo.minSpeedToSmokeSpeed) / this.m_carFxInfo.minSpeedToSmokeSpeed);
-                                    currentWheel.skidmarkSmoke.startSpeed = startSpeed2;
-                                    currentWheel.skidmarkSmoke.startSize = Mathf.Lerp(this.m_carFxInfo.minSmokeSize, this.m_carFxInfo.maxSmokeSize, num6 - num7);
+                                    float startSpeed = Mathf.Lerp(-this.m_carFxInfo.minSmokeParticlesSpeed, -this.m_carFxInfo.maxSmokeParticlesSpeed, (v3RelativeVelocity.z - this.m_carFxInfo.minSpeedToSmokeSpeed) / this.m_carFxInfo.minSpeedToSmokeSpeed);
+                                    currentWheel.skidmarkSmoke.startSpeed = startSpeed;
+                                    currentWheel.skidmarkSmoke.startSize = Mathf.Lerp(this.m_carFxInfo.minSmokeSize, this.m_carFxInfo.maxSmokeSize, skidStrength - minSmokeStrength);
                                     currentWheel.skidmarkSmoke.loop = true;
                                     currentWheel.skidmarkSmoke.Play();
                                 }
@@ -515,8 +515,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
                         currentWheel.lastEmitDuration = 0f;
                         // The mark is shifted forward by the elapsed time's travel. Passing the
                         // previous index continues the same strip.
-                        currentWheel.lastSkidmark = this.m_skidmarks.AddSkidMark(wheelHit.point + this.m_rigidBody.velocity * num2, wheelHit.normal, (num5 + num3) * Mathf.Clamp01(wheelHit.force / wheelCollider.suspensionSpring.spring), currentWheel.lastSkidmark);
-                        this.m_carSoundManager.Skid(true, Mathf.Clamp01(Mathf.Max(num5, num3)));
+                        currentWheel.lastSkidmark = this.m_skidmarks.AddSkidMark(wheelHit.point + this.m_rigidBody.velocity * elapsedTime, wheelHit.normal, (steerSkid + brakeSkid) * Mathf.Clamp01(wheelHit.force / wheelCollider.suspensionSpring.spring), currentWheel.lastSkidmark);
+                        this.m_carSoundManager.Skid(true, Mathf.Clamp01(Mathf.Max(steerSkid, brakeSkid)));
                     }
                     else
                     {
@@ -568,13 +568,13 @@ public class CECarBehaviour : CEIVehicleBehaviour
                     }
                     else
                     {
-                        float maxGearSpeed = this.m_gearsInfo.m_gears[this.m_iCurrentGear - 1].maxGearSpeed;
-                        float num = this.m_gearsInfo.m_gears[this.m_iCurrentGear].maxGearSpeed - maxGearSpeed;
+                        float previousGearMaxSpeed = this.m_gearsInfo.m_gears[this.m_iCurrentGear - 1].maxGearSpeed;
+                        float gearSpeedRange = this.m_gearsInfo.m_gears[this.m_iCurrentGear].maxGearSpeed - previousGearMaxSpeed;
                         // Position within the gear's speed band feeds the torque curve. For
                         // example, previous max 20, this max 40, percent 0.9 and z 30 give (30 -
                         // 18) / 20 = 0.6.
-                        float time = Mathf.Clamp01((v3RelativeVelocity.z - maxGearSpeed * this.m_gearsInfo.m_maxSpeedPercentNextGear) / num);
-                        this.m_currentMotorTorque = this.m_gearsInfo.m_gears[this.m_iCurrentGear].torque.Evaluate(time) * this.m_gearsInfo.m_accelerationMultiplier * this.m_gearsInfo.m_gears[this.m_iCurrentGear].torqueMultiplier;
+                        float gearProgress = Mathf.Clamp01((v3RelativeVelocity.z - previousGearMaxSpeed * this.m_gearsInfo.m_maxSpeedPercentNextGear) / gearSpeedRange);
+                        this.m_currentMotorTorque = this.m_gearsInfo.m_gears[this.m_iCurrentGear].torque.Evaluate(gearProgress) * this.m_gearsInfo.m_accelerationMultiplier * this.m_gearsInfo.m_gears[this.m_iCurrentGear].torqueMultiplier;
                     }
                 }
                 else
@@ -584,8 +584,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
                         // Gear 0 reads gear 1's curve and gear 0's multiplier. The curve input is
                         // floored at m_accelerationAtStart, so a standing start gets usable
                         // torque.
-                        float time2 = v3RelativeVelocity.z / this.m_gearsInfo.m_gears[1].maxGearSpeed;
-                        this.m_currentMotorTorque = this.m_gearsInfo.m_gears[1].torque.Evaluate(Mathf.Max(time2, this.m_gearsInfo.m_accelerationAtStart)) * this.m_gearsInfo.m_accelerationMultiplier * this.m_gearsInfo.m_gears[this.m_iCurrentGear].torqueMultiplier;
+                        float startProgress = v3RelativeVelocity.z / this.m_gearsInfo.m_gears[1].maxGearSpeed;
+                        this.m_currentMotorTorque = this.m_gearsInfo.m_gears[1].torque.Evaluate(Mathf.Max(startProgress, this.m_gearsInfo.m_accelerationAtStart)) * this.m_gearsInfo.m_accelerationMultiplier * this.m_gearsInfo.m_gears[this.m_iCurrentGear].torqueMultiplier;
                     }
                     else
                     {
@@ -611,19 +611,19 @@ public class CECarBehaviour : CEIVehicleBehaviour
 
     private void CalculateState()
     {
-        int num = 0;
+        int groundedWheels = 0;
         CEWheel[] aWheels = this.m_aWheels;
         for (int i = 0; i < aWheels.Length; i++)
         {
-            CEWheel cEWheel = aWheels[i];
-            if (cEWheel.wheelCollider.isGrounded)
+            CEWheel wheel = aWheels[i];
+            if (wheel.wheelCollider.isGrounded)
             {
-                num++;
+                groundedWheels++;
             }
         }
         // Grounded only when every wheel touches. m_airTime holds the time the car left the ground
         // and is -1 while it is fully grounded.
-        if (num == this.m_aWheels.Length)
+        if (groundedWheels == this.m_aWheels.Length)
         {
             this.m_isOnTheGround = true;
             if (this.m_airTime >= 0f)
@@ -652,36 +652,36 @@ public class CECarBehaviour : CEIVehicleBehaviour
         CEWheel[] aWheels = this.m_aWheels;
         for (int i = 0; i < aWheels.Length; i++)
         {
-            CEWheel cEWheel = aWheels[i];
-            if (cEWheel.isDriveWheel)
+            CEWheel wheel = aWheels[i];
+            if (wheel.isDriveWheel)
             {
-                cEWheel.wheelCollider.motorTorque = this.m_currentMotorTorque;
+                wheel.wheelCollider.motorTorque = this.m_currentMotorTorque;
             }
         }
     }
 
     private void ApplySteering(Vector3 v3RelativeVelocity, float fixedDeltaTime)
     {
-        float num = 1f;
+        float steerHandicap = 1f;
         if (this.m_fieldType != null)
         {
-            num = this.m_fieldType.steerHandicap;
+            steerHandicap = this.m_fieldType.steerHandicap;
         }
         // Steer range shrinks or grows with speed through EvaluateSpeedToTurn, then braking and
         // drifting scale it further.
-        float num2 = this.EvaluateSpeedToTurn(this.m_rigidBody.velocity.magnitude);
-        float num3 = (!this.m_vehicleCommand.isBraking || this.m_vehicleCommand.isMovingBack) ? 1f : this.m_brakeInfo.m_turnMuliplier;
+        float maxSteerAngle = this.EvaluateSpeedToTurn(this.m_rigidBody.velocity.magnitude);
+        float steerMultiplier = (!this.m_vehicleCommand.isBraking || this.m_vehicleCommand.isMovingBack) ? 1f : this.m_brakeInfo.m_turnMuliplier;
         if (this.m_isDrifting)
         {
-            num3 *= this.m_driftInfo.m_steerAngleMultiplier;
+            steerMultiplier *= this.m_driftInfo.m_steerAngleMultiplier;
         }
         CEWheel[] aWheels = this.m_aWheels;
         for (int i = 0; i < aWheels.Length; i++)
         {
-            CEWheel cEWheel = aWheels[i];
-            if (cEWheel.isSteerWheel)
+            CEWheel wheel = aWheels[i];
+            if (wheel.isSteerWheel)
             {
-                cEWheel.wheelCollider.steerAngle = this.m_vehicleCommand.steer * num2 * num3 * num;
+                wheel.wheelCollider.steerAngle = this.m_vehicleCommand.steer * maxSteerAngle * steerMultiplier * steerHandicap;
             }
         }
     }
