@@ -107,10 +107,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
         // and 2-3 are rear, which Drift and the smoke assignment rely on.
         this.m_aWheels = new CEWheel[this.m_frontWheels.Length + this.m_rearWheels.Length];
         int wheelIndex = 0;
-        Transform[] frontWheels = this.m_frontWheels;
-        for (int i = 0; i < frontWheels.Length; i++)
+        foreach (Transform trWheel in this.m_frontWheels)
         {
-            Transform trWheel = frontWheels[i];
             this.m_aWheels[wheelIndex] = this.SetupWheel(trWheel, true);
             // Only the first front wheel gets the left smoke; every later front wheel gets the
             // right one.
@@ -124,10 +122,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
             }
             wheelIndex++;
         }
-        Transform[] rearWheels = this.m_rearWheels;
-        for (int i = 0; i < rearWheels.Length; i++)
+        foreach (Transform trWheel in this.m_rearWheels)
         {
-            Transform trWheel = rearWheels[i];
             this.m_aWheels[wheelIndex] = this.SetupWheel(trWheel, false);
             // Index 2 is the first rear wheel only when there are exactly two front wheels.
             if (wheelIndex == 2)
@@ -226,10 +222,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
         PhysicMaterial groundMaterial = null;
         int wheelsInField = 0;
         WheelHit wheelHit = default(WheelHit);
-        CEWheel[] aWheels = this.m_aWheels;
-        for (int i = 0; i < aWheels.Length; i++)
+        foreach (CEWheel wheel in this.m_aWheels)
         {
-            CEWheel wheel = aWheels[i];
             if (wheel.wheelCollider.GetGroundHit(out wheelHit) && wheelHit.collider.sharedMaterial != null)
             {
                 groundMaterial = wheelHit.collider.sharedMaterial;
@@ -333,10 +327,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
         {
             this.m_brakeTorque += this.m_fieldType.brakeForce;
         }
-        CEWheel[] aWheels = this.m_aWheels;
-        for (int i = 0; i < aWheels.Length; i++)
+        foreach (CEWheel wheel in this.m_aWheels)
         {
-            CEWheel wheel = aWheels[i];
             wheel.wheelCollider.brakeTorque = this.m_brakeTorque;
         }
     }
@@ -352,10 +344,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
         {
             sidewaysFriction = this.m_wheelFrictionCurveSideways;
         }
-        CEWheel[] aWheels = this.m_aWheels;
-        for (int i = 0; i < aWheels.Length; i++)
+        foreach (CEWheel wheel in this.m_aWheels)
         {
-            CEWheel wheel = aWheels[i];
             wheel.wheelCollider.sidewaysFriction = sidewaysFriction;
         }
     }
@@ -399,10 +389,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
             // the unreduced steer angle.
             steerAngleMultiplier /= this.m_brakeInfo.m_turnMuliplier;
         }
-        CEWheel[] aWheels = this.m_aWheels;
-        for (int i = 0; i < aWheels.Length; i++)
+        foreach (CEWheel wheel in this.m_aWheels)
         {
-            CEWheel wheel = aWheels[i];
             Transform wheelColliderTransform = wheel.wheelColliderTransform;
             bool isGrounded = wheel.wheelCollider.GetGroundHit(out wheelHit);
             if (isGrounded)
@@ -612,10 +600,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
     private void CalculateState()
     {
         int groundedWheels = 0;
-        CEWheel[] aWheels = this.m_aWheels;
-        for (int i = 0; i < aWheels.Length; i++)
+        foreach (CEWheel wheel in this.m_aWheels)
         {
-            CEWheel wheel = aWheels[i];
             if (wheel.wheelCollider.isGrounded)
             {
                 groundedWheels++;
@@ -649,10 +635,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
             // once per step because CalculateEnginePower recomputes it first.
             this.m_currentMotorTorque = this.m_fieldType.throttleHandicap * this.m_currentMotorTorque;
         }
-        CEWheel[] aWheels = this.m_aWheels;
-        for (int i = 0; i < aWheels.Length; i++)
+        foreach (CEWheel wheel in this.m_aWheels)
         {
-            CEWheel wheel = aWheels[i];
             if (wheel.isDriveWheel)
             {
                 wheel.wheelCollider.motorTorque = this.m_currentMotorTorque;
@@ -675,10 +659,8 @@ public class CECarBehaviour : CEIVehicleBehaviour
         {
             steerMultiplier *= this.m_driftInfo.m_steerAngleMultiplier;
         }
-        CEWheel[] aWheels = this.m_aWheels;
-        for (int i = 0; i < aWheels.Length; i++)
+        foreach (CEWheel wheel in this.m_aWheels)
         {
-            CEWheel wheel = aWheels[i];
             if (wheel.isSteerWheel)
             {
                 wheel.wheelCollider.steerAngle = this.m_vehicleCommand.steer * maxSteerAngle * steerMultiplier * steerHandicap;
