@@ -761,13 +761,13 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
         {
             if (m_iCurrentGear > 0)
             {
-                float maxVelocityMin = m_gearsInfo.m_gears[m_iCurrentGear - 1].maxGearSpeed;
-                float maxVelocityMax = m_gearsInfo.m_gears[m_iCurrentGear].maxGearSpeed - maxVelocityMin;
+                float previousGearMaxSpeed = m_gearsInfo.m_gears[m_iCurrentGear - 1].maxGearSpeed;
+                float gearSpeedRange = m_gearsInfo.m_gears[m_iCurrentGear].maxGearSpeed - previousGearMaxSpeed;
                 // The ratio is the speed's position within the current gear's band, offset by a
                 // fraction of the previous gear's top speed and clamped to 0..1. For example, with
                 // the previous gear at 20, a band top of 40, and 0.8 for
                 // m_maxSpeedPercentNextGear, speed 28 gives (28 - 16) / 20 = 0.6.
-                float velocityRatio = Mathf.Clamp01((v3RelativeVelocity.z - maxVelocityMin * m_gearsInfo.m_maxSpeedPercentNextGear) / maxVelocityMax);
+                float velocityRatio = Mathf.Clamp01((v3RelativeVelocity.z - previousGearMaxSpeed * m_gearsInfo.m_maxSpeedPercentNextGear) / gearSpeedRange);
                 m_currentTorque = m_gearsInfo.m_gears[m_iCurrentGear].torque.Evaluate(velocityRatio) * m_gearsInfo.m_accelerationMultiplier * m_gearsInfo.m_gears[m_iCurrentGear].torqueMultiplier;
             }
             else if (m_iCurrentGear == 0)
@@ -840,10 +840,10 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
         Vector3 v3GroundPlaneVelocity = new Vector3(m_vehicleCurrentVelocity.x, 0f, m_vehicleCurrentVelocity.z);
         Vector3 v3MotoVelocity = v3GroundPlaneVelocity;
 
-        Vector3 vehcileForwards = m_transform.forward;
+        Vector3 vehicleForward = m_transform.forward;
         // This variable is reused: from here it holds the flattened forward direction, while
         // v3MotoVelocity keeps the flattened velocity.
-        v3GroundPlaneVelocity = new Vector3(vehcileForwards.x, 0f, vehcileForwards.z);
+        v3GroundPlaneVelocity = new Vector3(vehicleForward.x, 0f, vehicleForward.z);
 
         Vector3 v3ForwardDir = Vector3.Normalize(v3GroundPlaneVelocity);
 
@@ -954,11 +954,11 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
 
         m_timeSinceSteering += fixedDeltaTime * Mathf.Sign(m_vehicleCommand.steer);
 
-        float fSpeedLerpValue = 1f;
+        float fSteerHandicap = 1f;
 
         if (m_fieldType != null)
         {
-            fSpeedLerpValue = m_fieldType.steerHandicap;
+            fSteerHandicap = m_fieldType.steerHandicap;
         }
 
         float fSteerAngle = EvaluateSpeedToTurn(Mathf.Abs(v3RelativeVelocity.z));
@@ -975,7 +975,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
             brakeMultiplier *= Mathf.Lerp(1, m_driftInfo.m_steerAngleMultiplier, (Time.time - m_timeSinceDrifting) * m_driftInfo.m_driftLerpCoef);
         }
 
-        float fFinalTurnAngle = fSteerAngle * brakeMultiplier * fSpeedLerpValue;
+        float fFinalTurnAngle = fSteerAngle * brakeMultiplier * fSteerHandicap;
         if (m_vehicleCommand.isMovingBack)
         {
             fFinalTurnAngle *= -1;
@@ -1068,7 +1068,6 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
     /// <param name="deltaTime"></param>
     private void UpdateWheelGraphics(Vector3 v3RelativeVelocity, float deltaTime)
     {
-        int iWheelCount = 0;
         float brakeMultiplier = 1f;
 
         if (m_vehicleCommand.isBraking && !m_vehicleCommand.isMovingBack)
@@ -1089,7 +1088,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
         //we need to save the current value before modifiung it to lerp the rotation later
         float fLastFrameVisualRotationAngle = m_lastVisualRotationAngle;
 
-        bool bIsBrainDead = false;
+        bool bIsNotSteering = false;
 
         if (m_vehicleCommand.steer < 0)
         {
@@ -1133,7 +1132,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
         {
             // With no steer input the lean eases back to zero, and the rider's lean animations are
             // returned to the seated pose.
-            bIsBrainDead = true;
+            bIsNotSteering = true;
             if (m_lastVisualRotationAngle != 0)
             {
                 if (m_lastVisualRotationAngle > 0)
@@ -1164,7 +1163,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
             {
                 if (m_useAnimations)
                 {
-                    if (bIsBrainDead)
+                    if (bIsNotSteering)
                     {
                         if (m_pilotAnimations.m_lastAnimationPlayed == (int)AnimToPlay.RIGHT)
                         {
@@ -1181,7 +1180,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
             {
                 if (m_useAnimations)
                 {
-                    if (bIsBrainDead)
+                    if (bIsNotSteering)
                     {
                         if (m_pilotAnimations.m_lastAnimationPlayed == (int)AnimToPlay.LEFT)
                         {
@@ -1222,8 +1221,6 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
         {
             //Process tires graphics
             wheel.tireGraphicTransform.Rotate(v3RelativeVelocity.z * 1.6f * Time.deltaTime * 360 / (2 * Mathf.PI), 0, 0);
-
-            iWheelCount++;
         }
     }
 
@@ -1235,7 +1232,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
     /// <param name="isGrounded"></param>
     /// <param name="wheelTransform"></param>
     /// <param name="v3RelativeVelocity"></param>
-    private void UpdateSkidmarks(CENoColliderWheel currentWheel, int wheelCount, bool isGrounded, Transform wheelTransform, Vector3 v3RelativeVelocity)
+    private void UpdateSkidmarks(CENoColliderWheel currentWheel, int wheelIndex, bool isGrounded, Transform wheelTransform, Vector3 v3RelativeVelocity)
     {
         float deltaTime = Time.deltaTime;
         if (isGrounded)
@@ -1253,16 +1250,16 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
                 // A skid mark is only continued after about 0.025 s of accumulated time, so each
                 // segment has a length. The first mark of a new trail (lastSkidmark −1) is not
                 // delayed.
-                if (m_aSkidmarkTime[wheelCount] < C_FIXED_Y_RAYCAST_PERIOD * 0.25f && currentWheel.lastSkidmark != -1)
+                if (m_aSkidmarkTime[wheelIndex] < C_FIXED_Y_RAYCAST_PERIOD * 0.25f && currentWheel.lastSkidmark != -1)
                 {
-                    m_aSkidmarkTime[wheelCount] += deltaTime; //wait a short time in order to create a more convincing skid mark
+                    m_aSkidmarkTime[wheelIndex] += deltaTime; //wait a short time in order to create a more convincing skid mark
                     currentWheel.skidmarkSmoke.loop = true;
                 }
                 else
                 {
-                    float fStartTime = (m_aSkidmarkTime[wheelCount] != 0) ? m_aSkidmarkTime[wheelCount] : deltaTime;
+                    float fElapsedTime = (m_aSkidmarkTime[wheelIndex] != 0) ? m_aSkidmarkTime[wheelIndex] : deltaTime;
 
-                    m_aSkidmarkTime[wheelCount] = 0;
+                    m_aSkidmarkTime[wheelIndex] = 0;
 
                     float fBrakeSkid = (!m_vehicleCommand.isBraking || !currentWheel.isDriveWheel || m_vehicleCommand.isMovingBack) ? 0 : currentWheel.wheelVelocity.magnitude * 0.3f;
 
@@ -1288,10 +1285,10 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
                                 }
                                 else
                                 {
-                                    float fRateOfSmoke = Mathf.Lerp(-m_motoFxInfo.minSmokeParticlesSpeed,
+                                    float fSmokeSpeed = Mathf.Lerp(-m_motoFxInfo.minSmokeParticlesSpeed,
                                         -m_motoFxInfo.maxSmokeParticlesSpeed,
                                         (v3RelativeVelocity.z - m_motoFxInfo.minSpeedToSmokeSpeed) / m_gearsInfo.m_topSpeed);
-                                    currentWheel.skidmarkSmoke.startSpeed = fRateOfSmoke;
+                                    currentWheel.skidmarkSmoke.startSpeed = fSmokeSpeed;
 
                                     currentWheel.skidmarkSmoke.startSize = Mathf.Lerp(m_motoFxInfo.minSmokeSize, m_motoFxInfo.maxSmokeSize, fSkidmarkValue - fMinSkidmarkValue);
 
@@ -1313,10 +1310,10 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
                             {
                                 if (fSkidmarkValue > fMinSkidmarkValue && v3RelativeVelocity.z > 10)
                                 {
-                                    float fRateOfSmoke = Mathf.Lerp(-m_motoFxInfo.minSmokeParticlesSpeed,
+                                    float fSmokeSpeed = Mathf.Lerp(-m_motoFxInfo.minSmokeParticlesSpeed,
                                         -m_motoFxInfo.maxSmokeParticlesSpeed,
                                         (v3RelativeVelocity.z - m_motoFxInfo.minSpeedToSmokeSpeed) / m_gearsInfo.m_topSpeed);
-                                    currentWheel.skidmarkSmoke.startSpeed = fRateOfSmoke;
+                                    currentWheel.skidmarkSmoke.startSpeed = fSmokeSpeed;
 
                                     currentWheel.skidmarkSmoke.startSize = Mathf.Lerp(m_motoFxInfo.minSmokeSize, m_motoFxInfo.maxSmokeSize, fSkidmarkValue - fMinSkidmarkValue);
 
@@ -1329,7 +1326,7 @@ public class CEMotoBehaviourRaycast : CEIVehicleBehaviour
                         currentWheel.lastEmitDuration = 0;
                         // Storing the returned index chains the next segment to this one. An index
                         // of -1 starts a new trail.
-                        currentWheel.lastSkidmark = m_skidmarks.AddSkidMark(v3SkidStart + m_rigidBody.velocity * fStartTime, m_lastRaycastHit.normal, fLateralSkid + fBrakeSkid, currentWheel.lastSkidmark);
+                        currentWheel.lastSkidmark = m_skidmarks.AddSkidMark(v3SkidStart + m_rigidBody.velocity * fElapsedTime, m_lastRaycastHit.normal, fLateralSkid + fBrakeSkid, currentWheel.lastSkidmark);
                         m_carSoundManager.Skid(true, Mathf.Clamp01(Mathf.Max(fLateralSkid, fBrakeSkid)));
                     }
                     else
