@@ -292,7 +292,7 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
                 // Ratio is 1 at the water surface, 0 at the rest height and negative above it.
                 // Example: height 0.1, distance 0.05 gives 0.5 (push up); distance 0.13 gives -0.3
                 // (pull down).
-                float floattingForceRatio = (m_heightFromRoad - distance) / m_heightFromRoad;
+                float floatingForceRatio = (m_heightFromRoad - distance) / m_heightFromRoad;
                 Vector3 tilt = Vector3.Cross(normal, up);
                 // Forward component of normal × up. This is how far the hull is rolled relative to
                 // the surface, and it splits the force unevenly between the two sides to level the
@@ -304,15 +304,15 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
                     // The spring acts only while the ratio is above -m_influenceLengthPct. With
                     // the default 0.3 and height 0.1, there is no force once the hull is more than
                     // 0.13 above the surface, so jumps are not pulled back down.
-                    if (floattingForceRatio > -m_influenceLengthPct)
+                    if (floatingForceRatio > -m_influenceLengthPct)
                     {
                         float leftFactor = 1 - 0.5f * relativeTilt;
                         float rightFactor = 1 + 0.5f * relativeTilt;
 
                         // Two forces one unit to each side of the hull. Unequal factors make a
                         // roll torque that rights the boat.
-                        m_rigidBody.AddForceAtPosition(m_mass * floattingForceRatio * m_floatingStiffness * m_floatingForce * normal * leftFactor, m_transform.localPosition + m_transform.right);
-                        m_rigidBody.AddForceAtPosition(m_mass * floattingForceRatio * m_floatingStiffness * m_floatingForce * normal * rightFactor, m_transform.localPosition - m_transform.right);
+                        m_rigidBody.AddForceAtPosition(m_mass * floatingForceRatio * m_floatingStiffness * m_floatingForce * normal * leftFactor, m_transform.localPosition + m_transform.right);
+                        m_rigidBody.AddForceAtPosition(m_mass * floatingForceRatio * m_floatingStiffness * m_floatingForce * normal * rightFactor, m_transform.localPosition - m_transform.right);
                     }
                 }
                 else
@@ -322,8 +322,8 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
                     float leftFactor = 1f - relativeTilt;
                     float rightFactor = 1f + relativeTilt;
 
-                    m_rigidBody.AddForceAtPosition(m_mass * floattingForceRatio * m_floatingStiffness * m_floatingForce * normal * leftFactor, m_transform.localPosition + m_transform.right);
-                    m_rigidBody.AddForceAtPosition(m_mass * floattingForceRatio * m_floatingStiffness * m_floatingForce * normal * rightFactor, m_transform.localPosition - m_transform.right);
+                    m_rigidBody.AddForceAtPosition(m_mass * floatingForceRatio * m_floatingStiffness * m_floatingForce * normal * leftFactor, m_transform.localPosition + m_transform.right);
+                    m_rigidBody.AddForceAtPosition(m_mass * floatingForceRatio * m_floatingStiffness * m_floatingForce * normal * rightFactor, m_transform.localPosition - m_transform.right);
 
                     // Spin is zeroed and velocity cut to 10% on every step, so an idle boat
                     // settles at its rest height instead of oscillating.
@@ -658,17 +658,17 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
 
                 // Example: previous gear max 20, this gear max 40, percent 0.9 and speed 28 gives
                 // (28 - 18) / 20 = 0.5.
-                float durationCoef = Mathf.Clamp01((v3RelativeVelocity.z - (gearMinSpeed * m_gearsInfo.m_maxSpeedPercentNextGear)) / gearTotalSpeedSpan);
-                m_currentTorque = m_gearsInfo.m_gears[m_iCurrentGear].torque.Evaluate(durationCoef) * m_gearsInfo.m_accelerationMultiplier * m_gearsInfo.m_gears[m_iCurrentGear].torqueMultiplier;
+                float gearProgress = Mathf.Clamp01((v3RelativeVelocity.z - (gearMinSpeed * m_gearsInfo.m_maxSpeedPercentNextGear)) / gearTotalSpeedSpan);
+                m_currentTorque = m_gearsInfo.m_gears[m_iCurrentGear].torque.Evaluate(gearProgress) * m_gearsInfo.m_accelerationMultiplier * m_gearsInfo.m_gears[m_iCurrentGear].torqueMultiplier;
             }
             else if (m_iCurrentGear == 0)
             {
                 // Gear 0 reads gear 1's torque curve, floored at m_accelerationAtStart so a
                 // standing start still gets useful torque. The torque multiplier comes from gear
                 // 0.
-                float durationCoef = v3RelativeVelocity.z / m_gearsInfo.m_gears[1].maxGearSpeed;
+                float startProgress = v3RelativeVelocity.z / m_gearsInfo.m_gears[1].maxGearSpeed;
 
-                m_currentTorque = m_gearsInfo.m_gears[1].torque.Evaluate(Mathf.Max(durationCoef, m_gearsInfo.m_accelerationAtStart)) * m_gearsInfo.m_accelerationMultiplier * m_gearsInfo.m_gears[m_iCurrentGear].torqueMultiplier;
+                m_currentTorque = m_gearsInfo.m_gears[1].torque.Evaluate(Mathf.Max(startProgress, m_gearsInfo.m_accelerationAtStart)) * m_gearsInfo.m_accelerationMultiplier * m_gearsInfo.m_gears[m_iCurrentGear].torqueMultiplier;
 
                 // Moving backward in gear 0 doubles the torque and applies the current brake force
                 // again, to kill the backward drift faster.
@@ -725,23 +725,22 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
         m_currentTorque *= m_lateSpeedBonus;
 
         Vector3 carRight = m_transform.right;
-        Vector3 carCurrentVelocityHightless = new Vector3(m_carCurrentVelocity.x, 0f, m_carCurrentVelocity.z);
-        Vector3 lateralNormVelocity = carCurrentVelocityHightless;
-        Vector3 carForwardHightless = m_transform.forward;
-        carForwardHightless = new Vector3(carForwardHightless.x, 0f, carForwardHightless.z);
-        Vector3 forwardNormVelocity = Vector3.Normalize(carForwardHightless);
+        Vector3 carVelocityHeightless = new Vector3(m_carCurrentVelocity.x, 0f, m_carCurrentVelocity.z);
+        Vector3 carForwardHeightless = m_transform.forward;
+        carForwardHeightless = new Vector3(carForwardHeightless.x, 0f, carForwardHeightless.z);
+        Vector3 thrustDirection = Vector3.Normalize(carForwardHeightless);
         // Raw lateral speed (not normalized), used to scale the anti-drift force sideways.
-        float alignmentCoef = Vector3.Dot(carRight, lateralNormVelocity);
+        float lateralSpeed = Vector3.Dot(carRight, carVelocityHeightless);
 
-        float normalicedSpeed = carCurrentVelocityHightless.magnitude;
-        float normalicedThrottle = m_vehicleCommand.throttle;
+        float heightlessSpeed = carVelocityHeightless.magnitude;
+        float throttle = m_vehicleCommand.throttle;
 
         float maxSpeed = m_gearsInfo.m_topSpeed * m_lateSpeedBonus;
 
         if (m_vehicleCommand.isMovingBack)
         {
             // Reverse always uses full throttle, whatever the input.
-            normalicedThrottle = 1f;
+            throttle = 1f;
         }
         else
         {
@@ -749,7 +748,7 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
             {
                 // Hard steering on the track boosts throttle to keep speed through the turn. Max
                 // with 1 means it never lowers throttle.
-                normalicedThrottle *= Mathf.Max(v3RelativeVelocity.z / (m_gearsInfo.m_topSpeed * 1.5f) * Mathf.Min(Mathf.Abs(m_timeSinceSteering * 5f), 1f) * m_turnTorqueMultiplier * Mathf.Abs(m_vehicleCommand.steer), 1f);
+                throttle *= Mathf.Max(v3RelativeVelocity.z / (m_gearsInfo.m_topSpeed * 1.5f) * Mathf.Min(Mathf.Abs(m_timeSinceSteering * 5f), 1f) * m_turnTorqueMultiplier * Mathf.Abs(m_vehicleCommand.steer), 1f);
             }
 
             if (m_isDrifting && m_fieldType == null)
@@ -757,12 +756,12 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
                 float driftCoef = Mathf.Max(1f, v3RelativeVelocity.z / m_gearsInfo.m_topSpeed * m_driftInfo.m_driftMotorForceMultiplier * Mathf.Abs(m_vehicleCommand.steer));
                 // Drift boost blends in over time at m_driftLerpCoef. The Lerp clamps at full
                 // strength once its time factor passes 1.
-                normalicedThrottle *= Mathf.Lerp(1f, driftCoef, (Time.time - m_timeSinceDrifting) * m_driftInfo.m_driftLerpCoef);
+                throttle *= Mathf.Lerp(1f, driftCoef, (Time.time - m_timeSinceDrifting) * m_driftInfo.m_driftLerpCoef);
             }
 
             if (m_fieldType == null && m_useAspiration && m_aspirationInfo.isAspired && !m_isDrifting)
             {
-                normalicedThrottle *= m_aspirationInfo.currentAspirationCoef;
+                throttle *= m_aspirationInfo.currentAspirationCoef;
                 // Aspiration also raises the speed cap by 10%.
                 maxSpeed *= 1.1f;
             }
@@ -772,14 +771,14 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
         // steer side, so the boat is pushed into the turn.
         if (Mathf.Abs(v3RelativeVelocity.z) > 10f && m_vehicleCommand.steer != 0)
         {
-            float x = forwardNormVelocity.x;
-            float z = forwardNormVelocity.z;
+            float x = thrustDirection.x;
+            float z = thrustDirection.z;
             float angleRad = m_lastSteerAngle * Mathf.Deg2Rad * Mathf.Sign(m_vehicleCommand.steer);
-            forwardNormVelocity.x = x * Mathf.Cos(angleRad) - z * Mathf.Sin(angleRad);
-            forwardNormVelocity.z = x * Mathf.Sin(angleRad) + z * Mathf.Cos(angleRad);
+            thrustDirection.x = x * Mathf.Cos(angleRad) - z * Mathf.Sin(angleRad);
+            thrustDirection.z = x * Mathf.Sin(angleRad) + z * Mathf.Cos(angleRad);
         }
 
-        Vector3 motorForce = forwardNormVelocity * (m_currentTorque * normalicedThrottle * m_power) * m_mass;
+        Vector3 motorForce = thrustDirection * (m_currentTorque * throttle * m_power) * m_mass;
 
         if (m_isInTurboMode)
         {
@@ -788,12 +787,12 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
 
         // Grip blends from min to max with speed relative to the cap. Lerp clamps past the cap,
         // and both defaults are 70, so grip stays constant unless they are changed.
-        float gripValue = Mathf.Lerp(m_minSpeedCarGrip, m_maxSpeedCarGrip, normalicedSpeed / maxSpeed);
+        float gripValue = Mathf.Lerp(m_minSpeedCarGrip, m_maxSpeedCarGrip, heightlessSpeed / maxSpeed);
 
-        Vector3 antiDrift = carRight * (-alignmentCoef * m_mass * gripValue);
+        Vector3 antiDrift = carRight * (-lateralSpeed * m_mass * gripValue);
 
         // Above the cap only motor force is dropped. The sideways grip force still applies.
-        if (normalicedSpeed < maxSpeed)
+        if (heightlessSpeed < maxSpeed)
         {
             m_rigidBody.AddForce(motorForce * fixedDeltaTime);
         }
@@ -938,18 +937,18 @@ public class CEBoatBehaviour : CEIVehicleBehaviour
             return;
         }
 
-        Vector3 normal = m_transform.up;
-        float distance = Vector3.Dot(m_transform.localPosition - m_lastRaycastHit.point, normal);
+        Vector3 up = m_transform.up;
+        float distance = Vector3.Dot(m_transform.localPosition - m_lastRaycastHit.point, up);
 
         // Snaps the hull to exactly m_heightFromRoad along its up axis and keeps forward in the
         // same plane. Pitch and roll are frozen in this mode.
         if (distance != m_heightFromRoad)
         {
-            Vector3 newLocalPosition = m_transform.localPosition + (m_heightFromRoad - distance) * normal;
+            Vector3 newLocalPosition = m_transform.localPosition + (m_heightFromRoad - distance) * up;
             m_transform.localPosition = newLocalPosition;
 
-            Vector3 myForward = PlaneUtils.ProjectVectorOnPlane(normal, m_lastRaycastHit.point, m_transform.forward);
-            m_transform.LookAt(newLocalPosition + myForward.normalized, normal);
+            Vector3 forwardTangent = PlaneUtils.ProjectVectorOnPlane(up, m_lastRaycastHit.point, m_transform.forward);
+            m_transform.LookAt(newLocalPosition + forwardTangent.normalized, up);
         }
     }
 
