@@ -502,9 +502,9 @@ public abstract class CEIVehicleBehaviour : FlashReadyMonoBehaviour
                 {
                     Vector3 relativeRayToVehiculePosition = (vehiclePosition - position);
                     float forwardCoef = Vector3.Dot(vehicleForward, relativeRayToVehiculePosition);
-                    float rigthCoef = Mathf.Abs(Vector3.Dot(s_vehiclesInRace[i].GetRightDirection(), relativeRayToVehiculePosition));
+                    float rightCoef = Mathf.Abs(Vector3.Dot(s_vehiclesInRace[i].GetRightDirection(), relativeRayToVehiculePosition));
                     if (forwardCoef > 0f
-                        && rigthCoef < (halfWidth * (1 + rigthCoef * 0.1f))
+                        && rightCoef < (halfWidth * (1 + rightCoef * 0.1f))
                         && forwardCoef <= m_aspirationInfo.minDistanceForAspiration
                         && forwardCoef < minDistance)
                     {

@@ -32,7 +32,7 @@ public class CEVehiclePhysicsManager : Singleton<CEVehiclePhysicsManager>
 
 	[SerializeField]
 	private FieldsType[]		m_fieldsType;
-	private Dictionary<int, FieldsType>		m_materialNameToFieldDictionnary;
+	private Dictionary<int, FieldsType>		m_materialIdToField;
 
 	[SerializeField]
 	private int 		m_minimumWheelsToBeInField = 3;
@@ -42,7 +42,7 @@ public class CEVehiclePhysicsManager : Singleton<CEVehiclePhysicsManager>
 	/// </summary>
 	public override void InitializeComponent()
 	{
-		m_materialNameToFieldDictionnary = new Dictionary<int, FieldsType>();
+		m_materialIdToField = new Dictionary<int, FieldsType>();
 	}
 
 	public int MinimumWheelsToBeInField
@@ -88,8 +88,8 @@ public class CEVehiclePhysicsManager : Singleton<CEVehiclePhysicsManager>
 	{
 		FieldsType fieldFromMaterial = null;
 
-		if (m_materialNameToFieldDictionnary.ContainsKey(physicMaterial.GetInstanceID()))
-			return m_materialNameToFieldDictionnary[physicMaterial.GetInstanceID()];
+		if (m_materialIdToField.ContainsKey(physicMaterial.GetInstanceID()))
+			return m_materialIdToField[physicMaterial.GetInstanceID()];
 		
 		if (fieldFromMaterial == null)
 		{
@@ -99,14 +99,14 @@ public class CEVehiclePhysicsManager : Singleton<CEVehiclePhysicsManager>
 				// match the inspector asset name.
 				if (fieldType.material.name == physicMaterial.name.Replace(" (Instance)", string.Empty))
 				{
-					m_materialNameToFieldDictionnary.Add(physicMaterial.GetInstanceID(), fieldType);
+					m_materialIdToField.Add(physicMaterial.GetInstanceID(), fieldType);
 					return fieldType;
 				}
 			}
 		}
 
 		if (fieldFromMaterial == null)
-			m_materialNameToFieldDictionnary.Add(physicMaterial.GetInstanceID(), null);
+			m_materialIdToField.Add(physicMaterial.GetInstanceID(), null);
 		
 		return fieldFromMaterial;
 	}
@@ -117,10 +117,10 @@ public class CEVehiclePhysicsManager : Singleton<CEVehiclePhysicsManager>
 			m_fieldsType[i] = null;
 		m_fieldsType = null;
 
-		if (m_materialNameToFieldDictionnary != null)
+		if (m_materialIdToField != null)
 		{
-			m_materialNameToFieldDictionnary.Clear();
-			m_materialNameToFieldDictionnary = null;
+			m_materialIdToField.Clear();
+			m_materialIdToField = null;
 		}
 	}
 }
