@@ -20,59 +20,59 @@ public class TCCarLoader : CEIVehicleLoader
 	public override void LoadVehicles(TGTrackContainer loadedTrack, CEVehicle[] vehicles, ref CEVehicle player, CEGameManager.LevelInfo levelInfo)
 	{
 		CEGameManager.VehicleInfo vehicleInfo = null;
-		CEGameManager instance = Singleton<CEGameManager>.Instance;
-		CETrackManager instance2 = Singleton<CETrackManager>.Instance;
+		CEGameManager gameManager = Singleton<CEGameManager>.Instance;
+		CETrackManager trackManager = Singleton<CETrackManager>.Instance;
 		CEStartingPosition[] startingPositions = loadedTrack.m_startingPositions.GetStartingPositions();
-		List<int> list = new List<int>();
+		List<int> cars = new List<int>();
 		int speedIdx = Singleton<CEICharacsCalculator>.Instance.GetSpeedIdx();
 		int accIdx = Singleton<CEICharacsCalculator>.Instance.GetAccIdx();
-		string str = Singleton<CEGameManager>.Instance.m_vehicleMaterialsPath + CEQualityManager.GetQualitySettings() + "/";
+		string path = Singleton<CEGameManager>.Instance.m_vehicleMaterialsPath + CEQualityManager.GetQualitySettings() + "/";
 		for (int i = 0; i < vehicles.Length; i++)
 		{
 			// The last starting position is always the player's.
 			if (i == vehicles.Length - 1)
 			{
-				vehicleInfo = instance.GetPlayerCarInfo(0);
-				vehicles[i] = instance2.SpawnVehicle(instance2.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, true, i);
+				vehicleInfo = gameManager.GetPlayerCarInfo(0);
+				vehicles[i] = trackManager.SpawnVehicle(trackManager.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, true, i);
 				player = vehicles[i];
 				int selectedVehicle = CEOptionsManager.GetSelectedVehicle();
-				CEGameManager.BuyableVehicle buyableVehicle = instance.GetBuyableVehicle(selectedVehicle);
+				CEGameManager.BuyableVehicle buyableVehicle = gameManager.GetBuyableVehicle(selectedVehicle);
 				// Player stats come from the selected bought car rather than from the prefab.
 				player.SetTopSpeed(buyableVehicle.characteristics[speedIdx], buyableVehicle.characteristics[accIdx]);
 				// The needle's maximum is 1.2 times the top speed, scaled to display units.
-				Singleton<CESpeedNeedle>.Instance.SetMaxDisplayedSpeed(buyableVehicle.characteristics[speedIdx] * 1.2f * instance2.m_showedSpeedMultiplicator);
+				Singleton<CESpeedNeedle>.Instance.SetMaxDisplayedSpeed(buyableVehicle.characteristics[speedIdx] * 1.2f * trackManager.m_showedSpeedMultiplicator);
 				player.GetBehaviour().SetIsPlayer(true);
 				CECollectible.InitVehicle(player.GetMainCollider());
-				player.LoadMaterial(str + buyableVehicle.materialsName[0]);
+				player.LoadMaterial(path + buyableVehicle.materialsName[0]);
 			}
 			else
 			{
 				if (levelInfo.opponents[i].opponentCarInfoIndex != -1)
 				{
-					vehicleInfo = instance.GetAICarInfo(levelInfo.opponents[i].opponentCarInfoIndex);
-					vehicles[i] = instance2.SpawnVehicle(instance2.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, false, i);
-					list.Add(levelInfo.opponents[i].opponentCarInfoIndex);
+					vehicleInfo = gameManager.GetAICarInfo(levelInfo.opponents[i].opponentCarInfoIndex);
+					vehicles[i] = trackManager.SpawnVehicle(trackManager.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, false, i);
+					cars.Add(levelInfo.opponents[i].opponentCarInfoIndex);
 				}
 				else
 				{
 					// The int upper bound is exclusive, so any AI car can be drawn. This spins
 					// forever if no unused car remains.
-					int num = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
-					while (list.Contains(num))
+					int iCar = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
+					while (cars.Contains(iCar))
 					{
-						num = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
+						iCar = Random.Range(0, Singleton<CEGameManager>.Instance.GetAICarCount());
 					}
-					vehicleInfo = instance.GetAICarInfo(num);
-					vehicles[i] = instance2.SpawnVehicle(instance2.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, false, i);
-					list.Add(num);
+					vehicleInfo = gameManager.GetAICarInfo(iCar);
+					vehicles[i] = trackManager.SpawnVehicle(trackManager.m_vehicleResourcesPath + vehicleInfo.prefabName, startingPositions[i].transform, false, i);
+					cars.Add(iCar);
 				}
 				// Unlike TB, the top speed has no difficulty factor here, and acceleration uses
 				// only the base AI coefficient.
 				if (levelInfo.opponents[i].useMaxSpeed)
 				{
-					vehicles[i].SetTopSpeed(levelInfo.AICharacs[speedIdx], levelInfo.AICharacs[accIdx] * instance2.m_AIAccelerationCoef);
+					vehicles[i].SetTopSpeed(levelInfo.AICharacs[speedIdx], levelInfo.AICharacs[accIdx] * trackManager.m_AIAccelerationCoef);
 				}
-				vehicles[i].LoadMaterial(str + vehicleInfo.materialsName[0]);
+				vehicles[i].LoadMaterial(path + vehicleInfo.materialsName[0]);
 			}
 			vehicles[i].SetDrivingState(CEIVehicleBehaviour.DrivingState.RACE_BEGIN, false);
 		}
@@ -82,8 +82,8 @@ public class TCCarLoader : CEIVehicleLoader
 	/// </summary>
 	public override void LoadVehiclePreview(CEGameManager.BuyableVehicle vehicle, float height, ref Transform vehiclePreview, float beginningAngle, int vehicleId)
 	{
-		GameObject gameObject = Resources.Load(Singleton<CEGameManager>.Instance.m_pathToVehiclesPreviewPrefab + "/" + vehicle.previewPrefabName) as GameObject;
-		vehiclePreview = Object.Instantiate<GameObject>(gameObject).transform;
+		GameObject vehiclePreviewPrefab = Resources.Load(Singleton<CEGameManager>.Instance.m_pathToVehiclesPreviewPrefab + "/" + vehicle.previewPrefabName) as GameObject;
+		vehiclePreview = Object.Instantiate<GameObject>(vehiclePreviewPrefab).transform;
 		vehiclePreview.parent = base.transform;
 		vehiclePreview.localPosition = Vector3.up * height;
 		vehiclePreview.localRotation = Quaternion.Euler(0f, beginningAngle, 0f);
