@@ -141,9 +141,9 @@ public class TCTrackInfo : CEIGameSpecificInfo
 			}
 			objectiveMoney *= Singleton<CEOptionsManager>.Instance.GetMoneyCoefCurrentDifficulty();
 			m_resultPanel.InitResultLine(5, new CEResultLineText.InitParams("+" + objectiveMoney, string.Empty));
-			if ((double)objectiveMoney != 0.0)
+			if (objectiveMoney != 0)
 			{
-				Singleton<CESoundManager>.Instance.PlaySound(0);
+				Singleton<CESoundManager>.Instance.PlaySound((int)CESoundManager.SoundType.OBJECTIVE_MONEY);
 			}
 			yield return new WaitForSeconds(m_resultPanel.m_timeBetweenLines);
 			float coinValue = 0f;
@@ -155,17 +155,17 @@ public class TCTrackInfo : CEIGameSpecificInfo
 			{
 				coinValue = Singleton<CEGameManager>.Instance.GetCurrentLevelInfoPlus().collectibleValue;
 			}
-			if ((double)Singleton<CETrackManager>.Instance.GetCollectedCollectibles() != 0.0)
+			if (Singleton<CETrackManager>.Instance.GetCollectedCollectibles() != 0)
 			{
-				Singleton<CESoundManager>.Instance.PlaySound(0);
+				Singleton<CESoundManager>.Instance.PlaySound((int)CESoundManager.SoundType.OBJECTIVE_MONEY);
 			}
 			m_resultPanel.InitResultLine(6, new CEResultLineText.InitParams("+" + Singleton<CETrackManager>.Instance.GetCollectedCollectibles(), "x" + coinValue));
 			yield return new WaitForSeconds(m_resultPanel.m_timeBetweenLines);
 			// Total is tier money plus coins times coin value. For example, 50 + 12 * 5 = 110.
 			float totalGain = objectiveMoney + Singleton<CETrackManager>.Instance.GetCollectedCollectibles() * coinValue;
-			if ((double)totalGain != 0.0)
+			if (totalGain != 0)
 			{
-				Singleton<CESoundManager>.Instance.PlaySound(1);
+				Singleton<CESoundManager>.Instance.PlaySound((int)CESoundManager.SoundType.MONEY_EARNED);
 			}
 			m_resultPanel.InitResultLine(7, new CEResultLineText.InitParams("+" + totalGain, string.Empty));
 			yield return new WaitForSeconds(m_resultPanel.m_timeBetweenLines);
@@ -224,10 +224,10 @@ public class TCTrackInfo : CEIGameSpecificInfo
 
 	public override void OnCarsLoaded()
 	{
-		CETrackManager instance = Singleton<CETrackManager>.Instance;
+		CETrackManager trackManager = Singleton<CETrackManager>.Instance;
 		// Shares the spawned cars with the vehicle behaviours and AI before the race starts.
-		CEIVehicleBehaviour.s_vehiclesInRace = instance.m_vehicles;
-		CEAIVehicleController.Init(instance.m_vehicles, instance.GetPlayerCar(), Singleton<CECheckpointsContainer>.Instance.m_checkPointDistances);
+		CEIVehicleBehaviour.s_vehiclesInRace = trackManager.m_vehicles;
+		CEAIVehicleController.Init(trackManager.m_vehicles, trackManager.GetPlayerCar(), Singleton<CECheckpointsContainer>.Instance.m_checkPointDistances);
 	}
 
 	public override void OnGameEnd(float delay = 0f)
