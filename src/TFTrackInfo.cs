@@ -138,9 +138,9 @@ public class TFTrackInfo : CEIGameSpecificInfo
 			}
 			objectiveMoney *= Singleton<CEOptionsManager>.Instance.GetMoneyCoefCurrentDifficulty();
 			m_resultPanel.InitResultLine(5, new CEResultLineText.InitParams("+" + objectiveMoney, string.Empty));
-			if ((double)objectiveMoney != 0.0)
+			if (objectiveMoney != 0)
 			{
-				Singleton<CESoundManager>.Instance.PlaySound(0);
+				Singleton<CESoundManager>.Instance.PlaySound((int)CESoundManager.SoundType.OBJECTIVE_MONEY);
 			}
 			yield return new WaitForSeconds(m_resultPanel.m_timeBetweenLines);
 			float coinValue = 0f;
@@ -152,18 +152,18 @@ public class TFTrackInfo : CEIGameSpecificInfo
 			{
 				coinValue = Singleton<CEGameManager>.Instance.GetCurrentLevelInfoPlus().collectibleValue;
 			}
-			if ((double)Singleton<CETrackManager>.Instance.GetCollectedCollectibles() != 0.0)
+			if (Singleton<CETrackManager>.Instance.GetCollectedCollectibles() != 0)
 			{
-				Singleton<CESoundManager>.Instance.PlaySound(0);
+				Singleton<CESoundManager>.Instance.PlaySound((int)CESoundManager.SoundType.OBJECTIVE_MONEY);
 			}
 			m_resultPanel.InitResultLine(6, new CEResultLineText.InitParams("+" + Singleton<CETrackManager>.Instance.GetCollectedCollectibles(), "x" + coinValue));
 			yield return new WaitForSeconds(m_resultPanel.m_timeBetweenLines);
 			// For example, with a 100 award, 8 coins and coin value 5, the total is 100 + 40 =
 			// 140.
 			float totalGain = objectiveMoney + Singleton<CETrackManager>.Instance.GetCollectedCollectibles() * coinValue;
-			if ((double)totalGain != 0.0)
+			if (totalGain != 0)
 			{
-				Singleton<CESoundManager>.Instance.PlaySound(1);
+				Singleton<CESoundManager>.Instance.PlaySound((int)CESoundManager.SoundType.MONEY_EARNED);
 			}
 			m_resultPanel.InitResultLine(7, new CEResultLineText.InitParams("+" + totalGain, string.Empty));
 			yield return new WaitForSeconds(m_resultPanel.m_timeBetweenLines);
@@ -216,9 +216,9 @@ public class TFTrackInfo : CEIGameSpecificInfo
 
 	public override void OnCarsLoaded()
 	{
-		CETrackManager instance = Singleton<CETrackManager>.Instance;
-		CEIVehicleBehaviour.s_vehiclesInRace = instance.m_vehicles;
-		CEAIVehicleController.Init(instance.m_vehicles, instance.GetPlayerCar(), Singleton<CECheckpointsContainer>.Instance.m_checkPointDistances);
+		CETrackManager trackManager = Singleton<CETrackManager>.Instance;
+		CEIVehicleBehaviour.s_vehiclesInRace = trackManager.m_vehicles;
+		CEAIVehicleController.Init(trackManager.m_vehicles, trackManager.GetPlayerCar(), Singleton<CECheckpointsContainer>.Instance.m_checkPointDistances);
 	}
 
 	public override void OnGameEnd(float delay = 0f)
