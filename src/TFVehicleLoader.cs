@@ -40,7 +40,7 @@ public class TFVehicleLoader : CEIVehicleLoader
 		
 		// AI acceleration grows by 0.2% per track index, e.g. track 10 gives a factor of 1.02
 		// before the difficulty coefficient is applied.
-		float AINitroAmount = (trackManager.m_AIAccelerationCoef * (1f + ((float)Singleton<CESceneManager>.Instance.GetTrackIdx()) * 0.002f) * Singleton<CEOptionsManager>.Instance.GetDifficultyAccCoef((int)difficulty));
+		float AINitroAmount = (trackManager.m_AIAccelerationCoef * (1f + ((float)Singleton<CESceneManager>.Instance.GetTrackIdx()) * 0.002f) * Singleton<CEOptionsManager>.Instance.GetDifficultyAccCoef(difficulty));
 		if(CEGameManager.IsInGamePlusMode())
 			AINitroAmount *= 1.1f;
 		
@@ -48,7 +48,7 @@ public class TFVehicleLoader : CEIVehicleLoader
 
 		TFVehiclesAddtionalData additionalData = Singleton<CEIVehiclesAdditionalData>.Instance as TFVehiclesAddtionalData;
 
-		float difficultyMaxSpeedCoef = Singleton<CEOptionsManager>.Instance.GetDifficultyMaxSpeedCoef((int)difficulty);
+		float difficultyMaxSpeedCoef = Singleton<CEOptionsManager>.Instance.GetDifficultyMaxSpeedCoef(difficulty);
 
 		GameObject pilot = null;
 		CEPilot pilotInfo = null;

@@ -31,7 +31,7 @@ public class TMMotoLoader : CEIVehicleLoader
 		
 		int  difficulty = CEOptionsManager.GetDifficulty();
 		
-		float AINitroAmount = (trackManager.m_AIAccelerationCoef * (1f + ((float)Singleton<CESceneManager>.Instance.GetTrackIdx()) * 0.002f) * Singleton<CEOptionsManager>.Instance.GetDifficultyAccCoef((int)difficulty));
+		float AINitroAmount = (trackManager.m_AIAccelerationCoef * (1f + ((float)Singleton<CESceneManager>.Instance.GetTrackIdx()) * 0.002f) * Singleton<CEOptionsManager>.Instance.GetDifficultyAccCoef(difficulty));
 		
 		if(CEGameManager.IsInGamePlusMode())
 			AINitroAmount *= 1.1f;
@@ -40,7 +40,7 @@ public class TMMotoLoader : CEIVehicleLoader
 
 		TMVehiclesAddtionalData additionalData = Singleton<CEIVehiclesAdditionalData>.Instance as TMVehiclesAddtionalData;
 
-		float difficultyMaxSpeedCoef = Singleton<CEOptionsManager>.Instance.GetDifficultyMaxSpeedCoef((int)difficulty);
+		float difficultyMaxSpeedCoef = Singleton<CEOptionsManager>.Instance.GetDifficultyMaxSpeedCoef(difficulty);
 
 		GameObject pilot = null;
 		CEPilot pilotInfo = null;
