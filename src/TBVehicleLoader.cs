@@ -13,10 +13,6 @@ public class TBVehicleLoader : CEIVehicleLoader
 	{
 	}
 
-	public TBVehicleLoader()
-		: base()
-	{
-	}
 	public override void LoadVehicles(TGTrackContainer loadedTrack, CEVehicle[] vehicles, ref CEVehicle player, CEGameManager.LevelInfo levelInfo)
 	{
 		CEGameManager.VehicleInfo vehicleInfo = null;

@@ -10,10 +10,6 @@ public class TCCarLoader : CEIVehicleLoader
 	{
 	}
 
-	public TCCarLoader()
-		: base()
-	{
-	}
 	/// <summary>
 	/// levelInfo.opponents is indexed by grid slot, so it needs at least vehicles.Length-1 entries.
 	/// </summary>

@@ -18,9 +18,4 @@ public class TCCharacsCalculator : CEICharacsCalculator
 	{
 		return 1;
 	}
-
-	public TCCharacsCalculator()
-		: base()
-	{
-	}
 }
