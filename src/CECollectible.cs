@@ -38,19 +38,19 @@ public class CECollectible : MonoBehaviour
 			Singleton<CETrackManager>.Instance.OnCollectibleCollected();
 			m_meshTransform.GetComponent<Renderer>().enabled = false;
 			m_wasCollected = true;
-			CECollectiblesManager instance = Singleton<CECollectiblesManager>.Instance;
-			m_collectedFX = instance.GetCollectedFx();
+			CECollectiblesManager collectiblesManager = Singleton<CECollectiblesManager>.Instance;
+			m_collectedFX = collectiblesManager.GetCollectedFx();
 			if (m_collectedFX != null)
 			{
 				Transform fxTransform = m_collectedFX.transform;
 				// The effect is parented to the hidden mesh so it stays with the item. The sound
 				// plays only when the pool handed out an effect.
 				fxTransform.parent = m_meshTransform;
-				fxTransform.localPosition = instance.m_fxOffset;
+				fxTransform.localPosition = collectiblesManager.m_fxOffset;
 				fxTransform.localRotation = Quaternion.identity;
 				m_collectedTime = Time.time;
 				m_collectedFX.Play(true);
-				Singleton<CESoundManager>.Instance.PlaySound(0);
+				Singleton<CESoundManager>.Instance.PlaySound(C_SOUND_ID);
 			}
 		}
 	}
