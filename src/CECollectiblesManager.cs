@@ -47,8 +47,7 @@ public class CECollectiblesManager : Singleton<CECollectiblesManager>
 		// default.
 		m_currentRotationAngle += m_rotationSpeed * Time.smoothDeltaTime;
 		Quaternion rotation = Quaternion.Euler(0f, m_currentRotationAngle, 0f);
-		CECollectible[] collectibles = m_collectibles;
-		foreach (CECollectible collectible in collectibles)
+		foreach (CECollectible collectible in m_collectibles)
 		{
 			if (collectible.m_wasDeactivated)
 			{
@@ -84,8 +83,7 @@ public class CECollectiblesManager : Singleton<CECollectiblesManager>
 		m_collectibles = new CECollectible[m_collectiblePositions.Length];
 		for (int i = 0; i < m_collectiblePositions.Length; i++)
 		{
-			CECollectible collectible = (UnityEngine.Object.Instantiate(collectiblePrefab, m_collectiblePositions[i], Quaternion.identity) as GameObject).GetComponent<CECollectible>();
-			m_collectibles[i] = collectible;
+			m_collectibles[i] = (UnityEngine.Object.Instantiate(collectiblePrefab, m_collectiblePositions[i], Quaternion.identity) as GameObject).GetComponent<CECollectible>();
 		}
 	}
 }
