@@ -325,8 +325,8 @@ public class CEGameManager : Singleton<CEGameManager> {
 	
 	public static float GetMoney() {
 		if (!PlayerPrefs.HasKey ("Money")) {
-			SetMoney(0f);
-			return 0f;
+			SetMoney(C_BASE_MONEY_COUNT);
+			return C_BASE_MONEY_COUNT;
 		} 
 
 		return PlayerPrefs.GetFloat ("Money");
@@ -483,8 +483,7 @@ public class CEGameManager : Singleton<CEGameManager> {
 		if(trackToLoad == null) {
 			Debug.LogError("no track loaded");
 		} else {
-            GameObject loadedTrackAsGameObject = UnityEngine.Object.Instantiate(trackToLoad) as GameObject;
-			m_lastLoadedTrack = loadedTrackAsGameObject.GetComponent<TGTrackContainer>();
+			m_lastLoadedTrack = (UnityEngine.Object.Instantiate(trackToLoad) as GameObject).GetComponent<TGTrackContainer>();
 		}
 		
 		// tell track to generate parts
