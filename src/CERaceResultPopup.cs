@@ -134,9 +134,9 @@ public class CERaceResultPopup : FlashReadyMonoBehaviour
 	 */
 	private void OnDestroy()
 	{
-		for (int lresultLineIdx = 0; lresultLineIdx < m_resultLines.Length; ++lresultLineIdx)
+		for (int resultLineIdx = 0; resultLineIdx < m_resultLines.Length; ++resultLineIdx)
 		{
-			m_resultLines [lresultLineIdx] = null;
+			m_resultLines [resultLineIdx] = null;
 		}
 		m_resultLines = null;
 		m_nextButton = null;
@@ -255,9 +255,9 @@ public class CERaceResultPopup : FlashReadyMonoBehaviour
 				m_selectLevelsLostButton.Hide(true);
 			}
 		}
-		for (int lresultLineIdx = 0; lresultLineIdx < m_resultLines.Length; ++lresultLineIdx)
+		for (int resultLineIdx = 0; resultLineIdx < m_resultLines.Length; ++resultLineIdx)
 		{
-			m_resultLines[lresultLineIdx].Clear();
+			m_resultLines[resultLineIdx].Clear();
 		}
 	}
 	
@@ -480,7 +480,7 @@ public class CERaceResultPopup : FlashReadyMonoBehaviour
 		}
 		if (m_buyItemButton != null)
 		{
-			m_buyItemButton.Text = CEGameManager.GetTurboCnt() + "/" + 10;
+			m_buyItemButton.Text = CEGameManager.GetTurboCnt() + "/" + CEGameManager.C_MAX_TURBO_COUNT;
 		}
 	}
 
