@@ -161,13 +161,13 @@ public class CEGameCamera : Singleton<CEGameCamera>
 		// Any other quality value keeps the camera's current far plane.
 		switch (CEQualityManager.GetCameraDistance())
 		{
-		case 0:
+		case (int)CEQualityManager.CameraDistance.CLOSE:
 			m_mainCamera.farClipPlane = m_cameraDistances.closeDistance;
 			break;
-		case 1:
+		case (int)CEQualityManager.CameraDistance.MEDIUM:
 			m_mainCamera.farClipPlane = m_cameraDistances.mediumDistance;
 			break;
-		case 2:
+		case (int)CEQualityManager.CameraDistance.FAR:
 			m_mainCamera.farClipPlane = m_cameraDistances.farDistance;
 			break;
 		}
@@ -215,15 +215,14 @@ public class CEGameCamera : Singleton<CEGameCamera>
 			m_hasChangedOrientation = true;
 		}
 		float deltaTime = Time.deltaTime * Time.timeScale;
-		float magnitude = m_v3CurrentVelocity.magnitude;
+		float speed = m_v3CurrentVelocity.magnitude;
 		// speedCoef is speed relative to the top speed from SetTarget. At 30 with top speed 60 it
 		// is 0.5, so a distance of 4 with coefficient 0.85 becomes 3.7.
-		float speedCoef = Mathf.Clamp(magnitude / m_maxDistanceSpeed, 0f, 1f);
+		float speedCoef = Mathf.Clamp(speed / m_maxDistanceSpeed, 0f, 1f);
 		float distance = Mathf.Lerp(m_currentCameraParameters.distance, m_currentCameraParameters.distance * m_currentCameraParameters.maxSpeedDistanceCoef, speedCoef);
 		if (m_hasChangedOrientation)
 		{
-			CECarFxSpeed[] particlesToStopForRearview = m_particlesToStopForRearview;
-			foreach (CECarFxSpeed carFx in particlesToStopForRearview)
+			foreach (CECarFxSpeed carFx in m_particlesToStopForRearview)
 			{
 				carFx.OnRearViewEvent(isLookingRear);
 			}
@@ -253,13 +252,13 @@ public class CEGameCamera : Singleton<CEGameCamera>
 		Vector3 position = m_target.position + heightOffset;
 		Vector3 offsetDir = direction;
 		Vector3 velocityDir = Vector3.zero;
-		if (magnitude != 0f)
+		if (speed != 0f)
 		{
-			velocityDir = m_v3CurrentVelocity / magnitude;
+			velocityDir = m_v3CurrentVelocity / speed;
 		}
 		// Above 2 units per second the offset bends sideways toward the drift. For the first
 		// second at speed it blends in from the last offset.
-		if (magnitude > 2f)
+		if (speed > 2f)
 		{
 			float sideCoef = Vector3.Dot(velocityDir, m_target.right) * m_currentCameraParameters.rotationCoef;
 			offsetDir += m_target.right * sideCoef;
@@ -325,10 +324,10 @@ public class CEGameCamera : Singleton<CEGameCamera>
 	/// </summary>
 	public void AddCarFx(CECarFxSpeed carFx)
 	{
-		CECarFxSpeed[] array = new CECarFxSpeed[m_particlesToStopForRearview.Length + 1];
-		Array.Copy(m_particlesToStopForRearview, array, m_particlesToStopForRearview.Length);
-		array[array.Length - 1] = carFx;
-		m_particlesToStopForRearview = array;
+		CECarFxSpeed[] particles = new CECarFxSpeed[m_particlesToStopForRearview.Length + 1];
+		Array.Copy(m_particlesToStopForRearview, particles, m_particlesToStopForRearview.Length);
+		particles[particles.Length - 1] = carFx;
+		m_particlesToStopForRearview = particles;
 	}
 
 	/// <summary>
