@@ -380,12 +380,12 @@ public class CETrackManager : Singleton<CETrackManager>
 	
 	private void DisplayInputTypePopup()
 	{
-		GameObject inputPopupPrefab = GameObject.Instantiate( (GameObject)Resources.Load(Singleton<CEGameManager>.Instance.m_pathToInputChoicePrefab) ) as GameObject;
+		GameObject inputPopup = GameObject.Instantiate( (GameObject)Resources.Load(Singleton<CEGameManager>.Instance.m_pathToInputChoicePrefab) ) as GameObject;
 
 		Camera uiCam = Singleton<CEGameCameraUI>.Instance.GetComponent<Camera>();
-		inputPopupPrefab.GetComponent<CEInputPopup>().OnDisplay(uiCam);
+		inputPopup.GetComponent<CEInputPopup>().OnDisplay(uiCam);
 		
-		inputPopupPrefab.transform.position = uiCam.transform.position + uiCam.transform.forward * 2.0f;
+		inputPopup.transform.position = uiCam.transform.position + uiCam.transform.forward * 2.0f;
 	}
 	
 	public void OnInputPopupChoice(bool isUsingGyro)
@@ -559,13 +559,13 @@ public class CETrackManager : Singleton<CETrackManager>
 	/// </summary>
 	private void BubbleSortCarsWithPosition()
 	{
-		int nbCars = m_orderedCars.GetCount() - 1;
+		int lastCarIdx = m_orderedCars.GetCount() - 1;
 		
 		CEVehicle tmp = null;
 		
-		for(int i=0; i < nbCars; i++)
+		for(int i=0; i < lastCarIdx; i++)
 		{
-			for(int j=nbCars; j>i; j--)
+			for(int j=lastCarIdx; j>i; j--)
 			{
 				if(SortCarUsingCheckpoints(m_orderedCars.Get(j-1), m_orderedCars.Get(j)) > 0)
 				{
@@ -686,9 +686,8 @@ public class CETrackManager : Singleton<CETrackManager>
 		CEAmbientSound.OnTrackEnd();
 		
 		GameObject resultsPopupGameObject = GameObject.Instantiate( (GameObject)Resources.Load(Singleton<CEGameManager>.Instance.m_pathToResultPopupPrefab), position, Quaternion.identity ) as GameObject;
-		CERaceResultPopup resultsPopup = resultsPopupGameObject.GetComponent<CERaceResultPopup>();
 		
-		return resultsPopup;
+		return resultsPopupGameObject.GetComponent<CERaceResultPopup>();
 	}
 	
 	public void DisplayEndGameScreen()
@@ -702,9 +701,8 @@ public class CETrackManager : Singleton<CETrackManager>
 	public static CEEndGameScreen LoadEndGameScreen(Vector3 position)
 	{
 		GameObject endGameScreenGameObject = GameObject.Instantiate( (GameObject)Resources.Load(Singleton<CEGameManager>.Instance.m_pathToResultEndGameScreenPrefab), position, Quaternion.identity ) as GameObject;
-		CEEndGameScreen endGameScreenScript = endGameScreenGameObject.GetComponent<CEEndGameScreen>();
 		
-		return endGameScreenScript;
+		return endGameScreenGameObject.GetComponent<CEEndGameScreen>();
 	}
 	
 	public void OnRaceNotVisible()
@@ -726,8 +724,7 @@ public class CETrackManager : Singleton<CETrackManager>
 
 	public void HideDrivingButtons()
 	{
-		CEGameButtonsManager buttonsManager = Singleton<CEGameButtonsManager>.Instance;
-		buttonsManager.HideAll();
+		Singleton<CEGameButtonsManager>.Instance.HideAll();
 	}
 
 	public CECheckpointsContainer.RunTimeCheckpoint GetFirstCheckpoint()
