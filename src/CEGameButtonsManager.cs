@@ -98,15 +98,15 @@ public class CEGameButtonsManager : Singleton<CEGameButtonsManager>
 				continue;
 
 			btnsInfo[i].button.SetActive(btnsInfo[i].isEnabled);
-			IButton b = btnsInfo[i].button.GetComponent<IButton>();
-			b.SetEnabled(btnsInfo[i].isEnabled);
+			IButton button = btnsInfo[i].button.GetComponent<IButton>();
+			button.SetEnabled(btnsInfo[i].isEnabled);
 			
 			if (btnsInfo[i].isEnabled)
 			{
 				if (btnsInfo[i].rePositionButton)
-					b.SetViewportPosition(btnsInfo[i].viewportPosition, true);
+					button.SetViewportPosition(btnsInfo[i].viewportPosition, true);
 
-				b.InitButton();
+				button.InitButton();
 			}
 		}
 	}
