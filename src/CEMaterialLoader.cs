@@ -14,8 +14,7 @@ public class CEMaterialLoader : FlashReadyMonoBehaviour
     {
 		if( m_useQualityManager )
 			{
-			string typedShaderName = Singleton<CEQualityManager>.Instance.m_shadersPerQuality[ m_qualityManagerShaderToLoad ].shaderNamePerQuality[ CEQualityManager.GetQualitySettings() ];
-			ApplyMaterialFromResources( typedShaderName );
+			ApplyMaterialFromResources( Singleton<CEQualityManager>.Instance.m_shadersPerQuality[ m_qualityManagerShaderToLoad ].shaderNamePerQuality[ CEQualityManager.GetQualitySettings() ] );
 			}
     }
 
@@ -54,18 +53,18 @@ public class CEMaterialLoader : FlashReadyMonoBehaviour
             return;
             }
 
-        Material material2 = Resources.Load<Material>( path );
+        Material loadedMaterial = Resources.Load<Material>( path );
 
         for( int i = 0; i < m_renderers.Length; i++ )
             {
             if( m_materialIdxToReplace != 0 )
                 {
                 Material[] materials = m_renderers[ i ].sharedMaterials;
-                materials[ m_materialIdxToReplace ] = material2;
+                materials[ m_materialIdxToReplace ] = loadedMaterial;
                 m_renderers[ i ].sharedMaterials = materials;
                 }
             else
-                m_renderers[ i ].sharedMaterial = material2;
+                m_renderers[ i ].sharedMaterial = loadedMaterial;
             }
     }
 
@@ -77,17 +76,17 @@ public class CEMaterialLoader : FlashReadyMonoBehaviour
     {
         if( m_renderers != null && (m_renderers.Length != 0) )
             {
-            Material m = Resources.Load<Material>( path );
+            Material loadedMaterial = Resources.Load<Material>( path );
             for( int i = firstRender; i < lastRenderer; i++ )
                 {
                 if( m_materialIdxToReplace != 0 )
                     {
                     Material[] materials = m_renderers[ i ].sharedMaterials;
-                    materials[ m_materialIdxToReplace ] = m;
+                    materials[ m_materialIdxToReplace ] = loadedMaterial;
                     m_renderers[ i ].sharedMaterials = materials;
                     }
                 else
-                    m_renderers[ i ].sharedMaterial = m;
+                    m_renderers[ i ].sharedMaterial = loadedMaterial;
                 }
             }
     }
