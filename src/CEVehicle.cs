@@ -250,7 +250,7 @@ public class CEVehicle : FlashReadyMonoBehaviour
     public float GetDistanceToNextCheckpoint()
     {
         // Index wraps, so after the last checkpoint the next one is checkpoint 0.
-        return (m_transform.localPosition - Singleton<CETrackManager>.Instance.GetCheckpointPosition( ((int)m_currentCheckpoint.id + 1) % s_checkpointsCnt )).magnitude;
+        return (m_transform.localPosition - Singleton<CETrackManager>.Instance.GetCheckpointPosition( (m_currentCheckpoint.id + 1) % s_checkpointsCnt )).magnitude;
     }
 
     public CEIVehicleBehaviour GetBehaviour()
