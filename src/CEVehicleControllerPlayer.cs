@@ -98,7 +98,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
 
         if( buttonsManager != null )
         {
-            if( m_usedInputsType == 2 )
+            if( m_usedInputsType == (int)CEOptionsManager.InputTypes.BUTTONS_3 )
             {
                 m_vehicleCommand.throttle = 1;
 
@@ -229,7 +229,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
                     }
                 }
             }
-            else if( m_usedInputsType == 3 || m_usedInputsType == 4 || m_usedInputsType == 5 )
+            else if( m_usedInputsType == (int)CEOptionsManager.InputTypes.BUTTONS_3_RIGHT || m_usedInputsType == (int)CEOptionsManager.InputTypes.BUTTONS_3_LEFT || m_usedInputsType == (int)CEOptionsManager.InputTypes.BUTTONS )
             {
                 m_vehicleCommand.throttle = 1;
 
@@ -347,7 +347,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
                     }
                 }
             }
-            else if( m_usedInputsType == 0 )
+            else if( m_usedInputsType == (int)CEOptionsManager.InputTypes.GYRO )
             {
                 m_vehicleCommand.throttle = 1;
 
@@ -426,7 +426,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
 
             // Stick input overrides any value set above, because it is checked separately after
             // the other modes.
-            if( m_usedInputsType == 1 )
+            if( m_usedInputsType == (int)CEOptionsManager.InputTypes.STICK )
             {
                 InitCarCommandFromStick();
             }
