@@ -30,7 +30,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
 
     bool m_canUseTurbo = false;
 
-    Vector3 m_gyroZeroAc = new Vector3();
+    Vector3 m_smoothedAcceleration = new Vector3();
 
     [SerializeField] Color m_defaultButtonColor = Color.white;
 
@@ -49,7 +49,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
             m_usedInputsType = CEOptionsManager.GetInputType();
         }
 
-        m_gyroZeroAc = Input.acceleration;
+        m_smoothedAcceleration = Input.acceleration;
         m_stick = Singleton<CEGameButtonsManager>.Instance.Stick;
         if( Singleton<CEGameButtonsManager>.Instance.TurboButton != null )
             {
@@ -233,8 +233,8 @@ public class CEVehicleControllerPlayer : CEIVehicleController
             {
                 m_vehicleCommand.throttle = 1;
 
-                bool left2 = buttonsManager.LeftButton3.IsClicked();
-                bool right2 = buttonsManager.RightButton3.IsClicked();
+                bool left3 = buttonsManager.LeftButton3.IsClicked();
+                bool right3 = buttonsManager.RightButton3.IsClicked();
 
                 bool brakeForDrift = false;
                 float lastSpeed = m_vehicleBehaviour.GetLastRelativeVelocity();
@@ -257,7 +257,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
                     buttonsManager.RightButton3.SetColor( m_defaultButtonColor );
                 }
 
-                if( left2 && right2 )
+                if( left3 && right3 )
                 {
                     m_vehicleCommand.steer = 0;
                     if( !m_vehicleCommand.isMovingBack )
@@ -276,7 +276,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
                                 brakeForDrift = true;
                         }
                 }
-                else if( left2 )
+                else if( left3 )
                 {
                     if( m_steerTimeBegin < 0 )
                     {
@@ -297,7 +297,7 @@ public class CEVehicleControllerPlayer : CEIVehicleController
 
                     m_vehicleCommand.steer = -1;
                 }
-                else if( right2 )
+                else if( right3 )
                 {
                     if( m_steerTimeBegin < 0 )
                     {
@@ -354,18 +354,18 @@ public class CEVehicleControllerPlayer : CEIVehicleController
                 // https://docs.unity3d.com/ScriptReference/Input-acceleration.html 
                 // put in update makes it use all movement of the player in one frame 
                 // So we reduce gyro input by implementing this low-pass filter
-                m_gyroZeroAc = Vector3.Lerp( m_gyroZeroAc, Input.acceleration, 0.5f );
+                m_smoothedAcceleration = Vector3.Lerp( m_smoothedAcceleration, Input.acceleration, 0.5f );
 
-                float value = m_gyroZeroAc.x;
+                float value = m_smoothedAcceleration.x;
 
                 // Tilt under the dead zone counts as zero.
                 if( Mathf.Abs( value ) < C_STICK_DEADZONE )
                     value = 0;
 
-                float absFinalValue = value - Mathf.Sign( value ) * C_STICK_DEADZONE;
+                float tiltPastDeadZone = value - Mathf.Sign( value ) * C_STICK_DEADZONE;
                 // Steering grows with the square of the tilt past the dead zone. With x 0.5,
                 // sensitivity 1: 0.5 * 0.4 = 0.2.
-                value *= Mathf.Abs( absFinalValue ) * m_gyroSensibility;
+                value *= Mathf.Abs( tiltPastDeadZone ) * m_gyroSensibility;
 
                 bool brakeForDrift = false;
                 float lastSpeed = m_vehicleBehaviour.GetLastRelativeVelocity();
