@@ -343,9 +343,7 @@ public class CEAIVehicleController : CEIVehicleController
         bool turningFast = false;
 
 
-        Vector3 relPos = carPos - m_currentTarget;
-
-        float currTargetDistance = relPos.sqrMagnitude;
+        float currTargetSqrDistance = (carPos - m_currentTarget).sqrMagnitude;
 
 
         // Keeps full throttle until the reverse gear time has passed.
@@ -357,10 +355,9 @@ public class CEAIVehicleController : CEIVehicleController
         {
             // Brakes on a sharp cumulated turn when close to the target, hard steering and fast;
             // m_minSqrSpeedToBrakeSteering 1000 means about 31.6 units/s.
-            if ( m_pathfindingCpt.m_currentCumulatedAngle > m_minAnticipationAngleToBrake && currTargetDistance < m_minAnticipationSqrDistanceToBrake && Mathf.Abs(m_vehicleCommand.steer) > m_minSteerToBrake)
+            if ( m_pathfindingCpt.m_currentCumulatedAngle > m_minAnticipationAngleToBrake && currTargetSqrDistance < m_minAnticipationSqrDistanceToBrake && Mathf.Abs(m_vehicleCommand.steer) > m_minSteerToBrake)
             {
-                Vector3 speedVelocity = m_rigidBody.velocity;
-                if(speedVelocity.sqrMagnitude > m_minSqrSpeedToBrakeSteering)
+                if(m_rigidBody.velocity.sqrMagnitude > m_minSqrSpeedToBrakeSteering)
                 {
                     turningFast = true;
                     m_vehicleCommand.isBraking = true;
@@ -518,8 +515,7 @@ public class CEAIVehicleController : CEIVehicleController
         {
             if (m_pathfindingCpt.m_currentCumulatedAngle > m_minAnticipationAngleToBrake && sqrDistance < m_minAnticipationSqrDistanceToBrake && Mathf.Abs(m_vehicleCommand.steer) > m_minSteerToBrake)
             {
-                Vector3 speedVelocity = m_rigidBody.velocity;
-                if (speedVelocity.sqrMagnitude > m_minSqrSpeedToBrakeSteering)
+                if (m_rigidBody.velocity.sqrMagnitude > m_minSqrSpeedToBrakeSteering)
                 {
                     turningFast = true;
                 }
@@ -784,7 +780,7 @@ public class CEAIVehicleController : CEIVehicleController
         float dtSqr = Time.deltaTime * Time.deltaTime;
 
         Vector3 position = m_transform.position;
-        float distance = 0;
+        float sqrDistance = 0;
         Vector3 right = m_transform.right;
         Vector3 dir = Vector3.zero;
         Vector3 forward = m_transform.forward;
@@ -801,15 +797,15 @@ public class CEAIVehicleController : CEIVehicleController
             if (s_carsInRace[i] != m_car)
             {
                 dir = otherCars[i] - position;
-                distance = dir.sqrMagnitude;
+                sqrDistance = dir.sqrMagnitude;
 
                 // Change of squared distance divided by dt squared, clamped to 0.1..2, so cars
                 // moving apart still count a little.
-                float relVelocity = (m_sqrDistanceToOtherCars[i] - distance) / dtSqr;
+                float relVelocity = (m_sqrDistanceToOtherCars[i] - sqrDistance) / dtSqr;
                 float velocityLerp = Mathf.Clamp(relVelocity, 0.1f, 2);
 
 
-                if (distance < m_proximityMinSqrDistance)
+                if (sqrDistance < m_proximityMinSqrDistance)
                 {
                     dir.Normalize();
 
@@ -820,12 +816,12 @@ public class CEAIVehicleController : CEIVehicleController
                     if (angleForward > 0 && absAngleRight > .2f)
                     {
                         //go in the opposite direction
-                        dist = Mathf.Max((distance - m_carSize.x * 5),1);
+                        dist = Mathf.Max((sqrDistance - m_carSize.x * 5),1);
                         m_currentProximityInfluences.x += angleRight * m_proximityInfluenceMultiplier * velocityLerp / dist;
                     }
                     if (Mathf.Abs(angleForward) > .2f && absAngleRight < m_carSize.x)
                     {
-                        dist = Mathf.Max(1, distance - m_carSize.y*5);
+                        dist = Mathf.Max(1, sqrDistance - m_carSize.y*5);
                         // Gives full weight to cars roughly in line and less to cars further to
                         // the side.
                         float lerpMul = Mathf.Clamp01(1 - ((absAngleRight / (m_carSize.x * 0.5f)) - 1));
@@ -833,7 +829,7 @@ public class CEAIVehicleController : CEIVehicleController
                         m_currentProximityInfluences.y += angleForward * m_proximityInfluenceMultiplier *speedLerp * velocityLerp * lerpMul/ dist;
                     }
                 }
-                m_sqrDistanceToOtherCars[i] = distance;
+                m_sqrDistanceToOtherCars[i] = sqrDistance;
 
             }
         }
@@ -842,8 +838,7 @@ public class CEAIVehicleController : CEIVehicleController
         {
             // Pressure from ahead also pushes the steer further toward the side that is already
             // winning.
-            float add = Mathf.Sign(m_currentProximityInfluences.x) * m_currentProximityInfluences.y * m_avoidInfluenceMultiplier;
-            m_currentProximityInfluences.x += add;
+            m_currentProximityInfluences.x += Mathf.Sign(m_currentProximityInfluences.x) * m_currentProximityInfluences.y * m_avoidInfluenceMultiplier;
         }
 
         m_currentProximityInfluences.x = Mathf.Clamp(m_currentProximityInfluences.x, -m_maxProximityInfluenceForSteering, m_maxProximityInfluenceForSteering);
