@@ -26,7 +26,7 @@ public class CECarSoundManager : CEIVehicleSoundManager
 	[SerializeField]
 	private float m_volumeL = 1f;
 
-	float carMaxSpeed = 150f;
+	float invCarMaxSpeed = 150f;
 	float gearShiftTime = 0.1f;			// Time of transition between two gears
 	int topGear = 3;					// Maximum number of gears available on the current car
 	int gear;							// Current gear : 0 ~ Idle, 1 ~ Low, 2 ~ Med, 3 ~ High
@@ -114,7 +114,7 @@ public class CECarSoundManager : CEIVehicleSoundManager
         m_skidSource.Play();
 
         // Additional infos about vehicle
-        carMaxSpeed = 1.0f / (m_vehicle.GetTopSpeed() * 1.2f) ;
+        invCarMaxSpeed = 1.0f / (m_vehicle.GetTopSpeed() * 1.2f) ;
         topGear = m_vehicle.GetGearsNumber();
     }
 
@@ -142,21 +142,21 @@ public class CECarSoundManager : CEIVehicleSoundManager
 
 		// Get speed
 		float speed = m_vehicle.GetLastLocalVelocity();
-		float percentFactor = Mathf.Clamp01(Mathf.Abs(speed) * carMaxSpeed);
+		float percentFactor = Mathf.Clamp01(Mathf.Abs(speed) * invCarMaxSpeed);
 
 		// Update 'Found' sound parameters according to velocity (lerp from 0 ~ max speed, to 0 ~ max volume)
 		m_sourceK.volume = Mathf.Lerp(0, m_volumeK, percentFactor);
 
 		// Calculate which gear is used, and how much we are on it
 		float gearPercentage = Sinerp(0, topGear, percentFactor);
-		int fGear = (int)gearPercentage;
+		int newGear = (int)gearPercentage;
 
 		// If the engine should play idle sound (reverse mode)
-		if (fGear >= 1 && speed < 0)
-			fGear = 0;
+		if (newGear >= 1 && speed < 0)
+			newGear = 0;
 
 		// Leaves only the fraction into the current gear, 0 to 1.
-		gearPercentage -= fGear;
+		gearPercentage -= newGear;
 
 		// Card throttle value (used to modulate 'Full-On' sound parameters)
 		float fCarThrottle = gearPercentage;
@@ -171,11 +171,11 @@ public class CECarSoundManager : CEIVehicleSoundManager
 		gearPercentage += fCarThrottle * 0.7f * (Mathf.Clamp01(newPercentFactor * 2.0f));
 
 		// The gear has changed, update all sound settings to match it
-		if (fGear != gear)
+		if (newGear != gear)
 		{
 			// The shift coroutine runs for gearShiftTime; the normal pitch lerp below is skipped
 			// only for the frame the gear changes.
-			if (fGear > gear)
+			if (newGear > gear)
 				StartCoroutine(GearShift(prevPitchFactor, gearPercentage, gear, true));
 
 			else
@@ -183,7 +183,7 @@ public class CECarSoundManager : CEIVehicleSoundManager
 
 			// Set after starting the coroutine, which reads the field each frame and so sees the
 			// new gear.
-			gear = fGear;
+			gear = newGear;
 		}
 
 		// Normal sound lerping for current gear

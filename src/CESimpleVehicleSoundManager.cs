@@ -21,7 +21,7 @@ public class CESimpleVehicleSoundManager : CEIVehicleSoundManager
     [SerializeField]
     private float m_minDistance = 25f;
 
-    private float carMaxSpeed = 150f;
+    private float invCarMaxSpeed = 150f;
     private float gearShiftTime = 0.04f;			// Time of transition between two gears
     private int topGear = 3;					// Maximum number of gears available on the current car
     private int gear;							// Current gear : 0 ~ Idle, 1 ~ Low, 2 ~ Med, 3 ~ High
@@ -77,7 +77,7 @@ public class CESimpleVehicleSoundManager : CEIVehicleSoundManager
         m_skidSource.Play();
 
         // Additional infos about vehicle
-        carMaxSpeed = 1.0f / (m_vehicle.GetTopSpeed() * 1.2f);
+        invCarMaxSpeed = 1.0f / (m_vehicle.GetTopSpeed() * 1.2f);
         topGear = m_vehicle.GetGearsNumber();
     }
 
@@ -90,7 +90,7 @@ public class CESimpleVehicleSoundManager : CEIVehicleSoundManager
 
         // Get speed
         float speed = m_vehicle.GetLastLocalVelocity();
-        float percentFactor = Mathf.Clamp01(Mathf.Abs(speed) * carMaxSpeed);
+        float percentFactor = Mathf.Clamp01(Mathf.Abs(speed) * invCarMaxSpeed);
 
         // A stopped car plays the engine at half volume, any motion at full volume.
         if (percentFactor == 0f)
@@ -104,14 +104,14 @@ public class CESimpleVehicleSoundManager : CEIVehicleSoundManager
 
         // Calculate which gear is used, and how much we are on it
         float gearPercentage = Sinerp(0, topGear, percentFactor);
-        int fGear = (int)gearPercentage;
+        int newGear = (int)gearPercentage;
 
         // If the engine should play idle sound (reverse mode)
-        if (fGear >= 1 && speed < 0)
-            fGear = 0;
+        if (newGear >= 1 && speed < 0)
+            newGear = 0;
 
         // Leaves only the fraction into the current gear, 0 to 1.
-        gearPercentage -= fGear;
+        gearPercentage -= newGear;
 
         // Card throttle value (used to modulate 'Full-On' sound parameters)
         float fCarThrottle = gearPercentage;
@@ -126,11 +126,11 @@ public class CESimpleVehicleSoundManager : CEIVehicleSoundManager
         gearPercentage += fCarThrottle * 0.7f * (Mathf.Clamp01(newPercentFactor * 2.0f));
 
         // The gear has changed, update all sound settings to match it
-        if (fGear != gear)
+        if (newGear != gear)
         {
             // A shift runs a pitch coroutine for gearShiftTime; the per-gear lerp runs only on
             // frames without a change.
-            if (fGear > gear)
+            if (newGear > gear)
                 StartCoroutine(GearShift(prevPitchFactor, gearPercentage, gear, true));
 
             else
@@ -138,7 +138,7 @@ public class CESimpleVehicleSoundManager : CEIVehicleSoundManager
 
             // Updated after the coroutine starts; the coroutine reads this field and sees the new
             // gear.
-            gear = fGear;
+            gear = newGear;
         }
 
         // Normal sound lerping for current gear
