@@ -136,10 +136,10 @@ public class CEPathfindingComponent : FlashReadyMonoBehaviour
 
         // A non-negative dot product means the agent has crossed the plane through the target node
         // perpendicular to the next segment.
-        float distanceFromPath = Vector3.Dot(vectorNodeToAgent, nextNodePosition - targetNodePosition);
+        float distancePastTargetNode = Vector3.Dot(vectorNodeToAgent, nextNodePosition - targetNodePosition);
         bool hasPassedTargetNode = false;
 
-        if (distanceFromPath >= 0)
+        if (distancePastTargetNode >= 0)
         {
             m_currentRoadNodeIdx += 1;
             hasPassedTargetNode = true;

@@ -43,19 +43,19 @@ public class CEVehicleSimplePathfindingMap : CETPathfindinMap<CEVehicleSimpleWay
     public CEIPathfindingNode GetClosestNode(Vector3 position, LayerMask obstaclesLayers, int maxNodeId)
     {
         CEVehicleSimpleWaypointNode closestNode = null;
-        float minDistance = float.MaxValue;
-        float tempDistance = 0;
+        float minSqrDistance = float.MaxValue;
+        float sqrDistance = 0;
 
         int count = m_pathfindingNodes.Length;
         for (int i = 0; i < count; ++i)
         {
-            tempDistance = Vector3.SqrMagnitude(position - m_pathfindingNodes[i].position);
-            if (tempDistance < minDistance)
+            sqrDistance = Vector3.SqrMagnitude(position - m_pathfindingNodes[i].position);
+            if (sqrDistance < minSqrDistance)
             {
                 // A negative maxNodeId means no limit.
                 if (maxNodeId < 0 || m_pathfindingNodes[i].id <= maxNodeId)
                 {
-                    minDistance = tempDistance;
+                    minSqrDistance = sqrDistance;
                     closestNode = m_pathfindingNodes[i];
                 }
             }
@@ -86,8 +86,8 @@ public class CEVehicleSimplePathfindingMap : CETPathfindinMap<CEVehicleSimpleWay
                 // node array.
                 index = (closestNodeID + i);
             }
-            CEVehicleSimpleWaypointNode n = m_pathfindingNodes[index];
-            road[i].Init(n.position, index, n.allowedDistance);
+            CEVehicleSimpleWaypointNode node = m_pathfindingNodes[index];
+            road[i].Init(node.position, index, node.allowedDistance);
         }
     }
 
