@@ -75,17 +75,17 @@ public class CEPathSmoother : MonoBehaviour
 							// Get directional vector along the straight section and normalize.
 							Vector3 straightSectionDirection = road[i - 1].position - road[straightRoadStartNodeIdx].position;
 							Vector3 straightSectionDirectionRight = Vector3.Cross(straightSectionDirection, Vector3.up);
-							Vector3 straightSectionDirectionSqrNormalized = straightSectionDirectionRight.normalized;
+							Vector3 straightSectionRightNormalized = straightSectionDirectionRight.normalized;
 							
 							// Generate the curve offset vector.
-							Vector3 curveOffset = straightSectionDirectionSqrNormalized * road[i].allowedDistance * m_allowedDistanceSmoothCoef;
+							Vector3 curveOffset = straightSectionRightNormalized * road[i].allowedDistance * m_allowedDistanceSmoothCoef;
 
 							// If on the left side of the road, reverse the offset.
 							if (leftOrRight < 0f)
 								curveOffset *= -1;
 							
 							// Gets the total offset between the end of the straight section, and the start of the upcoming curve.
-							Vector3 difference = Vector3.Dot(straightSectionDirectionSqrNormalized, straightSectionDirection + curveOffset) * straightSectionDirectionSqrNormalized / (i - 1 - straightRoadStartNodeIdx);
+							Vector3 difference = Vector3.Dot(straightSectionRightNormalized, straightSectionDirection + curveOffset) * straightSectionRightNormalized / (i - 1 - straightRoadStartNodeIdx);
 							
 							// Node j is shifted by j - start steps, so the shift grows linearly
 							// along the run and the start node stays fixed.
@@ -103,8 +103,8 @@ public class CEPathSmoother : MonoBehaviour
 				
 				if (isFollowedByCurve)
 				{
-					Vector3 normalizedCrossProduct = Vector3.Cross(vectorCurrentToNext, Vector3.up);
-					Vector3 curveOffset = normalizedCrossProduct.normalized * road[i].allowedDistance * m_allowedDistanceSmoothCoef;
+					Vector3 crossProduct = Vector3.Cross(vectorCurrentToNext, Vector3.up);
+					Vector3 curveOffset = crossProduct.normalized * road[i].allowedDistance * m_allowedDistanceSmoothCoef;
 					
 					if (leftOrRight < 0f)
 						curveOffset *= -1;
@@ -130,13 +130,13 @@ public class CEPathSmoother : MonoBehaviour
 			if (j - 1 > straightRoadStartNodeIdx + 1)
 			{
 				Vector3 straightSectionDirectionRight = Vector3.Cross(road[j - 1].position - road[straightRoadStartNodeIdx + 1].position, Vector3.up);
-				Vector3 straightSectionSqrNormalized = straightSectionDirectionRight.normalized;
+				Vector3 straightSectionRightNormalized = straightSectionDirectionRight.normalized;
 				
-				float distanceToStart = Vector3.Dot(straightSectionSqrNormalized, road[j - 1].position - road[straightRoadStartNodeIdx].position);
+				float distanceToStart = Vector3.Dot(straightSectionRightNormalized, road[j - 1].position - road[straightRoadStartNodeIdx].position);
 				
 				if (distanceToStart != 0)
 				{
-					Vector3 difference = distanceToStart * straightSectionSqrNormalized / (j - 1 - straightRoadStartNodeIdx);
+					Vector3 difference = distanceToStart * straightSectionRightNormalized / (j - 1 - straightRoadStartNodeIdx);
 					
 					// Here the shift shrinks toward the end. Node j moves by one step and earlier
 					// nodes by more.
