@@ -205,7 +205,7 @@ public class CEMenuManager : Singleton<CEMenuManager>
         if (m_buyItemButton != null)
         {
             // 10 is the turbo cap, also checked in OnBuyItemClick.
-            m_buyItemButton.Text = CEGameManager.GetTurboCnt() + "/" + 10;
+            m_buyItemButton.Text = CEGameManager.GetTurboCnt() + "/" + CEGameManager.C_MAX_TURBO_COUNT;
         }
     }
 
@@ -279,7 +279,7 @@ public class CEMenuManager : Singleton<CEMenuManager>
                 if (m_rateGamePopup == null)
                 {
                     GameObject prefab = Resources.Load<GameObject>(m_ratePopupPanelResourceName);
-                    m_rateGamePopup = Instantiate(prefab) as GameObject;
+                    m_rateGamePopup = Instantiate(prefab);
                 }
 
                 CEGameRatingManager.Instance.OnDisplay();
@@ -404,7 +404,7 @@ public class CEMenuManager : Singleton<CEMenuManager>
     {
         // Below the cap, the click opens the garage on item 0; at the cap it plays the refusal
         // sound.
-        if (CEGameManager.GetTurboCnt() < 10)
+        if (CEGameManager.GetTurboCnt() < CEGameManager.C_MAX_TURBO_COUNT)
         {
             CEClickSoundManager.Instance.PlaySound(true);
 
