@@ -132,7 +132,7 @@ public class CELevelSelectionPanel : Singleton<CELevelSelectionPanel>
                 }
             }
 
-            GameObject newButton = Instantiate(m_levelButton) as GameObject;
+            GameObject newButton = Instantiate(m_levelButton);
 
 
             Transform newButtonTransform = newButton.transform;
@@ -142,9 +142,7 @@ public class CELevelSelectionPanel : Singleton<CELevelSelectionPanel>
                                                            m_levelButtonsSettings.firstRowHeight - (levelID / m_levelButtonsSettings.numberPerRow) * m_levelButtonsSettings.heightBetweenRows,
                                                            m_levelButtonsSettings.zOffset);
 
-            CELevelButton levelButtonObject = newButton.GetComponent<CELevelButton>();
-
-            m_levelButtons[levelID] = levelButtonObject;
+            m_levelButtons[levelID] = newButton.GetComponent<CELevelButton>();
         }
 
         m_areButtonsCreated = true;
