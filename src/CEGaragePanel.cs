@@ -147,8 +147,7 @@ public class CEGaragePanel : Singleton<CEGaragePanel>
         {
             // Taking min and max from the first and last vehicles assumes the list is ordered by
             // characteristics; if both have the same value the division in DisplayCar is by zero.
-            CEGameManager.BuyableVehicle vehicle= Singleton<CEGameManager>.Instance.GetBuyableVehicle(Singleton<CEGameManager>.Instance.GetBuyableVehicleCnt() - 1);
-            m_maxCharateristics = vehicle.characteristics;
+            m_maxCharateristics = Singleton<CEGameManager>.Instance.GetBuyableVehicle(Singleton<CEGameManager>.Instance.GetBuyableVehicleCnt() - 1).characteristics;
             m_minCharateristics = Singleton<CEGameManager>.Instance.GetBuyableVehicle(0).characteristics;
         }
 
