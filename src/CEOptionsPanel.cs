@@ -124,8 +124,7 @@ public class CEOptionsPanel : Singleton< CEOptionsPanel >
 
         // With the option on, the camera-distance toggle must be assigned.
         if( m_useCameraDistance ) {
-            int distanceModel = CEQualityManager.GetCameraDistance();
-            m_cameraDistanceToggleBox.SetToggleState( distanceModel );
+            m_cameraDistanceToggleBox.SetToggleState( CEQualityManager.GetCameraDistance() );
         }
 		
 		if( CEOptionsManager.IsSoundMute() ) {
