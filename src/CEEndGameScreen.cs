@@ -25,8 +25,8 @@ public class CEEndGameScreen : Singleton<CEEndGameScreen>
 	/// </summary>
 	public void Display(bool isInGamePlusMode)
 	{
-		if (m_continueButton != null) m_continueButton.AddValueChangedDelegate(new EZValueChangedDelegate(OnHomeButtonClick));
-		if (m_moreGamesButton != null) m_moreGamesButton.AddValueChangedDelegate(new EZValueChangedDelegate(OnMoreGamesButtonClick));
+		if (m_continueButton != null) m_continueButton.AddValueChangedDelegate(OnHomeButtonClick);
+		if (m_moreGamesButton != null) m_moreGamesButton.AddValueChangedDelegate(OnMoreGamesButtonClick);
 	
 		if (isInGamePlusMode && m_endText != null)
 			m_endText.Text = "THE REAL END";
