@@ -245,7 +245,7 @@ public class CEAutoPromoManager : Singleton<CEAutoPromoManager>
 			if (!int.TryParse(attributes[1].Value, out marketIdx))
 				continue;			
 
-			if (marketIdx != 0)
+			if (marketIdx != (int)C_MARKET_USED)
 				continue;
 			
 			// For Each promo, we save: 
@@ -305,7 +305,7 @@ public class CEAutoPromoManager : Singleton<CEAutoPromoManager>
 			m_promoInfos = promoInfos.ToArray();
 		}
 
-		if (m_autopromoButton != null && Application.loadedLevel == 1 && m_autopromoButton.IsHidden())
+		if (m_autopromoButton != null && Application.loadedLevel == (int)CESceneManager.ScenesIdx.MENU && m_autopromoButton.IsHidden())
 		{
 			DisplayAutopromo();
 		}
