@@ -35,8 +35,7 @@ public class CEButtonUvChanger : MonoBehaviour
 			m_sourceMesh = meshFilter.sharedMesh;
 			meshFilter.sharedMesh = Instantiate(m_sourceMesh);
 		}
-		Mesh mesh = m_sourceMesh;
-		Vector2[] uv = mesh.uv;
+		Vector2[] uv = m_sourceMesh.uv;
 		
 		// Starts at opposite extremes so the first vertex sets both bounds.
 		Vector2 minUv = Vector2.one;
