@@ -66,10 +66,8 @@ public class CustomConstraintPlane : FlashReadyMonoBehaviour
 
 	private Vector3 GetNormal(Vector3 a, Vector3 b, Vector3 c)
 	{
-		Vector3 lhs = b - a;
-		Vector3 rhs = c - a;
 		// Returns zero when the points are collinear, as when yAxis is parallel to forwardDir.
-		return Vector3.Cross(lhs, rhs).normalized;
+		return Vector3.Cross(b - a, c - a).normalized;
 	}
 
 	public Vector3 AlignVector(Vector3 position)
