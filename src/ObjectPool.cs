@@ -19,8 +19,7 @@ public abstract class ObjectPool
 	protected System.Object Allocate()
 	{
 		// Returns null when the pool is exhausted.
-		System.Object objectToReturn = m_availableObjects.RemoveLast();
-		return objectToReturn;
+		return m_availableObjects.RemoveLast();
 	}
 	
 	// Release an object and add it back to the available pool of objects

@@ -12,7 +12,6 @@ public abstract class TObjectPool<T> : ObjectPool
 	/// </summary>
 	public T Allocate()
 	{
-        T objectToReturn = (T)base.Allocate();
-		return objectToReturn;
+        return (T)base.Allocate();
 	}
 }
